@@ -168,7 +168,7 @@ public class Consequence
                 GameDataManager.Instance.gameOver = true;
                 GameDataManager.Instance.gamePaused = true;
                 MainUIHandler.Instance.dayOverview.Show();
-                MainUIHandler.Instance.SetInputRegions(touchable: false, clickable: true, tooltipsVisibile: true);
+                MainUIHandler.Instance.SetInputRegions(left: false, mid: true, right: true);
                 break;
 
             case Type.Stress:
@@ -429,14 +429,14 @@ public class Consequence
         {
             if(consequence.type == Type.Money && consequence.changeType == ChangeType.Add)
             {
-                if(data.displayConsequencesInText == EventData.DisplayConsequencesInText.AllDisplayed || data.displayConsequencesInText == EventData.DisplayConsequencesInText.Default || data.displayConsequencesInText == EventData.DisplayConsequencesInText.JustKapokDisplayed)
+                if(data.displayConsequencesInText == EventData.DisplayConsequencesInText.AllDisplayed || data.displayConsequencesInText == EventData.DisplayConsequencesInText.DefaultDisplayed || data.displayConsequencesInText == EventData.DisplayConsequencesInText.JustKapokDisplayed)
                 {
                     result += GetConsequenceText(consequence);
                 }
             }
             else if (consequence.type == Type.Science && consequence.changeType == ChangeType.Add)
             {
-                if (data.displayConsequencesInText == EventData.DisplayConsequencesInText.AllDisplayed || data.displayConsequencesInText == EventData.DisplayConsequencesInText.Default)
+                if (data.displayConsequencesInText == EventData.DisplayConsequencesInText.AllDisplayed || data.displayConsequencesInText == EventData.DisplayConsequencesInText.DefaultDisplayed)
                 {
                     result += GetConsequenceText(consequence);
                 }

@@ -149,7 +149,7 @@ public class CupKnob : MonoBehaviour {
     private void OnCorrectTarget() {
         Debug.Log("Correct");
         correctSounds.Map((a) => {
-            a.Play(pitch: currentCorrectPitchMultiplier);
+            a.Play(pitchMultiplier: currentCorrectPitchMultiplier);
         });
         onCompletedCallBack?.Invoke(true);
         AbortTarget();

@@ -305,7 +305,7 @@ public class DeviceA_Eye : Device
 
         infoScreen.SetActive(true);
         mount.MountToPatient(0.4f);
-        this.Tween(0.5f, p => tubes.fillAmount = p, 0.5f, 0.5f, playbackMode: TweenExtension.PlaybackMode.Forward, onComplete: () =>
+        this.Tween(p => tubes.fillAmount = p, 0.5f, 0.5f, playbackMode: TweenExtension.PlaybackMode.Forward, onComplete: () =>
         {
             // The eye opens 0.1s after the tube tween completes.
             this.Invoke(OpenEye, 0.10f);
@@ -394,7 +394,7 @@ public class DeviceA_Eye : Device
         StopAllCoroutines();
         base.Decouple();
         float currentTubesFill = tubes.fillAmount;
-        this.Tween(0.3f, p =>
+        this.Tween(p =>
         {
             tubes.fillAmount = Mathf.Lerp(currentTubesFill, 0, p);
         }, 0.3f, 0);

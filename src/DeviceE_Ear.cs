@@ -87,7 +87,7 @@ public class DeviceE_Ear : Device {
 
         // Clear the previous answer so it is not scored against the new rhythm.
         inputs.Map(i => i.SetToggle(false));
-        inputs[0].clickedAudio.Play(pitch: 1f);
+        inputs[0].clickedAudio.Play(pitchMultiplier: 1f);
 
         // This loops until Submit stops it, so the handle must be kept.
         currentTaskRoutine = StartCoroutine(DoPlayTaskAudio());
@@ -142,7 +142,7 @@ public class DeviceE_Ear : Device {
             NumberOfCorrectUses() >= 9 &&
             NumberOfCorrectUses() / Mathf.Max(1, NumberOfFails()) >= 2 &&
             lastAttempWasSucces &&
-            (NumberOfUses() % 3 == 3 || NumberOfUses() % 5 == 0);
+            (NumberOfUses() % 3 == 0 || NumberOfUses() % 5 == 0);
 
         yield return new WaitForSeconds(0.5f);
 

@@ -135,7 +135,7 @@ public class DeviceG_Light : Device
         this.Tween((p) =>
         {
             progressBar.fillAmount = Mathf.Lerp(currentProgressFillAmount, ((float)currentNumberOfCompletedSubtasks) / targetNumberOfSubtasks, p);
-        });
+        }, 1f);
         subtaskCompletedAudio.Play();
         taskTextDisplay.text = "";
 

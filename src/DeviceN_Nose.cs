@@ -255,7 +255,7 @@ public class DeviceN_Nose : Device {
                 currentPoints++;
 
                 var pitch = 0.4f * Mathf.Pow(2f, majorScale[currentPoints] / 12f);
-                turnLampSound.Play(pitch: pitch);
+                turnLampSound.Play(pitchMultiplier: pitch);
 
                 AudioHandler.Instance.kapokGain.Play(pitch * 1.2f);
             }
@@ -320,8 +320,8 @@ public class DeviceN_Nose : Device {
             from:     Vector3.zero, 
             to:       new Vector3(8f, 0f, 0f), 
             duration: waitTime,
-            mode:     TweenExtension.PlaybackMode.Forward,
-            smooth:   true,
+            playbackMode: TweenExtension.PlaybackMode.Forward,
+            pixelPerfect: false,
             curve:    accordionAnimationCurve
         );
 
@@ -330,8 +330,8 @@ public class DeviceN_Nose : Device {
             from:     Vector3.zero, 
             to:       new Vector3(-8f, 0f, 0f), 
             duration: waitTime,
-            mode:     TweenExtension.PlaybackMode.Forward,
-            smooth:   true,
+            playbackMode: TweenExtension.PlaybackMode.Forward,
+            pixelPerfect: false,
             curve:    accordionAnimationCurve
         );
 

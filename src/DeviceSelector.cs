@@ -67,7 +67,7 @@ public class DeviceSelector : MonoBehaviour
     /// Returns null, and changes nothing, while the result screen is open, while the research
     /// screen is active, or outside treatment.
     /// </summary>
-    public YieldInstruction ChooseDevice(DeviceData data)
+    public YieldInstruction ChooseDevice(DeviceData data = null)
     {
         if (MainUIHandler.Instance.resultScreen.open)
             return null;
@@ -149,7 +149,7 @@ public class DeviceSelector : MonoBehaviour
     /// is removed if it is still current. With cooldown 5 and delay 2, both paths end 7 seconds
     /// from now.
     /// </summary>
-    public void SetCurrentDeviceOnCooldown(float cooldownTime, float delay)
+    public void SetCurrentDeviceOnCooldown(float cooldownTime, float delay = 0f)
     {
         var device = currentDevice;
         if(device == null) return;

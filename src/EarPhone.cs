@@ -15,8 +15,8 @@ public class EarPhone : MonoBehaviour
             from:     Vector3.zero,
             to:       new Vector3(0, 20, 0),
             duration: foldOutDuration,
-            mode:     TweenExtension.PlaybackMode.Forward,
-            smooth:   true,
+            playbackMode: TweenExtension.PlaybackMode.Forward,
+            pixelPerfect: false,
             curve:    foldOutAnimationCurve
         );
 

@@ -110,7 +110,7 @@ public class FaxHandler : MonoBehaviour
         currentFaxLetter.gameObject.SetActive(true);
         faxAudio.Play();
         // The slow 5-second feed; onFinish nulls the handle, which ends the loop below.
-        normalTweenPaperIn = currentFaxLetter.TweenLocalPosition(letterStartPos + new Vector3(0, paperStartY), paperFinalPosition, 5, letterInCurve, onFinish: () => normalTweenPaperIn = null);
+        normalTweenPaperIn = currentFaxLetter.TweenLocalPosition(letterStartPos + new Vector3(0, paperStartY), paperFinalPosition, 5, curve: letterInCurve, onComplete: () => normalTweenPaperIn = null);
         // Clicks made while the machine was moving do not count.
         skipClick = 0;
 
@@ -122,7 +122,7 @@ public class FaxHandler : MonoBehaviour
             {
                 currentFaxLetter.StopCoroutine(normalTweenPaperIn);
                 // Finishes in 0.5 s from wherever the letter currently is.
-                yield return currentFaxLetter.TweenLocalPosition(currentFaxLetter.transform.localPosition, paperFinalPosition, 0.5f, letterInCurve, onFinish: () => normalTweenPaperIn = null);
+                yield return currentFaxLetter.TweenLocalPosition(currentFaxLetter.transform.localPosition, paperFinalPosition, 0.5f, curve: letterInCurve, onComplete: () => normalTweenPaperIn = null);
                 normalTweenPaperIn = null;
             }
         }
@@ -147,7 +147,7 @@ public class FaxHandler : MonoBehaviour
 
         AudioHandler.Instance.pageTurn.Play();
 
-        yield return currentFaxLetter.TweenLocalPosition(letterStartPos + new Vector3(0, paperStartY), letterStartPos + new Vector3(0, 80), 1, letterFlyInCurve);
+        yield return currentFaxLetter.TweenLocalPosition(letterStartPos + new Vector3(0, paperStartY), letterStartPos + new Vector3(0, 80), 1, curve: letterFlyInCurve);
 
         yield return null;
 
@@ -188,12 +188,12 @@ public class FaxHandler : MonoBehaviour
             AudioHandler.Instance.stamp1.Play();
             AudioHandler.Instance.stamp3.Play();
             // Not awaited, so the machine slides away alongside the letter.
-            faxMachine.TweenLocalPosition(faxMachine.transform.localPosition, faxMachineStartPos + new Vector3(0, -80), 1, AnimationCurve.EaseInOut(0, 0, 1, 1));
+            faxMachine.TweenLocalPosition(faxMachine.transform.localPosition, faxMachineStartPos + new Vector3(0, -80), 1, curve: AnimationCurve.EaseInOut(0, 0, 1, 1));
         }
 
         // currentFaxLetter must already be set by an earlier show; this moves it 360 up in world
         // space.
-        yield return currentFaxLetter.TweenPosition(currentFaxLetter.transform.position, currentFaxLetter.transform.position + new Vector3(0, 360), 1, letterOutCurve);
+        yield return currentFaxLetter.TweenPosition(currentFaxLetter.transform.position, currentFaxLetter.transform.position + new Vector3(0, 360), 1, curve: letterOutCurve);
         if (removeMachine)
             faxMachine.gameObject.SetActive(false);
 

@@ -433,7 +433,7 @@ public class GameDataManager : MonoBehaviour
             var info = GetDevice(MainUIHandler.Instance.deviceSelector.currentDevice.data);
             if(info.numberOfSuccesses == 0)
             {
-                if (info.data.type == DeviceData.Type.Part)
+                if (info.data.type == DeviceData.DeviceType.Consumable)
                 {
                     timeToPass *= 0.666f;
                 }
@@ -452,7 +452,7 @@ public class GameDataManager : MonoBehaviour
         // check.
         if (currentTime == 0f)
         {
-            MusicHandler.Instance.PlayTrack(null, loop: true, restartIfPlayingSameTrack: true, volumeScalar: 1f, playOnTop: false);
+            MusicHandler.Instance.PlayTrack(null);
             AudioHandler.Instance.timeIsUp.Play();
         }
     }

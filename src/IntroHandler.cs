@@ -173,7 +173,7 @@ public class IntroHandler : MonoBehaviour
             new Vector3(0f, -1260f, 0f),
             speed,
             0f,
-            relative: true,
+            relativePosition: true,
             curve: scrollerCurve,
             playbackMode: TweenExtension.PlaybackMode.Forward);
 
@@ -182,7 +182,7 @@ public class IntroHandler : MonoBehaviour
             new Vector3(-1f, 31f, 0f),
             speed,
             0f,
-            relative: true,
+            relativePosition: true,
             curve: scrollerCurve,
             playbackMode: TweenExtension.PlaybackMode.Forward);
         stars.StartCoroutine(MainUIHandler.Instance.DoFlicker(stars));
@@ -224,7 +224,7 @@ public class IntroHandler : MonoBehaviour
             new Vector3(0f, -1060f, 0f),
             2f,
             0f,
-            relative: true,
+            relativePosition: true,
             curve: AnimationCurve.EaseInOut(0f, 0f, 1f, 1f),
             playbackMode: TweenExtension.PlaybackMode.Forward);
 
@@ -251,7 +251,7 @@ public class IntroHandler : MonoBehaviour
         currentIntroObject = storyIntroObject;
         nextIntroPart = DoLidFlow();
 
-        MusicHandler.Instance.PlayTrack(MusicHandler.Instance.intro, loop: true, restartIfPlayingSameTrack: true, volumeScalar: 1, playOnTop: false);
+        MusicHandler.Instance.PlayTrack(MusicHandler.Instance.intro);
 
         // Follows each letter's first choice until one has no choices or leads to something that
         // isn't an EventData. The field ends up null.
@@ -319,14 +319,14 @@ public class IntroHandler : MonoBehaviour
         yield return letter.TweenLocalPosition(letter.transform.localPosition + new Vector3(0, -360f, 0),
                                            letter.transform.localPosition,
                                            0.75f,
-                                           relative: true,
+                                           relativePosition: true,
                                            curve: letterInCurve);
         yield return InputHandler.WaitUntilSkipKey();
 
         yield return letter.TweenLocalPosition(letter.transform.localPosition,
                                                letter.transform.localPosition + new Vector3(0, 360f, 0),
                                                0.75f,
-                                               relative: true,
+                                               relativePosition: true,
                                                curve: letterOutCurve);
         letter.gameObject.SetActive(false);
     }

@@ -270,7 +270,7 @@ public class KnowledgeHarvesterDevice : Device
 
         // Caught notes keep falling. Each note is pooled when its tween ends, and an uncaught note
         // costs a point then.
-        note.TweenLocalPosition(note.transform.localPosition, note.transform.localPosition + new Vector3(0, -200, 0), 2 / DifficoultyFactor(), onCompleted: () => ReturnNoteToPool(note));
+        note.TweenLocalPosition(note.transform.localPosition, note.transform.localPosition + new Vector3(0, -200, 0), 2 / DifficoultyFactor(), onComplete: () => ReturnNoteToPool(note));
         return note;
     }
 

@@ -466,7 +466,7 @@ public class MainUIHandler : MonoBehaviour
         return !leftOverlay.activeInHierarchy;
     }
     
-    public void SetInputRegions(bool left, bool mid, bool right)
+    public void SetInputRegions(bool left = true, bool mid = true, bool right = true)
     {
         leftOverlay.SetActive(!left);
         midOverlay.SetActive(!mid);
@@ -476,7 +476,7 @@ public class MainUIHandler : MonoBehaviour
         if(!isOnLocation) clock.button.interactable = left && clock.CanBeInterActable();
     }
 
-    public bool IsInputRegionsActive(bool left, bool mid, bool right)
+    public bool IsInputRegionsActive(bool left = true, bool mid = true, bool right = true)
     {
         if (left && leftOverlay.activeInHierarchy)
         {
@@ -687,7 +687,7 @@ public class MainUIHandler : MonoBehaviour
 
                 yield return InputHandler.WaitUntilSkipKey();
 
-                if (nextDreamEvent.consequenceTiming == Consequence.ConsequenceTiming.AfterChoice)
+                if (nextDreamEvent.consequenceTiming == Consequence.ConsequenceTiming.OnClick)
                 {
                     nextDreamEvent.ApplyConsequence();
                 }
@@ -701,7 +701,7 @@ public class MainUIHandler : MonoBehaviour
                 }
             }
 
-            MusicHandler.Instance.PlayTrack(null, true, true, fade: false);
+            MusicHandler.Instance.PlayTrack(null, true, true);
             dreamText.gameObject.SetActive(false);
             SetCursorActive(true);
             onEventChainEnded?.Invoke();
@@ -744,21 +744,21 @@ public class MainUIHandler : MonoBehaviour
 
             if (data.isSpeaking)
             {
-                var mood = data.setMood.HasValue ? data.setMood.value : Patient.Get().face.currentExpression;
+                var mood = data.setMood.isSet ? data.setMood.value : Patient.Get().face.currentExpression;
                 yield return new WaitForSeconds(waitTimeAfterCharacterShown);
                 yield return Patient.Get()
                     .Speak(translatedMessage, mood, data.priority);
             }
             else
             {
-                if (data.setMood.HasValue)
+                if (data.setMood.isSet)
                 {
                     Patient.Get().face.currentExpression = data.setMood.value;
                 }
 
                 yield return new WaitForSeconds(waitTimeAfterCharacterShown);
                 yield return bottomRightTV.WriteOutOneLetterAtATime(translatedMessage,
-                    data.priority, onTextChanged: Patient.Get().ParseExpressionFromStringKey);
+                    data.priority, onSkippedMessage: Patient.Get().ParseExpressionFromStringKey);
             }
         }
         else if (data.speaker.type == EventSpeaker.Type.Radiophone)
@@ -845,7 +845,7 @@ public class MainUIHandler : MonoBehaviour
         }
 
         onClick += () => { bottomRightButtonPanel.ShowNothing(); };
-        if (data.consequenceTiming == Consequence.ConsequenceTiming.AfterChoice)
+        if (data.consequenceTiming == Consequence.ConsequenceTiming.OnClick)
         {
             onClick += data.ApplyConsequence;
         }
@@ -1573,7 +1573,7 @@ public class MainUIHandler : MonoBehaviour
         }
     }
 
-    public void ShowMapPanel(bool show, bool showButton, bool interactable)
+    public void ShowMapPanel(bool show, bool showButton = false, bool interactable = true)
     {
         if (show && researchScreen.gameObject.activeInHierarchy)
         {
@@ -1943,7 +1943,7 @@ public class MainUIHandler : MonoBehaviour
     {
         if (show)
         {
-            bottomRightButtonPanel.ShowBigButton(text, onClicked, materialOverride: pulsatingMaterialDeepSlow);
+            bottomRightButtonPanel.ShowBigButton(text, onClicked, normalMaterial: pulsatingMaterialDeepSlow);
         }
         else
         {
@@ -1956,7 +1956,7 @@ public class MainUIHandler : MonoBehaviour
         return radiophonePanel.Show(show);
     }
 
-    public IEnumerator DoFlicker(Image image, float minFlickerTime, float onChance)
+    public IEnumerator DoFlicker(Image image, float minFlickerTime = 0.1f, float onChance = 0.5f)
     {
         WaitForSeconds wait = new WaitForSeconds(minFlickerTime);
         while (true)

@@ -30,7 +30,7 @@ public class MapScreenBase : MonoBehaviour {
     public void CurrentMarkerClicked() {
         // Show the current patient only if they stand at the player's location; otherwise the
         // marker works out whom to show.
-        if (GameDataManager.Instance.currentPatient != null && GameDataManager.Instance.currentPatient.currentLocation == currentLocation) {
+        if (GameDataManager.Instance.currentPatient != null && GameDataManager.Instance.currentPatient.currentLocation == currentLocation.location) {
             OnMarkerClicked(currentLocation, patientToShow: GameDataManager.Instance.currentPatient);
         }
         else {
@@ -89,7 +89,7 @@ public class MapScreenBase : MonoBehaviour {
 
     public void EnterFullScreenMapMode() {
         // Do not enter fullscreen mode if any important input per ui regiosn or esc are given
-        if (!MainUIHandler.Instance.IsInputRegionsActive(allowMainMenuAndTopBar: false)) {
+        if (!MainUIHandler.Instance.IsInputRegionsActive(left: false)) {
             return;
         }
         // Do not enter fullscreen mode if the map panel is not open

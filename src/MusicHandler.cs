@@ -38,7 +38,7 @@ public class MusicHandler : MonoBehaviour
         source.Play();
     }
 
-    public void PlayTrack(AudioDataBase track, bool fadeOut = true, bool fadeIn = true, float pitch = 1, bool isTemp = false)
+    public void PlayTrack(AudioDataBase track = null, bool fadeOut = true, bool fadeIn = true, float pitch = 1, bool isTemp = false)
     {
         // Pitch is rolled once per request, so a track with a pitch range keeps that pitch until
         // the next change.

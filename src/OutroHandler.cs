@@ -61,7 +61,7 @@ public class OutroHandler : MonoBehaviour
                 nextOutroBit.ApplyConsequence();
             yield return null;
             yield return new WaitUntil(()=> Input.GetKeyDown(KeyCode.Mouse0) || Input.GetKeyDown(KeyCode.Space));
-            if (nextOutroBit.consequenceTiming == Consequence.ConsequenceTiming.OnNext)
+            if (nextOutroBit.consequenceTiming == Consequence.ConsequenceTiming.OnClick)
                 nextOutroBit.ApplyConsequence();
             nextOutroBit.MarkSeenByPlayer();
             nextOutroBit = nextOutroBit.PickNextOrNull();

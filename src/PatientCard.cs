@@ -39,7 +39,7 @@ public class PatientCard : MonoBehaviour
         {
             perkIcons[i].normalSprite = data.personality.perks[i].icon;
             perkIcons[i].tooltip = "'" + data.personality.perks[i].displayName.Translation().ToUpper() + "'\n\n" + data.personality.perks[i].toolTip.Translation();
-            if (data.personality.perks[i].type == PerkType.Nervous)
+            if (data.personality.perks[i].type == PersonalityPerkData.Type.Nervous)
             {
                 // Handlers are appended on every call and never removed, so each SetUp adds one
                 // more per-frame call for each Nervous perk.
@@ -143,7 +143,7 @@ public class PatientCard : MonoBehaviour
     {
         for (int i = 0; i < perkIcons.Count && i < data.personality.perks.Count; i++)
         {
-            if (data.personality.perks[i].type == PerkType.Nervous)
+            if (data.personality.perks[i].type == PersonalityPerkData.Type.Nervous)
             {
                 // Blinks on and off every 0.25 s, and only while health points are at most 1.
                 bool highlighted = (int)(Time.time * 4) % 2 == 0 &&

@@ -69,7 +69,7 @@ public class PatientMonitor : MonoBehaviour
         personalityBar.Show(showPersonality);
     }
 
-    public void ShowStressBarOnly(bool show)
+    public void ShowStressBarOnly(bool show = true)
     {
         healthBar.flipper.SwapDirection();
         healthBar.Show(show);

@@ -293,9 +293,9 @@ public class PatientPage : MonoBehaviour
                 MainUIHandler.Instance.mapButton,
                 2,
                 () => !MainUIHandler.Instance.mapButton.interactable || !MainUIHandler.Instance.bookOfLunacy.gameObject.activeInHierarchy,
-                openCloseAnimationTime: 2f,
-                delayBetweenOpenAndClose: 0.2f,
-                delayBetweenBlinks: 3);
+                startdelay: 2f,
+                blinkDuration: 0.2f,
+                delayBetweenEffects: 3);
         }
     }
 

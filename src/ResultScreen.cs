@@ -25,7 +25,7 @@ public class ResultScreen : MonoBehaviour
 			}
 	}}
 
-	public void ShowPostExaminationResult(bool successfullyExamined, float startDelay)
+	public void ShowPostExaminationResult(bool successfullyExamined, float startDelay = 0f)
 	{
 		open = true;
 		StartCoroutine(DoPostExaminationResultFlow(successfullyExamined, startDelay));

@@ -22,7 +22,7 @@ public class PauseHandler
         musicTrackBeforePause = MusicHandler.Instance.CurrentTrack;
 
         GameDataManager.Instance.SetTimePaused(true);
-        MusicHandler.Instance.PlayTrack(MusicHandler.Instance.startScreen, volume: 1, isBackSound: true);
+        MusicHandler.Instance.PlayTrack(MusicHandler.Instance.startScreen, isTemp: true);
     }
     public void OnStartUnpauseTransition()
     {
@@ -37,7 +37,7 @@ public class PauseHandler
         }
 
         GameDataManager.Instance.SetTimePaused(timeWasPausedBeforeGamePause);
-        MusicHandler.Instance.PlayTrack(musicTrackBeforePause, volume: 1, isBackSound: true);
+        MusicHandler.Instance.PlayTrack(musicTrackBeforePause, isTemp: true);
     }
 }
 
@@ -284,9 +284,9 @@ public class StartScreenHandler : MonoBehaviour
         {
             if (newScreen != null)
             {
-                newScreen.TweenLocalPosition(new Vector2(0, 50), Vector2.zero, 0.45f, easingCurve: null);
+                newScreen.TweenLocalPosition(new Vector2(0, 50), Vector2.zero, 0.45f, curve: null);
             }
-            return currentScreen.TweenLocalPosition(currentScreen.transform.localPosition, new Vector2(0, -326), 0.45f, easingCurve: null, onComplete: () => currentScreen.gameObject.SetActive(false));
+            return currentScreen.TweenLocalPosition(currentScreen.transform.localPosition, new Vector2(0, -326), 0.45f, curve: null, onComplete: () => currentScreen.gameObject.SetActive(false));
         }
     }
 }

@@ -119,7 +119,7 @@ public class TextMonitor : MonoBehaviour
         }
         else
         {
-            yield return StartCoroutine(this.textDisplay.WriteOutLetters(text, false, OnLetterWritten, OnPause, OnResumeFromPause, OnComplete, onSkippedMessage, OnTextProgress));
+            yield return StartCoroutine(TextUtils.WriteOutLetters(this.textDisplay, text, false, OnLetterWritten, OnPause, OnResumeFromPause, OnComplete, onSkippedMessage, OnTextProgress));
         }
         this.cachedOnComplete = null;
         this.isCurrentlyWriting = false;

@@ -8,7 +8,7 @@ using UnityEngine.UI;
 /// Swinging the pendulum in time with the crystal pulse raises buildUp. Reaching maxBuildUp starts
 /// the win flow.
 /// </summary>
-public class DeviceT_PendulumOLD_UNUSED : Device
+public class DeviceT_Pendulum : Device
 {
 
     [Header("Pendulum")]

@@ -1,0 +1,7 @@
+public enum Priority
+{
+    None,
+    Low,
+    High,
+    UltraHigh
+}

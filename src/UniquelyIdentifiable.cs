@@ -1,0 +1,5 @@
+public interface UniquelyIdentifiable
+{
+    string GetID();
+    void SetID(string value);
+}
