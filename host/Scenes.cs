@@ -1,6 +1,8 @@
 // The game's scenes, built the way the engine would load them: root objects of the game's own classes; SlotFiller blanks the rest.
+using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.SceneManagement;
+using UnityEngine.UI;
 
 public static class Scenes
 {
@@ -11,6 +13,7 @@ public static class Scenes
         SceneManager.RegisterScene(First, BuildLanguageSelection);
         SceneManager.RegisterScene("CompanyLogos", BuildCompanyLogos);
         SceneManager.RegisterScene("Treatment", BuildTreatment);
+        SlotFiller.companions[typeof(Mouth)] = new[] { typeof(AudioSource), typeof(Image) };
     }
 
     public static void Start()
@@ -43,9 +46,109 @@ public static class Scenes
         Root<LogoIntroHandler>("LogoIntroHandler");
     }
 
+    static T Load<T>(string path) where T : Object
+    {
+        return Resources.Load<T>(path);
+    }
+
+    static T Prefab<T>(string name) where T : Component
+    {
+        var prefab = GameObject.CreateAsset(name);
+        prefab.AddComponent<Image>();
+        return prefab.AddComponent<T>();
+    }
+
+    static FaxHandler Fax(Component parent, string name)
+    {
+        var fax = Child(parent, name).AddComponent<FaxHandler>();
+        fax.letterHandler = Child(fax, "letterHandler").AddComponent<LetterHandler>();
+        fax.letterHandler.letterTypes = new List<FaxLetter> { Child(fax.letterHandler, "letter").AddComponent<FaxLetter>() };
+        return fax;
+    }
+
+    static readonly string[] devices =
+    {
+        "DeviceA_Eye", "DeviceB_Mouth", "DeviceC_Words", "DeviceE_Ear", "DeviceG_Light", "DeviceH_Blood",
+        "DeviceM_MindMaze", "DeviceN_Nose", "Device_Cups2", "TreatmentD_CountingDevice", "DeviceT_Pendulum",
+        "PersonalityA_SymbolSearch", "StressDeviceA_Heart", "KnowledgeHarvesterDevice", "DeviceConsumable"
+    };
+
     static void BuildTreatment()
     {
         Root<Camera>("Main Camera");
-        Object.Instantiate(Resources.Load("GameDataManager") as GameObject);
+        var gameData = Object.Instantiate(Resources.Load("GameDataManager") as GameObject).GetComponent<GameDataManager>();
+        gameData.name = "GameDataManager";
+        Root<PatientManager>("PatientManager");
+        Root<AudioHandler>("AudioHandler");
+        Root<MusicHandler>("MusicHandler");
+
+        var ui = Root<MainUIHandler>("MainUIHandler");
+        ui.localizedTexts = Load<Texts>("Texts");
+        ui.faxHandler = Fax(ui, "faxHandler");
+        Root<StartScreenHandler>("StartScreenHandler");
+        Root<Clock>("Clock");
+        var tv = Root<TopRightTV>("TopRightTV");
+        Root<PatientMonitor>("PatientMonitor");
+        Root<BookController>("BookController");
+        Root<ResearchScreen>("ResearchScreen");
+        Root<DayOverview>("DayOverview");
+        Root<ResultScreen>("ResultScreen");
+        Root<SymptomPointsBar>("SymptomPointsBar");
+        Root<BottomRightButtonPanel>("BottomRightButtonPanel");
+        Root<RadiophonePanel>("RadiophonePanel");
+        Root<CoffeeMachine>("CoffeeMachine");
+        Root<OutroHandler>("OutroHandler");
+        Root<AlarmHandler>("AlarmHandler");
+
+        var events = Root<EventHandler>("EventHandler");
+        events.showTutorial = true;
+        events.reserachTutorial = Load<EventData>("Events/Tutorial/ResearchTutorial");
+        events.experimentTutorial = Load<EventData>("Events/Tutorial/ExperimentTutorial");
+        events.symptomTutorial = Load<EventData>("Events/Tutorial/SymptomTutorial");
+        events.dayBeforeWallDay = Load<EventData>("Events/DayBeforeWallDay");
+        events.eventPacks = new[] { Load<EventPack>("EventPacks/Story") };
+
+        var intro = Root<IntroHandler>("IntroHandler");
+        intro.moon = Child(intro, "moon").AddComponent<Image>();
+        intro.moon.gameObject.AddComponent<UIButton>();
+        intro.fax = Fax(intro, "storyIntroObject");
+        intro.storyIntroObject = intro.fax.gameObject;
+        intro.introLetterHandler = intro.fax.letterHandler;
+        intro.introLetterData = Load<EventData>("Events/IntroLetter");
+        intro.introFaxData = Load<EventData>("Events/IntroFax");
+        Root<InputHandler>("InputHandler");
+
+        var selector = Root<DeviceSelector>("DeviceSelector");
+        selector.deviceCardPrefab = Prefab<DeviceCard>("DeviceCard").gameObject;
+        selector.consumableCardPrefab = Prefab<DeviceCard>("ConsumableCard").gameObject;
+        selector.devices = new List<Device>();
+        foreach (string name in devices)
+        {
+            var device = (Device)Child(selector, name, false).AddComponent(System.Type.GetType(name + ", Game"));
+            device.data = Load<DeviceData>("Devices/" + name);
+            selector.devices.Add(device);
+        }
+
+        foreach (var data in gameData.allPatients)
+            Child(tv, data.name, false).AddComponent<Patient>().data = data;
+
+        var map = Root<MapScreenNew>("MapScreenNew");
+        map.patientCardPrefab = Prefab<PatientCard>("PatientCard").gameObject;
+        map.markers = new List<LocationMarker>();
+        foreach (var location in gameData.allLocations)
+        {
+            var marker = Child(map, location.name).AddComponent<LocationMarker>();
+            marker.gameObject.AddComponent<UIButton>();
+            marker.location = location;
+            map.markers.Add(marker);
+        }
+        map.homeMarker = map.markers[0];
+        map.districts = new List<District>();
+        foreach (string district in new[] { "Harbour", "OldTown" })
+        {
+            var item = Child(map, district).AddComponent<District>();
+            item.data = Load<DistrictData>("Districts/" + district);
+            map.districts.Add(item);
+        }
     }
 }

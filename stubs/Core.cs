@@ -216,13 +216,6 @@ namespace UnityEngine
                 return null;
             }
             if (typeof(Transform).IsAssignableFrom(componentType)) return tr;
-            foreach (RequireComponent req in componentType.GetCustomAttributes(typeof(RequireComponent), true))
-            {
-                foreach (Type needed in new[] { req.m_Type0, req.m_Type1, req.m_Type2 })
-                {
-                    if (needed != null && !needed.IsAbstract && GetComponent(needed) == null) AddComponent(needed);
-                }
-            }
             Component c;
             try
             {
@@ -235,6 +228,13 @@ namespace UnityEngine
             }
             c.go = this;
             components.Add(c);
+            foreach (RequireComponent req in componentType.GetCustomAttributes(typeof(RequireComponent), true))
+            {
+                foreach (Type needed in new[] { req.m_Type0, req.m_Type1, req.m_Type2 })
+                {
+                    if (needed != null && !needed.IsAbstract && GetComponent(needed) == null) AddComponent(needed);
+                }
+            }
             if (c is MonoBehaviour mb && !isAsset) PlayerLoop.behaviours.Add(mb);
             PlayerLoop.Activate(c);
             return c;

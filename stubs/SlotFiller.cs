@@ -14,10 +14,14 @@ namespace UnityEngine
     {
         private const int MaxDepth = 8;
 
+        // Components that a blank of a type carries beside it, as the scene's own objects do; set by the host.
+        public static readonly Dictionary<Type, Type[]> companions = new Dictionary<Type, Type[]>();
+
         private class Fill
         {
             public List<GameObject> roots = new List<GameObject>();
             public Dictionary<Type, ScriptableObject> blanks = new Dictionary<Type, ScriptableObject>();
+            public Dictionary<Type, Component> shared = new Dictionary<Type, Component>();
             public HashSet<object> seen = new HashSet<object>(ReferenceEqualityComparer.Instance);
         }
 
@@ -87,8 +91,17 @@ namespace UnityEngine
         private static object Blank(Type type, string name, GameObject owner, Fill fill, int depth)
         {
             if (type == typeof(string)) return "";
-            if (type.IsArray) return Array.CreateInstance(type.GetElementType(), 0);
-            if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>)) return Activator.CreateInstance(type);
+            bool isList = type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>);
+            if (type.IsArray || isList)
+            {
+                // Missing art (a sprite animation, say) gets one blank frame; other lists start empty.
+                Type item = type.IsArray ? type.GetElementType() : type.GetGenericArguments()[0];
+                bool art = item == typeof(Sprite) || item == typeof(AudioClip) || item == typeof(Material);
+                IList blank = type.IsArray ? Array.CreateInstance(item, art ? 1 : 0) : (IList)Activator.CreateInstance(type);
+                if (art && isList) blank.Add(null);
+                if (art) blank[0] = Blank(item, name, owner, fill, depth);
+                return blank;
+            }
             if (typeof(UnityEventBase).IsAssignableFrom(type))
             {
                 return type.IsAbstract || type.ContainsGenericParameters || type.GetConstructor(Type.EmptyTypes) == null ? null : Activator.CreateInstance(type);
@@ -101,6 +114,8 @@ namespace UnityEngine
                 bool isTransform = typeof(Transform).IsAssignableFrom(type);
                 if (!prefab && !isTransform)
                 {
+                    Component own = owner is null ? null : owner.GetComponent(type);
+                    if (own != null) return own;
                     foreach (GameObject root in fill.roots)
                     {
                         Component found = root.GetComponent(type);
@@ -113,8 +128,17 @@ namespace UnityEngine
                 {
                     return null;
                 }
+                // Below the first two levels, one blank per type stands in for all, so the fill stays small.
+                Component c;
+                if (depth >= 2 && !prefab && !isTransform && fill.shared.TryGetValue(concrete, out c)) return c;
                 GameObject go = NewObject(name, owner, prefab);
-                Component c = isTransform ? go.tr : go.GetComponent(concrete) ?? go.AddComponent(concrete);
+                c = isTransform ? go.tr : go.GetComponent(concrete) ?? go.AddComponent(concrete);
+                Type[] more;
+                if (companions.TryGetValue(concrete, out more))
+                {
+                    foreach (Type t in more) if (go.GetComponent(t) == null) go.AddComponent(t);
+                }
+                if (depth >= 2 && !prefab && !isTransform) fill.shared[concrete] = c;
                 foreach (Component each in go.components.ToArray()) FillFields(each, go, fill, depth + 1);
                 return c;
             }
