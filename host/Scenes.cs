@@ -14,6 +14,8 @@ public static class Scenes
         SceneManager.RegisterScene("CompanyLogos", BuildCompanyLogos);
         SceneManager.RegisterScene("Treatment", BuildTreatment);
         SlotFiller.companions[typeof(Mouth)] = new[] { typeof(AudioSource), typeof(Image) };
+        SlotFiller.companions[typeof(MindScannersMazeIntroElement)] = new[] { typeof(Image) };
+        SlotFiller.concrete[typeof(AudioDataBase)] = typeof(AudioData);
     }
 
     public static void Start()
@@ -79,21 +81,25 @@ public static class Scenes
         var gameData = Object.Instantiate(Resources.Load("GameDataManager") as GameObject).GetComponent<GameDataManager>();
         gameData.name = "GameDataManager";
         Root<PatientManager>("PatientManager");
-        Root<AudioHandler>("AudioHandler");
+        var audio = Root<AudioHandler>("AudioHandler");
+        audio.defaultAudioSource = new List<AudioSource> { audio.gameObject.AddComponent<AudioSource>() };
         Root<MusicHandler>("MusicHandler");
 
         var ui = Root<MainUIHandler>("MainUIHandler");
         ui.localizedTexts = Load<Texts>("Texts");
         ui.faxHandler = Fax(ui, "faxHandler");
-        Root<StartScreenHandler>("StartScreenHandler");
+        var start = Root<StartScreenHandler>("StartScreenHandler");
+        start.settingsScreen = Child(start, "settingsScreen").AddComponent<SettingsScreen>();
+        start.settingsScreen.peakColors = new List<Color> { Color.green, Color.green, Color.red, Color.red };
         Root<Clock>("Clock");
         var tv = Root<TopRightTV>("TopRightTV");
         Root<PatientMonitor>("PatientMonitor");
-        Root<BookController>("BookController");
+        var book = Root<BookController>("BookController");
+        book.pages = new List<GameObject> { Child(book, "tableOfContent") };
         Root<ResearchScreen>("ResearchScreen");
-        Root<DayOverview>("DayOverview");
+        Root<DayOverview>("DayOverview").dayCardPrefab = Prefab<DayCard>("DayCard").gameObject;
         Root<ResultScreen>("ResultScreen");
-        Root<SymptomPointsBar>("SymptomPointsBar");
+        Root<SymptomPointsBar>("SymptomPointsBar").symptomPointPrfab = Prefab<SymptomPoint>("SymptomPoint").gameObject;
         Root<BottomRightButtonPanel>("BottomRightButtonPanel");
         Root<RadiophonePanel>("RadiophonePanel");
         Root<CoffeeMachine>("CoffeeMachine");

@@ -17,6 +17,13 @@ namespace UnityEngine
         // Components that a blank of a type carries beside it, as the scene's own objects do; set by the host.
         public static readonly Dictionary<Type, Type[]> companions = new Dictionary<Type, Type[]>();
 
+        // The type a blank of an abstract slot type is made of; the host may add the game's own.
+        public static readonly Dictionary<Type, Type> concrete = new Dictionary<Type, Type>
+        {
+            { typeof(Graphic), typeof(Image) },
+            { typeof(MaskableGraphic), typeof(Image) }
+        };
+
         private class Fill
         {
             public List<GameObject> roots = new List<GameObject>();
@@ -122,28 +129,29 @@ namespace UnityEngine
                         if (found != null) return found;
                     }
                 }
-                Type concrete = type == typeof(Graphic) || type == typeof(MaskableGraphic) ? typeof(Image) : type;
-                if (concrete.IsAbstract || concrete == typeof(Component) || concrete == typeof(Behaviour)
-                    || concrete == typeof(MonoBehaviour) || concrete == typeof(UIBehaviour))
+                Type made = Concrete(type);
+                if (made.IsAbstract || made == typeof(Component) || made == typeof(Behaviour)
+                    || made == typeof(MonoBehaviour) || made == typeof(UIBehaviour))
                 {
                     return null;
                 }
                 // Below the first two levels, one blank per type stands in for all, so the fill stays small.
                 Component c;
-                if (depth >= 2 && !prefab && !isTransform && fill.shared.TryGetValue(concrete, out c)) return c;
+                if (depth >= 2 && !prefab && !isTransform && fill.shared.TryGetValue(made, out c)) return c;
                 GameObject go = NewObject(name, owner, prefab);
-                c = isTransform ? go.tr : go.GetComponent(concrete) ?? go.AddComponent(concrete);
+                c = isTransform ? go.tr : go.GetComponent(made) ?? go.AddComponent(made);
                 Type[] more;
-                if (companions.TryGetValue(concrete, out more))
+                if (companions.TryGetValue(made, out more))
                 {
                     foreach (Type t in more) if (go.GetComponent(t) == null) go.AddComponent(t);
                 }
-                if (depth >= 2 && !prefab && !isTransform) fill.shared[concrete] = c;
+                if (depth >= 2 && !prefab && !isTransform) fill.shared[made] = c;
                 foreach (Component each in go.components.ToArray()) FillFields(each, go, fill, depth + 1);
                 return c;
             }
             if (typeof(ScriptableObject).IsAssignableFrom(type))
             {
+                type = Concrete(type);
                 if (type.IsAbstract) return null;
                 ScriptableObject so;
                 if (!fill.blanks.TryGetValue(type, out so))
@@ -176,6 +184,12 @@ namespace UnityEngine
                 return instance;
             }
             return null;
+        }
+
+        private static Type Concrete(Type type)
+        {
+            Type made;
+            return concrete.TryGetValue(type, out made) ? made : type;
         }
 
         private static GameObject NewObject(string name, GameObject owner, bool prefab)
