@@ -60,6 +60,13 @@ public static class Scenes
         return prefab.AddComponent<T>();
     }
 
+    // A click wired in the scene, as the engine keeps it with the button.
+    static void Wire(UIButton button, System.Action onClick)
+    {
+        SlotFiller.FillObject(button);
+        button.AddOnClickEvent(onClick);
+    }
+
     static FaxHandler Fax(Component parent, string name)
     {
         var fax = Child(parent, name).AddComponent<FaxHandler>();
@@ -144,7 +151,7 @@ public static class Scenes
         foreach (var location in gameData.allLocations)
         {
             var marker = Child(map, location.name).AddComponent<LocationMarker>();
-            marker.gameObject.AddComponent<UIButton>();
+            Wire(marker.gameObject.AddComponent<UIButton>(), marker.OnClicked);
             marker.location = location;
             map.markers.Add(marker);
         }

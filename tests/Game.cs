@@ -33,6 +33,23 @@ static class Game
             Program.Run(command);
     }
 
+    // A first launch in English, through the intro, to the map of day 1.
+    public static MapScreenNew ToMapOfDayOne()
+    {
+        Start();
+        Run("call PreGameLanguageSelection.SelectLanguage en");
+        WaitFor(() => UnityEngine.SceneManagement.SceneManager.GetActiveScene().name == "Treatment");
+        var intro = Object.FindObjectOfType<IntroHandler>();
+        Run("wait 1", "key Escape", "wait 1", "key Escape");
+        WaitFor(() => intro.difficulties.interactable);
+        Run("call IntroHandler.ChooseDifficulty 0");
+        WaitFor(() => intro.currentSkipType == IntroHandler.SkipType.Cut);
+        Run("key Escape", "wait 1", "key Escape");
+        var map = MainUIHandler.Instance.mapScreen;
+        WaitFor(() => intro == null && map.patientCards.Count == 2);
+        return map;
+    }
+
     public static bool WaitFor(Func<bool> condition, float seconds = 120f)
     {
         for (float t = 0; t < seconds && !condition(); t += PlayerLoop.frameTime)
