@@ -39,7 +39,7 @@ static class Game
         Start();
         Run("call PreGameLanguageSelection.SelectLanguage en");
         WaitFor(() => UnityEngine.SceneManagement.SceneManager.GetActiveScene().name == "Treatment");
-        var intro = Object.FindObjectOfType<IntroHandler>();
+        var intro = UnityEngine.Object.FindObjectOfType<IntroHandler>();
         Run("wait 1", "key Escape", "wait 1", "key Escape");
         WaitFor(() => intro.difficulties.interactable);
         Run("call IntroHandler.ChooseDifficulty 0");
