@@ -50,4 +50,15 @@ public class StartTests
         Assert.Equal("de", LocalizedDictionary.currentLanguageID);
         Assert.Equal(1, GameDataManager.Instance.GetCurrentDay());
     }
+
+    [Fact]
+    public void EscapeSkipsTheLogoVideosAndStillLoadsTheGame()
+    {
+        Game.Start();
+        Game.Run("call PreGameLanguageSelection.SelectLanguage en", "key Escape");
+        var logos = Object.FindObjectOfType<LogoIntroHandler>();
+        Assert.True(logos.spriteLogos.activeSelf);
+        Assert.False(logos.theSolraRix.gameObject.activeSelf);
+        Assert.True(Game.WaitFor(() => InScene("Treatment")));
+    }
 }
