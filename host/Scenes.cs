@@ -16,6 +16,7 @@ public static class Scenes
         SlotFiller.companions[typeof(Mouth)] = new[] { typeof(AudioSource), typeof(Image) };
         SlotFiller.companions[typeof(MindScannersMazeIntroElement)] = new[] { typeof(Image) };
         SlotFiller.concrete[typeof(AudioDataBase)] = typeof(AudioData);
+        SlotFiller.companions[typeof(UIButton)] = new[] { typeof(Text) };
     }
 
     public static void Start()
@@ -163,5 +164,38 @@ public static class Scenes
             item.data = Load<DistrictData>("Districts/" + district);
             map.districts.Add(item);
         }
+        BuildDays();
+    }
+
+    static void BuildDays()
+    {
+        var clock = Object.FindObjectOfType<Clock>();
+        clock.button = Child(clock, "clockButton").AddComponent<UIButton>();
+        Object.FindObjectOfType<BottomRightButtonPanel>().flipper = new PanelFlipper { tweenCurve = AnimationCurve.Linear(0, 0, 1, 1) };
+
+        var map = Object.FindObjectOfType<MapScreenNew>();
+        map.map = Child(map, "map");
+        map.map.AddComponent<Image>();
+        map.map.AddComponent<Draggable>();
+
+        var ui = Object.FindObjectOfType<MainUIHandler>();
+        ui.dayButton = Child(ui, "dayButton").AddComponent<UIButton>();
+        Wire(ui.dayButton, ui.DayButtonClicked);
+        var overview = Object.FindObjectOfType<DayOverview>();
+        var card = overview.dayCardPrefab.GetComponent<DayCard>();
+        card.button = card.gameObject.AddComponent<UIButton>();
+        Wire(Child(overview, "rewindButton").AddComponent<UIButton>(), overview.OnRewindButtonPressed);
+        Wire(Child(overview, "cancelRewindButton").AddComponent<UIButton>(), overview.CancelRewind);
+        overview.gameObject.SetActive(false);
+
+        var outro = Object.FindObjectOfType<OutroHandler>();
+        outro.creditsData = new List<TitleAndDescriptionData> { Load<TitleAndDescriptionData>("Credits/Team") };
+        outro.endingStatistics = Child(outro, "endingStatistics", false).AddComponent<EndStatistics>();
+        outro.endStatisticsOKButton = Child(outro.endingStatistics, "endStatisticsOKButton").AddComponent<UIButton>();
+        outro.endingStatistics.endings = new List<EndStatistics.StoryEnding>
+        {
+            new EndStatistics.StoryEnding { eventData = Load<EventData>("Events/Ending"), name = Load<TextData>("Endings/GatesClosed") }
+        };
+        outro.gameObject.SetActive(false);
     }
 }

@@ -265,6 +265,8 @@ namespace UnityEngine
 
         public T GetComponentInChildren<T>(bool includeInactive = false)
         {
+            T own = GetComponent<T>();
+            if (own != null) return own;
             foreach (GameObject g in Tree(includeInactive))
             {
                 T found = g.GetComponent<T>();

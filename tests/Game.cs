@@ -34,7 +34,7 @@ static class Game
     }
 
     // A first launch in English, through the intro, to the map of day 1.
-    public static MapScreenNew ToMapOfDayOne()
+    public static MapScreenNew ToMapOfDayOne(int difficulty = 0)
     {
         Start();
         Run("call PreGameLanguageSelection.SelectLanguage en");
@@ -42,7 +42,7 @@ static class Game
         var intro = UnityEngine.Object.FindObjectOfType<IntroHandler>();
         Run("wait 1", "key Escape", "wait 1", "key Escape");
         WaitFor(() => intro.difficulties.interactable);
-        Run("call IntroHandler.ChooseDifficulty 0");
+        Run("call IntroHandler.ChooseDifficulty " + difficulty);
         WaitFor(() => intro.currentSkipType == IntroHandler.SkipType.Cut);
         Run("key Escape", "wait 1", "key Escape");
         var map = MainUIHandler.Instance.mapScreen;
