@@ -1,5 +1,6 @@
 // The game's scenes, built the way the engine would load them: root objects of the game's own classes; SlotFiller blanks the rest.
 using System.Collections.Generic;
+using System.Reflection;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
@@ -16,6 +17,7 @@ public static class Scenes
         SlotFiller.companions[typeof(Mouth)] = new[] { typeof(AudioSource), typeof(Image) };
         SlotFiller.companions[typeof(MindScannersMazeIntroElement)] = new[] { typeof(Image) };
         SlotFiller.concrete[typeof(AudioDataBase)] = typeof(AudioData);
+        SlotFiller.companions[typeof(CostButton)] = new[] { typeof(UIButton) };
     }
 
     public static void Start()
@@ -163,5 +165,90 @@ public static class Scenes
             item.data = Load<DistrictData>("Districts/" + district);
             map.districts.Add(item);
         }
+        BuildVisit();
+    }
+
+    static void BuildVisit()
+    {
+        void Set(object target, string field, object value) =>
+            target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).SetValue(target, value);
+        GameObject Slot(Component owner, string field)
+        {
+            object value = owner.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(owner);
+            return value as GameObject ?? ((Component)value).gameObject;
+        }
+
+        var ui = Object.FindObjectOfType<MainUIHandler>();
+        ui.mindScanIsWorking = new Requirement { type = Requirement.Type.Day, intRelation = new IntRelation { type = IntRelation.Is.AtLeast, value = 1 } };
+
+        var panel = Object.FindObjectOfType<BottomRightButtonPanel>();
+        SlotFiller.FillObject(panel);
+        panel.flipper.tweenCurve = AnimationCurve.Linear(0, 0.1f, 1, 1);
+        foreach (var button in panel.GetComponentsInChildren<UIButton>(true))
+            Child(button, "label").AddComponent<Text>();
+        foreach (string button in new[] { "smallButton1", "smallButton2" })
+            Slot(panel, button).transform.SetParent(Slot(panel, "smallButtonsHolder").transform);
+        foreach (string button in new[] { "bigButton", "costButton", "researchButton", "smallButtonsHolder" })
+            Slot(panel, button).SetActive(false);
+
+        var map = Object.FindObjectOfType<MapScreenNew>();
+        map.map = Child(map, "map");
+        map.map.AddComponent<Image>();
+        map.map.AddComponent<Draggable>();
+        map.decsriptionPanel = Child(map, "decsriptionPanel").AddComponent<LocationDescriptionPanel>();
+
+        var scanData = Load<DeviceData>("Devices/MindScanA_Ink_Controller");
+        foreach (var patient in Object.FindObjectOfType<TopRightTV>().GetComponentsInChildren<Patient>(true))
+        {
+            patient.face = Child(patient, "face").AddComponent<Face>();
+            patient.face.patient = patient;
+            var mount = Child(patient, "mindScanMount").AddComponent<MindScanMount>();
+            mount.device = scanData;
+            mount.effectObject = Child(mount, "effect");
+            mount.effectObject.AddComponent<Image>();
+        }
+
+        ui.midRightSlimPanel = Root<MidRightSlimPanel>("MidRightSlimPanel");
+        SlotFiller.FillObject(ui.midRightSlimPanel);
+        ui.midRightSlimPanel.flipper.tweenCurve = panel.flipper.tweenCurve;
+        var info = Slot(ui.midRightSlimPanel, "symptomInfo").AddComponent<SymptomInfoBar>();
+        var icons = new List<Image>();
+        for (int i = 0; i < 4; i++)
+            icons.Add(Child(info, "symptom" + (i + 1)).AddComponent<Image>());
+        Set(info, "symptomDisplays", icons);
+        var score = Slot(ui.midRightSlimPanel, "examinationPoints").AddComponent<InkTestScoreModule>();
+        Set(score, "lamps", new[] { Child(score, "lamp1").AddComponent<Image>(), Child(score, "lamp2").AddComponent<Image>(), Child(score, "lamp3").AddComponent<Image>() });
+
+        ui.examinationPanel = Child(ui, "examinationPanel", false);
+        var scan = ui.examinationPanel.AddComponent<MindScanA_Ink_Controller>();
+        scan.data = scanData;
+        Set(scan, "tutorial", Load<EventData>("Events/Tutorial/MindScanTutorial"));
+        scan.infoScreen = Child(scan, "infoScreen");
+        scan.infoScreen.AddComponent<MindScanA_Ink_Display>();
+        scan.choices = new TextChoiceButton[3];
+        for (int i = 0; i < 3; i++)
+        {
+            int choice = i;
+            scan.choices[i] = Child(scan, "choice" + (i + 1)).AddComponent<TextChoiceButton>();
+            scan.choices[i].button = scan.choices[i].gameObject.AddComponent<UIButton>();
+            Wire(scan.choices[i].button, () => scan.SubmitChoice(choice));
+        }
+
+        var result = Object.FindObjectOfType<ResultScreen>();
+        Set(result, "radioPhoneExplainesStress", Load<EventData>("Events/Tutorial/StressTutorial"));
+        Set(result, "radioPhoneExplainesDeviceManager", Load<EventData>("Events/Tutorial/ResearchTutorial"));
+        Set(result, "chooseMathingDeviceTutorial", Load<EventData>("Events/Tutorial/ChooseDeviceTutorial"));
+        Set(result, "radioPhoneExplainesSpecials", Load<EventData>("Events/Tutorial/SpecialsTutorial"));
+
+        var book = Object.FindObjectOfType<BookController>();
+        var pages = Child(book, "patientPages").AddComponent<PatientPagesHandler>();
+        var list = Child(book, "patientList", false).AddComponent<BookListPage>();
+        list.columns = new List<Transform> { list.transform, list.transform };
+        book.pages.Add(list.gameObject);
+        pages.patientListPages = new List<BookListPage> { list };
+        pages.patientPagePrefab = Prefab<PatientPage>("PatientPage").gameObject;
+        pages.patientPagePrefab.SetActive(false);
+        pages.patientListInfoBoxPrefab = Prefab<PatientInfoBox>("PatientInfoBox").gameObject;
+        book.gameObject.SetActive(false);
     }
 }

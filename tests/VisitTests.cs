@@ -1,0 +1,110 @@
+using System;
+using System.Linq;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+public class VisitTests
+{
+    static GameDataManager Data => GameDataManager.Instance;
+
+    static GameObject Shown(string name) =>
+        GameObject.AllLive().FirstOrDefault(g => g.name == name && g.activeInHierarchy && g.GetComponent<UIButton>().interactable
+            && (g.GetComponentInChildren<Text>() == null || g.GetComponentInChildren<Text>().text != ""));
+
+    static void Click(string name)
+    {
+        Assert.True(Game.WaitFor(() => Shown(name) != null), name + " never shown");
+        Game.Run("click " + name, "wait 0.5");
+    }
+
+    static void TravelToAnna()
+    {
+        Game.ToMapOfDayOne();
+        Click("bigButton");
+        Click("Lighthouse");
+        Click("costButton");
+        Assert.True(Game.WaitFor(() => MainUIHandler.isOnLocation));
+    }
+
+    static MindScanA_Ink_Controller ScanAnna()
+    {
+        TravelToAnna();
+        Click("bigButton");
+        Click("trippleButton1");
+        Click("bigButton");
+        var scan = UnityEngine.Object.FindObjectOfType<MindScanA_Ink_Controller>();
+        var right = Patient.Get().data.associations.Select(a => a.rightChoice.Translation()).ToList();
+        for (int i = 0; i < 3; i++)
+        {
+            Assert.True(Game.WaitFor(() => scan.controls.interactable));
+            Game.Run("click choice" + (Array.FindIndex(scan.choices, c => right.Contains(c.value)) + 1));
+        }
+        return scan;
+    }
+
+    [Fact]
+    public void PickingAnnaOnTheMapAndTravellingTakesTheTimeAndGoesToHer()
+    {
+        var map = Game.ToMapOfDayOne();
+        Click("bigButton");
+        Click("Lighthouse");
+        Assert.Equal("Anna", Data.currentPatient.data.name);
+        Assert.Equal("anna lind", MainUIHandler.Instance.topRightLabel.text);
+        float time = Data.currentTime;
+        Assert.True(Game.WaitFor(() => Shown("costButton") != null));
+        int travel = int.Parse(Shown("costButton").GetComponentsInChildren<Text>().First(t => t.name == "amountField").text);
+        Assert.True(travel > 0);
+
+        Click("costButton");
+        Assert.True(Game.WaitFor(() => MainUIHandler.isOnLocation));
+        Assert.Equal("loc-lighthouse", Data.state.currentLocationID);
+        Assert.Equal(time - travel, Data.currentTime);
+        Assert.False(map.gameObject.activeSelf);
+        Assert.Equal("Lighthouse", map.currentLocation.name);
+    }
+
+    [Fact]
+    public void FirstVisitPlaysTheIntroThenOffersOnlyTheMindScan()
+    {
+        TravelToAnna();
+        Assert.True(Game.WaitFor(() => Patient.Get() != null && Patient.Get().data.name == "Anna"));
+        Assert.True(Patient.Get().gameObject.activeInHierarchy);
+
+        Click("bigButton");
+        Assert.False(Data.currentPatient.HasNeverSeenPlayer());
+        Assert.True(Game.WaitFor(() => Shown("trippleButton1") != null));
+        Assert.Equal("MIND SCAN", Shown("trippleButton1").GetComponentInChildren<Text>().text);
+        Assert.Null(Shown("trippleButton2"));
+        Assert.Null(Shown("trippleButton3"));
+    }
+
+    [Fact]
+    public void MindScanWithThreeRightWordsExaminesThePatient()
+    {
+        var scan = ScanAnna();
+        Assert.True(MainUIHandler.isInExamination);
+        Assert.True(Game.WaitFor(() => InkTestScoreModule.Get().HasEnoughPointsToWin() && Shown("smallButton1") != null));
+        Assert.False(MainUIHandler.Instance.examinationPanel.activeSelf);
+        Assert.False(Data.currentPatient.SuccessfullyExamined);
+    }
+
+    [Fact]
+    public void DeclaringInsaneSetsTheSymptomPointsAndStampsTheBookPage()
+    {
+        ScanAnna();
+        Click("smallButton1");
+        var patient = Data.currentPatient;
+        Assert.True(patient.declaredInsane);
+        Assert.False(patient.declaredSane);
+        Assert.Equal(Data.symptomPointsGrowth[0], patient.symptomPoints);
+        Assert.Equal(1, patient.dayOfCompletedMindScan);
+
+        var page = MainUIHandler.Instance.bookOfLunacy.FindPage<PatientPage>(p => p.data == patient.data);
+        Assert.True(Game.WaitFor(() => page.insane.activeSelf && page.currentStatus.text != ""));
+        Assert.False(page.sane.activeSelf);
+        Game.Run("call MainUIHandler.OnBookButtonClicked");
+        Assert.True(Game.WaitFor(() => Shown("bigButton") != null));
+        Assert.False(MainUIHandler.Instance.bookOfLunacy.gameObject.activeSelf);
+    }
+}
