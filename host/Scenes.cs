@@ -163,5 +163,87 @@ public static class Scenes
             item.data = Load<DistrictData>("Districts/" + district);
             map.districts.Add(item);
         }
+        BuildMenus();
+    }
+
+    static void BuildMenus()
+    {
+        UIButton Button(Component parent, string name, System.Action onClick = null)
+        {
+            var button = Child(parent, name).AddComponent<UIButton>();
+            if (onClick != null)
+                Wire(button, onClick);
+            return button;
+        }
+
+        // A shutter that rests open when the scene starts, as the start screen's are.
+        ScreenShutHandler Shutter(Component parent, string name)
+        {
+            var shutter = Child(parent, name).AddComponent<ScreenShutHandler>();
+            typeof(ScreenShutHandler).GetField("isOpenFromStart", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).SetValue(shutter, true);
+            return shutter;
+        }
+
+        // The overlay menus start hidden: while one is up, Escape works the map button instead of the pause menu.
+        Object.FindObjectOfType<DayOverview>().gameObject.SetActive(false);
+        Object.FindObjectOfType<BookController>().gameObject.SetActive(false);
+        Object.FindObjectOfType<ResearchScreen>().gameObject.SetActive(false);
+        var start = Object.FindObjectOfType<StartScreenHandler>();
+        start.mainScreenShutter = Shutter(start, "mainScreenShutter");
+        start.speakerShutter = Shutter(start, "speakerShutter");
+        var root = Child(start, "rootGameObject", false).transform;
+        start.rootGameObject = root.gameObject;
+
+        var profiles = Child(root, "profileScreen", false).AddComponent<ProfileScreen>();
+        profiles.profileSlots = new List<ProfileSlot>();
+        for (int i = 1; i <= 3; i++)
+        {
+            var slot = Child(profiles, "profile" + i).AddComponent<ProfileSlot>();
+            slot.infoPanel = Child(slot, "infoPanel" + i);
+            slot.infoPanel.AddComponent<Image>();
+            slot.newGameButton = Button(slot, "newGameButton" + i);
+            slot.loadButton = Button(slot.infoPanel.transform, "loadButton" + i);
+            slot.eraseButton = Button(slot.infoPanel.transform, "eraseButton" + i);
+            profiles.profileSlots.Add(slot);
+        }
+
+        var settings = start.settingsScreen;
+        settings.transform.SetParent(root);
+        settings.gameObject.SetActive(false);
+        settings.audioSlider = Child(settings, "audioSlider").AddComponent<Slider>();
+        settings.musicSlider = Child(settings, "musicSlider").AddComponent<Slider>();
+        settings.audioSlider.maxValue = settings.musicSlider.maxValue = 10;
+
+        var language = Child(settings, "LanguageDropdown").AddComponent<LanguageDropdown>();
+        language.container = Child(language, "container");
+        language.changeLanguageButton = Button(language, "changeLanguageButton", language.Open).GetComponent<RectTransform>();
+        language.changeLanguageButton.sizeDelta = new Vector2(80, 20);
+        var item = GameObject.CreateAsset("languageItem");
+        item.AddComponent<UIButton>();
+        GameObject.CreateAsset("label").AddComponent<Text>().transform.SetParent(item.transform);
+        language.languageItemPrefab = item;
+        language.languages = new List<LanguageDropdown.LanguageInfo>
+        {
+            new LanguageDropdown.LanguageInfo { displayName = "English", languageCode = "en" },
+            new LanguageDropdown.LanguageInfo { displayName = "Deutsch", languageCode = "de" }
+        };
+        language.confirmLanguageChangeScreen = Shutter(language, "confirmLanguageChangeScreen");
+        language.confirmLanguageChangeButton = Button(language.confirmLanguageChangeScreen, "confirmLanguageChangeButton");
+        Button(language.confirmLanguageChangeScreen, "cancelLanguageChangeButton", language.CancelChangeLanguage);
+
+        start.resumeButton = Button(root, "resumeButton", start.OnResumeButtonCLicked);
+        start.buttons = new List<UIButton>
+        {
+            start.resumeButton,
+            Button(root, "profilesButton", () => start.ShowSubScreen(profiles)),
+            Button(root, "settingsButton", () => start.ShowSubScreen(settings)),
+            Button(root, "exitButton", start.OnExitButtonClicked)
+        };
+        start.confirmExitShutter = Shutter(root, "confirmExitShutter");
+        Button(start.confirmExitShutter, "confirmExitButton", start.OnConfirmExitClicked);
+        Button(start.confirmExitShutter, "cancelExitButton", start.OnCancelExitClicked);
+        start.confirmEraseProfileShutter = Shutter(root, "confirmEraseProfileShutter");
+        start.confirmEraseProfileButton = Button(start.confirmEraseProfileShutter, "confirmEraseProfileButton");
+        Button(start.confirmEraseProfileShutter, "cancelEraseProfileButton", start.OnCanceEraseProfileClicked);
     }
 }
