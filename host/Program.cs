@@ -32,7 +32,9 @@ public static class Program
                 PlayerLoop.Frame();
                 break;
             case "click":
-                EventTrigger.Click(Find(arg));
+                var target = Find(arg);
+                Input.mousePosition = target.transform.position + new Vector3(Screen.width / 2f, Screen.height / 2f);
+                EventTrigger.Click(target);
                 PlayerLoop.Frame();
                 break;
             case "call":
@@ -66,6 +68,8 @@ public static class Program
     static GameObject Find(string name)
     {
         var all = GameObject.AllLive().Where(g => g.name == name).ToList();
+        if (all.Count == 0)
+            all = GameObject.AllLive().Where(g => g.activeInHierarchy && g.GetComponent<UIButton>() && g.GetComponentInChildren<UnityEngine.UI.Text>()?.text == name).ToList();
         var found = all.FirstOrDefault(g => g.activeInHierarchy) ?? all.FirstOrDefault();
         if (found == null)
             throw new ArgumentException("no object named " + name);
