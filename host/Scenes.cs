@@ -1,5 +1,6 @@
 // The game's scenes, built the way the engine would load them: root objects of the game's own classes; SlotFiller blanks the rest.
 using System.Collections.Generic;
+using System.Reflection;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
@@ -163,5 +164,88 @@ public static class Scenes
             item.data = Load<DistrictData>("Districts/" + district);
             map.districts.Add(item);
         }
+        BuildExtras();
+    }
+
+    static void Set(object target, string field, object value)
+    {
+        target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).SetValue(target, value);
+    }
+
+    static BookListPage ListPage(BookController book, string name)
+    {
+        var page = Child(book, name, false).AddComponent<BookListPage>();
+        page.columns = new List<Transform> { Child(page, "column0").transform, Child(page, "column1").transform };
+        book.pages.Add(page.gameObject);
+        return page;
+    }
+
+    static void BuildExtras()
+    {
+        SlotFiller.companions[typeof(UIButton)] = new[] { typeof(Text) };
+        SlotFiller.companions[typeof(ResearchButton)] = new[] { typeof(UIButton) };
+        SlotFiller.companions[typeof(CostButton)] = new[] { typeof(UIButton) };
+        var gameData = Object.FindObjectOfType<GameDataManager>();
+        Object.FindObjectOfType<BottomRightButtonPanel>().flipper = new PanelFlipper { tweenCurve = AnimationCurve.Linear(0, 0.1f, 1, 1) };
+
+        var start = Object.FindObjectOfType<StartScreenHandler>();
+        start.mainScreenShutter = Child(start, "mainScreenShutter").AddComponent<ScreenShutHandler>();
+        Set(start.mainScreenShutter, "isOpenFromStart", true);
+
+        var research = Object.FindObjectOfType<ResearchScreen>();
+        var tabs = new List<ResearchTab>();
+        foreach (var type in new[] { DeviceData.DeviceType.Treatment, DeviceData.DeviceType.Special, DeviceData.DeviceType.Consumable })
+        {
+            var tab = Child(research, type + "Tab").AddComponent<ResearchGridTab>();
+            Set(tab, "deviceType", type);
+            tab.deviceCardPrefab = tab.consumableCardPrefab = Prefab<DeviceCard>(type == DeviceData.DeviceType.Consumable ? "ShopCard" : type + "Card").gameObject;
+            tab.shopSlotPrefab = Prefab<ShopSlot>("ShopSlot").gameObject;
+            tabs.Add(tab);
+        }
+        Set(research, "panels", tabs);
+        research.gameObject.SetActive(false);
+
+        var book = Object.FindObjectOfType<BookController>();
+        foreach (var type in new[] { DeviceData.DeviceType.Treatment, DeviceData.DeviceType.Special })
+        {
+            var chapter = Child(book, type + "Pages").AddComponent<DevicePagesHandler>();
+            chapter.typesInThisChapter = type;
+            chapter.controller = book;
+            chapter.deviceListPages = new List<BookListPage> { ListPage(book, type + "List") };
+            chapter.deviceListPage = chapter.deviceListPages[0].gameObject;
+            chapter.deviceListInfoBoxPrefab = Prefab<DeviceInfoBox>("DeviceInfoBox").gameObject;
+            chapter.allDevices = new List<DevicePage>();
+            foreach (var data in gameData.allDevices)
+            {
+                if (data.type != type)
+                    continue;
+                var page = Child(book, data.name, false).AddComponent<DevicePage>();
+                page.data = data;
+                chapter.allDevices.Add(page);
+            }
+        }
+        var patients = Child(book, "PatientPages").AddComponent<PatientPagesHandler>();
+        patients.controller = book;
+        patients.patientListPages = new List<BookListPage> { ListPage(book, "PatientList") };
+        patients.patientPagePrefab = Prefab<PatientPage>("PatientPage").gameObject;
+        patients.patientPagePrefab.SetActive(false);
+        patients.patientListInfoBoxPrefab = Prefab<PatientInfoBox>("PatientInfoBox").gameObject;
+        patients.pagesParent = book.transform;
+        var districts = Child(book, "DistrictList", false).AddComponent<DistrictsListHandler>();
+        districts.textMenuItemPrefab = Prefab<BookTextMenuItem>("DistrictItem").gameObject;
+        var info = Child(book, "DistrictInfo", false);
+        info.AddComponent<Text>();
+        info.AddComponent<BookInfoPage>().info = new List<BookInfoBitData> { Load<BookInfoBitData>("Book/Harbour"), Load<BookInfoBitData>("Book/OldTown") };
+        districts.infoPage = info;
+        book.pages.Add(districts.gameObject);
+        book.pages.Add(info);
+        book.gameObject.SetActive(false);
+
+        var coffee = Object.FindObjectOfType<CoffeeMachine>();
+        coffee.coffeeCupCombined = Child(coffee, "coffeeCup");
+        Wire(coffee.coffeeCupCombined.AddComponent<UIButton>(), coffee.OnCoffeeCupClicked);
+        coffee.gameObject.SetActive(false);
+        var events = Object.FindObjectOfType<EventHandler>();
+        events.eventPacks = new[] { events.eventPacks[0], Load<EventPack>("EventPacks/Extras") };
     }
 }
