@@ -1,5 +1,6 @@
 using System.Linq;
 using UnityEngine;
+using UnityEngine.UI;
 using Xunit;
 
 public class ExtrasTests
@@ -42,5 +43,30 @@ public class ExtrasTests
         Assert.Equal(time - 20, Data.currentTime, 0);
         Assert.Contains(MainUIHandler.Instance.deviceSelector.GetComponentsInChildren<DeviceCard>(), c => c.data == eye.data);
         Assert.Equal(eye.data, BookController.Instance.FindPage<DevicePage>(p => p.gameObject.activeSelf).data);
+    }
+
+    [Fact]
+    public void BookListsUnlockedDevicesDeclaredPatientsAndDistricts()
+    {
+        ToMapAfterMorningEvent();
+        Data.GetPatient(Data.allPatients[0]).declaredInsane = true;
+        Game.Run("call MainUIHandler.OnBookButtonClicked", "wait 1");
+        var book = BookController.Instance;
+        Assert.True(book.gameObject.activeSelf);
+        Assert.Equal(0, book.CurrentPageIndex);
+        Assert.Equal(new[] { "tableOfContent", "TreatmentList", "TreatmentD_CountingDevice", "SpecialList", "PatientList", "PatientPage(Clone)", "DistrictList", "DistrictInfo" },
+            book.pages.Select(p => p.name));
+
+        Game.Run("call DeviceInfoBox(Clone).OnItemClicked");
+        Assert.Equal("Tally Tuner", book.pages[2].GetComponent<DevicePage>().title.text);
+        Game.Run("call PatientInfoBox(Clone).OnItemClicked");
+        Assert.Equal(5, book.CurrentPageIndex);
+        Game.Run("call BookController.TurnNextPage", "wait 0.1");
+        Assert.Equal(2, book.pages[6].GetComponent<DistrictsListHandler>().listParent.childCount);
+        Game.Run("call DistrictItem(Clone).OnItemClicked");
+        Assert.Equal("Harbour\nFishers and dock workers. Nights are loud.", book.pages[7].GetComponent<Text>().text);
+
+        Game.Run("call MainUIHandler.OnBookButtonClicked", "wait 1");
+        Assert.False(book.gameObject.activeSelf);
     }
 }
