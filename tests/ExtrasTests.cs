@@ -7,12 +7,16 @@ public class ExtrasTests
 {
     static GameDataManager Data => GameDataManager.Instance;
 
-    static UIButton BigButton => Object.FindObjectOfType<BottomRightButtonPanel>().GetComponentsInChildren<UIButton>().First(b => b.name == "bigButton");
+    static bool Shows(string label)
+    {
+        var panel = Object.FindObjectOfType<BottomRightButtonPanel>().flipper.currentPanel;
+        return panel.name == "bigButton" && panel.GetComponent<Text>().text == label;
+    }
 
     static void ToMapAfterMorningEvent()
     {
         Game.ToMapOfDayOne();
-        Game.WaitFor(() => BigButton.isActiveAndEnabled);
+        Game.WaitFor(() => Shows("OK"));
         Game.Run("click bigButton", "wait 2");
     }
 
@@ -68,5 +72,70 @@ public class ExtrasTests
 
         Game.Run("call MainUIHandler.OnBookButtonClicked", "wait 1");
         Assert.False(book.gameObject.activeSelf);
+    }
+
+    [Fact]
+    public void MorningEventSpeaksOnTheRadiophoneAndEndsOnOk()
+    {
+        Game.ToMapOfDayOne();
+        var morning = Resources.Load<EventData>("Events/Day1Morning");
+        Assert.True(Game.WaitFor(() => Shows("OK")));
+        Assert.True(morning.IsSeenByPlayer());
+        Assert.True(MainUIHandler.Instance.radiophonePanel.IsVisible());
+        Assert.False(MainUIHandler.Instance.IsInputRegionsActive());
+
+        Game.Run("click bigButton", "wait 1");
+        Assert.True(MainUIHandler.Instance.IsInputRegionsActive());
+        Assert.Null(MainUIHandler.Instance.eventHandler.FindBestEvent(EventTiming.Timing.InMorning));
+    }
+
+    [Fact]
+    public void FaxPaysItsBonusOnClickThenALetterFollows()
+    {
+        ToMapAfterMorningEvent();
+        var fax = MainUIHandler.Instance.faxHandler;
+        Show("Events/Extras/Fax");
+        Assert.True(Game.WaitFor(() => Shows("Read on")));
+        var paper = fax.letterHandler.letterTypes[0];
+        Assert.True(fax.faxMachine.gameObject.activeSelf && paper.gameObject.activeSelf);
+        Assert.StartsWith("\nThe Structure thanks you", paper.primaryTextBox.text);
+        Assert.Equal("The Structure", paper.secondaryTextBox.text);
+        Assert.Equal(20, Data.GetCurrentMoney());
+
+        Game.Run("click bigButton");
+        Assert.Equal(25, Data.GetCurrentMoney());
+        Assert.True(Game.WaitFor(() => paper.primaryTextBox.text.Contains("my brother") && Shows("OK")));
+        Assert.True(paper.gameObject.activeSelf);
+
+        Game.Run("click bigButton", "wait 2");
+        Assert.False(paper.gameObject.activeSelf);
+        Assert.False(fax.faxMachine.gameObject.activeSelf);
+    }
+
+    [Fact]
+    public void CoffeeGivesTimeThenTheAlarmBlinksAndADreamWaitsForAKey()
+    {
+        ToMapAfterMorningEvent();
+        var coffee = MainUIHandler.Instance.coffeeMachine;
+        var time = Data.currentTime;
+        Show("Events/Extras/Coffee");
+        Assert.True(Game.WaitFor(() => coffee.coffeeCupCombined.activeInHierarchy));
+        Assert.True(MainUIHandler.Instance.radiophonePanel.IsVisible());
+
+        Game.Run("click coffeeCup");
+        Assert.True(Game.WaitFor(() => !coffee.gameObject.activeSelf));
+        Assert.InRange(Data.currentTime, time + 5, time + 10);
+        var alarm = MainUIHandler.Instance.alarmHandler;
+        Assert.True(Game.WaitFor(() => Shows("OK")));
+        Assert.True(Game.WaitFor(() => alarm.display.material == alarm.material, 3));
+        Game.Run("click bigButton", "wait 1");
+
+        var dreamText = MainUIHandler.Instance.dreamText;
+        Show("Events/Dream1");
+        Assert.True(Game.WaitFor(() => dreamText.gameObject.activeSelf && dreamText.text.StartsWith("You dream")));
+        Game.Run("wait 3");
+        Assert.True(dreamText.gameObject.activeSelf);
+        Game.Run("key Space", "wait 2");
+        Assert.False(dreamText.gameObject.activeSelf);
     }
 }
