@@ -98,7 +98,7 @@ public class ExtrasTests
         Assert.True(Game.WaitFor(() => Shows("Read on")));
         var paper = fax.letterHandler.letterTypes[0];
         Assert.True(fax.faxMachine.gameObject.activeSelf && paper.gameObject.activeSelf);
-        Assert.StartsWith("\nThe Structure thanks you", paper.primaryTextBox.text);
+        Assert.Equal("\nThe Structure thanks you for your work. A bonus is enclosed.\n\n+5 $", paper.primaryTextBox.text);
         Assert.Equal("The Structure", paper.secondaryTextBox.text);
         Assert.Equal(20, Data.GetCurrentMoney());
 
@@ -137,5 +137,166 @@ public class ExtrasTests
         Assert.True(dreamText.gameObject.activeSelf);
         Game.Run("key Space", "wait 2");
         Assert.False(dreamText.gameObject.activeSelf);
+    }
+
+    static Requirement R(Requirement.Type type, IntRelation.Is relation = IntRelation.Is.Exactly, int value = 0, bool boolVal = true, int patient = 0, string eventRef = null)
+    {
+        return new Requirement
+        {
+            type = type, intRelation = new IntRelation { type = relation, value = value }, boolVal = boolVal,
+            patient = Data.allPatients[patient], eventRef = eventRef == null ? null : Resources.Load<EventData>(eventRef)
+        };
+    }
+
+    static EventData Event(params Requirement[] requirements)
+    {
+        var data = ScriptableObject.CreateInstance<EventData>();
+        data.requirements.AddRange(requirements);
+        return data;
+    }
+
+    [Fact]
+    public void EachRequirementTypeChecksTheLiveState()
+    {
+        ToMapAfterMorningEvent();
+        const string morning = "Events/Day1Morning", dream = "Events/Dream1";
+        var cases = new (Requirement, bool)[]
+        {
+            (R(Requirement.Type.Money, IntRelation.Is.AtLeast, 20), true), (R(Requirement.Type.Money, IntRelation.Is.AtLeast, 21), false),
+            (R(Requirement.Type.Money, IntRelation.Is.AtMost, 19), false), (R(Requirement.Type.Science, IntRelation.Is.Exactly, 0), true),
+            (R(Requirement.Type.Day, IntRelation.Is.DivisibleBy, 1), true), (R(Requirement.Type.Day, IntRelation.Is.NotDivisibleBy, 1), false),
+            (R(Requirement.Type.Time, IntRelation.Is.AtLeast, 200), true), (R(Requirement.Type.Goodness, IntRelation.Is.AtLeast, 1), false),
+            (R(Requirement.Type.IsExamined), false), (R(Requirement.Type.IsExamined, boolVal: false), true),
+            (R(Requirement.Type.IsDeclaredSane, boolVal: false), false), (R(Requirement.Type.IsTreated), false),
+            (R(Requirement.Type.IsTreated, boolVal: false), true), (R(Requirement.Type.HasPersonality), true),
+            (R(Requirement.Type.IsStressed), false), (R(Requirement.Type.IsStressed, boolVal: false), true),
+            (R(Requirement.Type.StressedOrDeclaredSane), false), (R(Requirement.Type.IsDone), false),
+            (R(Requirement.Type.IsAvailableForVisit, patient: 2), false), (R(Requirement.Type.IsAvailableForVisit, boolVal: false, patient: 2), true),
+            (R(Requirement.Type.PatientsAvailableForVisit, IntRelation.Is.Exactly, 2), true), (R(Requirement.Type.PatientsExamined, IntRelation.Is.Exactly, 0), true),
+            (R(Requirement.Type.PersonalitiesRemoved, IntRelation.Is.Exactly, 0), true), (R(Requirement.Type.PatientsStressed, IntRelation.Is.AtLeast, 1), false),
+            (R(Requirement.Type.AllPatientsDone), false), (R(Requirement.Type.DevicesDeveloped, IntRelation.Is.Exactly, 1), true),
+            (R(Requirement.Type.CanPayMaintenance), true), (R(Requirement.Type.CanPayMaintenance, boolVal: false), false),
+            (R(Requirement.Type.HasTag, value: 2), false), (R(Requirement.Type.HasTag, value: 2, boolVal: false), true),
+            (R(Requirement.Type.IsOnStoryPath, value: 0), true), (R(Requirement.Type.ActIs, value: -1), true),
+            (R(Requirement.Type.Act, IntRelation.Is.AtLeast, 0), false), (R(Requirement.Type.MostlyGood), false),
+            (R(Requirement.Type.IsDemo, boolVal: false), true), (R(Requirement.Type.LastPatientWasTreatedWell), true),
+            (R(Requirement.Type.Chance, value: 100), true), (R(Requirement.Type.Chance, value: -1), false),
+            (R(Requirement.Type.IsEventSeen, eventRef: morning), true), (R(Requirement.Type.IsEventSeen, eventRef: dream), false),
+            (R(Requirement.Type.DaysSinceEvent, IntRelation.Is.Exactly, 0, eventRef: morning), true), (R(Requirement.Type.DaysSinceEvent, IntRelation.Is.AtLeast, 0, eventRef: dream), false),
+            (R(Requirement.Type.DaysSinceEventOrNotSeen, IntRelation.Is.AtLeast, 3, eventRef: dream), true), (R(Requirement.Type.DaysSinceEventOrNotSeen, IntRelation.Is.AtLeast, 3, eventRef: morning), false),
+            (R(Requirement.Type.IsRequirementsFilled, eventRef: morning), true), (R(Requirement.Type.DaysSinceLastEncounter_NOT_IMPLEMENTED), false),
+        };
+        var wrong = cases.Where(c => Event(c.Item1).AreRequirementsMet() != c.Item2).Select(c => c.Item1.type + " " + c.Item1.intRelation.type + " " + c.Item1.intRelation.value + " " + c.Item1.boolVal);
+        Assert.Empty(wrong);
+
+        var blocked = Event(R(Requirement.Type.Money, IntRelation.Is.AtLeast, 21), R(Requirement.Type.Day, IntRelation.Is.Exactly, 1));
+        Assert.False(blocked.AreRequirementsMet());
+        blocked.content = EventData.Content.NoRequirements;
+        Assert.True(blocked.AreRequirementsMet());
+        Assert.False(Resources.Load<EventData>(morning).AreRequirementsMet());
+    }
+
+    static void Apply(Consequence.Type type, int value = 0, Consequence.ChangeType change = Consequence.ChangeType.Add, int patient = 0)
+    {
+        var data = ScriptableObject.CreateInstance<EventData>();
+        data.consequences.Add(new Consequence { type = type, intValue = value, changeType = change, patient = Data.allPatients[patient] });
+        data.ApplyConsequence();
+    }
+
+    [Fact]
+    public void EachConsequenceTypeChangesTheStateItNames()
+    {
+        ToMapAfterMorningEvent();
+        var state = Data.state;
+        Apply(Consequence.Type.Money, 30, Consequence.ChangeType.SetAbsolute);
+        Assert.Equal(30, state.money);
+        Apply(Consequence.Type.Money, 50, Consequence.ChangeType.SetPercent);
+        Assert.Equal(15, state.money);
+        Apply(Consequence.Type.PayMaintenance);
+        Assert.Equal(10, state.money);
+        Apply(Consequence.Type.Money, -100);
+        Assert.Equal(-1, state.money);
+        Apply(Consequence.Type.Science, 8);
+        Apply(Consequence.Type.Science, 3, Consequence.ChangeType.SetAbsolute);
+        Assert.Equal(3, state.researchPoints);
+        Apply(Consequence.Type.Goodness, 10);
+        Apply(Consequence.Type.Goodness, 150, Consequence.ChangeType.SetPercent);
+        Assert.Equal(15, state.goodness);
+        Data.currentTime = 100.5f;
+        Apply(Consequence.Type.Time, 50, Consequence.ChangeType.SetAbsolute);
+        Assert.Equal(49.5f, Data.currentTime, 3);
+
+        Apply(Consequence.Type.SetCurrentPatient);
+        var anna = Data.currentPatient;
+        Assert.Equal(Data.allPatients[0], anna.data);
+        Apply(Consequence.Type.Stress, 2);
+        Assert.Equal(4, anna.healthPoints);
+        Apply(Consequence.Type.Stress, 5, Consequence.ChangeType.SetAbsolute);
+        Assert.Equal(1, anna.healthPoints);
+        Apply(Consequence.Type.Stress, -9);
+        Assert.Equal(6, anna.healthPoints);
+        Assert.True(anna.stressRevealedInEvent);
+        Apply(Consequence.Type.Personality, 9);
+        Assert.Equal(6, anna.personalityPoints);
+
+        Apply(Consequence.Type.AddTag, 3);
+        Apply(Consequence.Type.AddTag, 3);
+        Assert.Equal(new[] { 3 }, state.tags);
+        Apply(Consequence.Type.RemoveTag, 3);
+        Assert.Empty(state.tags);
+        Apply(Consequence.Type.SetAct, 2);
+        Apply(Consequence.Type.SetStoryPath, 1);
+        Assert.Equal((2, 1), (state.currentAct, state.storyPath));
+
+        var bruno = Data.GetPatient(Data.allPatients[1]);
+        Apply(Consequence.Type.DeclareInsane, patient: 1);
+        Assert.True(bruno.declaredInsane && !bruno.declaredSane);
+        Apply(Consequence.Type.DeclareSane, patient: 1);
+        Assert.True(bruno.declaredSane && !bruno.declaredInsane);
+        Apply(Consequence.Type.RemoveDeclaredStatus, patient: 1);
+        Assert.False(bruno.DeclaredSaneOrInsane);
+        Apply(Consequence.Type.PatientMustRestForDays, 2, patient: 1);
+        Assert.Equal(3, bruno.mustRestUntil);
+        Apply(Consequence.Type.LockPatient, patient: 1);
+        Assert.False(bruno.unlocked);
+        var clara = Data.GetPatient(Data.allPatients[2]);
+        Apply(Consequence.Type.UnlockPatient, patient: 2);
+        Assert.True(clara.unlocked);
+        Assert.NotNull(clara.currentLocation);
+    }
+
+    static EventData Timed(EventTiming.Timing timing, Priority priority)
+    {
+        var data = Event();
+        data.timing = new EventTiming(timing);
+        data.priority = priority;
+        return data;
+    }
+
+    [Fact]
+    public void EventHandlerPicksTheHighestPriorityForTheTimingAndDay()
+    {
+        ToMapAfterMorningEvent();
+        var handler = MainUIHandler.Instance.eventHandler;
+        var any = Timed(EventTiming.Timing.Any, Priority.Low);
+        var evening = Timed(EventTiming.Timing.Evening, Priority.Low);
+        var urgent = Timed(EventTiming.Timing.Evening, Priority.High);
+        var dream = Timed(EventTiming.Timing.Dream, Priority.UltraHigh);
+        Assert.Same(any, handler.FindBestEvent(new[] { any, evening }, EventTiming.Timing.Evening));
+        Assert.Same(urgent, handler.FindBestEvent(new[] { any, evening, urgent, dream }, EventTiming.Timing.Evening));
+        Assert.Null(handler.FindBestEvent(new[] { any, evening }, EventTiming.Timing.Evening, Priority.High));
+        Assert.Same(dream, handler.FindBestEvent(new[] { any, dream }, EventTiming.Timing.Dream));
+        Assert.Same(any, handler.FindBestEvent(new[] { any, dream }));
+        var laterDream = Timed(EventTiming.Timing.Dream, Priority.High);
+        laterDream.requirements.Add(R(Requirement.Type.Day, IntRelation.Is.AtLeast, 2));
+        Assert.Null(handler.FindBestEvent(new[] { any, laterDream }, EventTiming.Timing.Dream));
+
+        Assert.Same(Resources.Load<EventData>("Events/Dream1"), handler.FindBestEvent(EventTiming.Timing.Dream));
+        Assert.Null(handler.FindBestEvent(EventTiming.Timing.Evening));
+        Data.state.currentDay = 3;
+        Assert.Same(Resources.Load<EventData>("Events/Extras/Fax"), handler.FindBestEvent(EventTiming.Timing.Evening));
+        handler.eventPacks[1].requirements.Add(R(Requirement.Type.Money, IntRelation.Is.AtLeast, 100));
+        Assert.Null(handler.FindBestEvent(EventTiming.Timing.Evening));
+        handler.eventPacks[1].requirements.Clear();
     }
 }
