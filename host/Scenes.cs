@@ -167,21 +167,20 @@ public static class Scenes
         BuildExtras();
     }
 
-    static void Set(object target, string field, object value)
-    {
-        target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).SetValue(target, value);
-    }
-
-    static BookListPage ListPage(BookController book, string name)
-    {
-        var page = Child(book, name, false).AddComponent<BookListPage>();
-        page.columns = new List<Transform> { Child(page, "column0").transform, Child(page, "column1").transform };
-        book.pages.Add(page.gameObject);
-        return page;
-    }
-
     static void BuildExtras()
     {
+        void Set(object target, string field, object value)
+        {
+            target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).SetValue(target, value);
+        }
+        BookListPage ListPage(BookController book, string name)
+        {
+            var page = Child(book, name, false).AddComponent<BookListPage>();
+            page.columns = new List<Transform> { Child(page, "column0").transform, Child(page, "column1").transform };
+            book.pages.Add(page.gameObject);
+            return page;
+        }
+
         SlotFiller.companions[typeof(UIButton)] = new[] { typeof(Text) };
         SlotFiller.companions[typeof(ResearchButton)] = new[] { typeof(UIButton) };
         SlotFiller.companions[typeof(CostButton)] = new[] { typeof(UIButton) };
