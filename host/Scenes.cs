@@ -19,6 +19,7 @@ public static class Scenes
         SlotFiller.concrete[typeof(AudioDataBase)] = typeof(AudioData);
         SlotFiller.companions[typeof(UIButton)] = new[] { typeof(Text) };
         SlotFiller.companions[typeof(CostButton)] = new[] { typeof(UIButton) };
+        SlotFiller.companions[typeof(ResearchButton)] = new[] { typeof(UIButton) };
     }
 
     public static void Start()
@@ -169,6 +170,7 @@ public static class Scenes
         BuildDays();
         BuildVisit();
         BuildMenus();
+        BuildExtras();
     }
 
     static void BuildDays()
@@ -268,17 +270,6 @@ public static class Scenes
         Set(result, "radioPhoneExplainesDeviceManager", Load<EventData>("Events/Tutorial/ResearchTutorial"));
         Set(result, "chooseMathingDeviceTutorial", Load<EventData>("Events/Tutorial/ChooseDeviceTutorial"));
         Set(result, "radioPhoneExplainesSpecials", Load<EventData>("Events/Tutorial/SpecialsTutorial"));
-
-        var book = Object.FindObjectOfType<BookController>();
-        var pages = Child(book, "patientPages").AddComponent<PatientPagesHandler>();
-        var list = Child(book, "patientList", false).AddComponent<BookListPage>();
-        list.columns = new List<Transform> { list.transform, list.transform };
-        book.pages.Add(list.gameObject);
-        pages.patientListPages = new List<BookListPage> { list };
-        pages.patientPagePrefab = Prefab<PatientPage>("PatientPage").gameObject;
-        pages.patientPagePrefab.SetActive(false);
-        pages.patientListInfoBoxPrefab = Prefab<PatientInfoBox>("PatientInfoBox").gameObject;
-        book.gameObject.SetActive(false);
     }
 
     static void BuildMenus()
@@ -299,8 +290,6 @@ public static class Scenes
             return shutter;
         }
 
-        // The overlay menus start hidden: while one is up, Escape works the map button instead of the pause menu.
-        Object.FindObjectOfType<ResearchScreen>().gameObject.SetActive(false);
         var start = Object.FindObjectOfType<StartScreenHandler>();
         start.mainScreenShutter = Shutter(start, "mainScreenShutter");
         start.speakerShutter = Shutter(start, "speakerShutter");
@@ -358,5 +347,78 @@ public static class Scenes
         start.confirmEraseProfileShutter = Shutter(root, "confirmEraseProfileShutter");
         start.confirmEraseProfileButton = Button(start.confirmEraseProfileShutter, "confirmEraseProfileButton");
         Button(start.confirmEraseProfileShutter, "cancelEraseProfileButton", start.OnCanceEraseProfileClicked);
+    }
+
+    static void BuildExtras()
+    {
+        void Set(object target, string field, object value)
+        {
+            target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).SetValue(target, value);
+        }
+        BookListPage ListPage(BookController book, string name)
+        {
+            var page = Child(book, name, false).AddComponent<BookListPage>();
+            page.columns = new List<Transform> { Child(page, "column0").transform, Child(page, "column1").transform };
+            book.pages.Add(page.gameObject);
+            return page;
+        }
+
+        var gameData = Object.FindObjectOfType<GameDataManager>();
+
+        var research = Object.FindObjectOfType<ResearchScreen>();
+        var tabs = new List<ResearchTab>();
+        foreach (var type in new[] { DeviceData.DeviceType.Treatment, DeviceData.DeviceType.Special, DeviceData.DeviceType.Consumable })
+        {
+            var tab = Child(research, type + "Tab").AddComponent<ResearchGridTab>();
+            Set(tab, "deviceType", type);
+            tab.deviceCardPrefab = tab.consumableCardPrefab = Prefab<DeviceCard>(type == DeviceData.DeviceType.Consumable ? "ShopCard" : type + "Card").gameObject;
+            tab.shopSlotPrefab = Prefab<ShopSlot>("ShopSlot").gameObject;
+            tabs.Add(tab);
+        }
+        Set(research, "panels", tabs);
+        research.gameObject.SetActive(false);
+
+        var book = Object.FindObjectOfType<BookController>();
+        foreach (var type in new[] { DeviceData.DeviceType.Treatment, DeviceData.DeviceType.Special })
+        {
+            var chapter = Child(book, type + "Pages").AddComponent<DevicePagesHandler>();
+            chapter.typesInThisChapter = type;
+            chapter.controller = book;
+            chapter.deviceListPages = new List<BookListPage> { ListPage(book, type + "List") };
+            chapter.deviceListPage = chapter.deviceListPages[0].gameObject;
+            chapter.deviceListInfoBoxPrefab = Prefab<DeviceInfoBox>("DeviceInfoBox").gameObject;
+            chapter.allDevices = new List<DevicePage>();
+            foreach (var data in gameData.allDevices)
+            {
+                if (data.type != type)
+                    continue;
+                var page = Child(book, data.name, false).AddComponent<DevicePage>();
+                page.data = data;
+                chapter.allDevices.Add(page);
+            }
+        }
+        var patients = Child(book, "PatientPages").AddComponent<PatientPagesHandler>();
+        patients.controller = book;
+        patients.patientListPages = new List<BookListPage> { ListPage(book, "PatientList") };
+        patients.patientPagePrefab = Prefab<PatientPage>("PatientPage").gameObject;
+        patients.patientPagePrefab.SetActive(false);
+        patients.patientListInfoBoxPrefab = Prefab<PatientInfoBox>("PatientInfoBox").gameObject;
+        patients.pagesParent = book.transform;
+        var districts = Child(book, "DistrictList", false).AddComponent<DistrictsListHandler>();
+        districts.textMenuItemPrefab = Prefab<BookTextMenuItem>("DistrictItem").gameObject;
+        var info = Child(book, "DistrictInfo", false);
+        info.AddComponent<Text>();
+        info.AddComponent<BookInfoPage>().info = new List<BookInfoBitData> { Load<BookInfoBitData>("Book/Harbour"), Load<BookInfoBitData>("Book/OldTown") };
+        districts.infoPage = info;
+        book.pages.Add(districts.gameObject);
+        book.pages.Add(info);
+        book.gameObject.SetActive(false);
+
+        var coffee = Object.FindObjectOfType<CoffeeMachine>();
+        coffee.coffeeCupCombined = Child(coffee, "coffeeCup");
+        Wire(coffee.coffeeCupCombined.AddComponent<UIButton>(), coffee.OnCoffeeCupClicked);
+        coffee.gameObject.SetActive(false);
+        var events = Object.FindObjectOfType<EventHandler>();
+        events.eventPacks = new[] { events.eventPacks[0], Load<EventPack>("EventPacks/Extras") };
     }
 }
