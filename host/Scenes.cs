@@ -163,5 +163,78 @@ public static class Scenes
             item.data = Load<DistrictData>("Districts/" + district);
             map.districts.Add(item);
         }
+        BuildTreatmentDevices();
+    }
+
+    static void BuildTreatmentDevices()
+    {
+        Object.FindObjectOfType<BookController>().gameObject.SetActive(false);
+        var selector = Object.FindObjectOfType<DeviceSelector>();
+        foreach (var patient in Object.FindObjectOfType<TopRightTV>().GetComponentsInChildren<Patient>(true))
+        {
+            patient.face = Child(patient, "face").AddComponent<Face>();
+            patient.face.patient = patient;
+            foreach (var device in selector.devices)
+            {
+                var mount = Child(patient, device.name + "Mount", false).AddComponent(device is DeviceE_Ear ? typeof(MultipartMount) : typeof(Mount));
+                ((Mount)mount).device = device.data;
+            }
+        }
+        foreach (var card in new[] { selector.deviceCardPrefab, selector.consumableCardPrefab })
+        {
+            card.AddComponent<CardPointer>();
+            var deviceCard = card.GetComponent<DeviceCard>();
+            deviceCard.button = card.AddComponent<UIButton>();
+            deviceCard.glow = CardPart(card, "glow");
+            deviceCard.illustrationDisplay = CardPart(card, "illustrationDisplay");
+            deviceCard.symbolDisplay = CardPart(card, "symbolDisplay");
+            deviceCard.coolDownOverlayAnimation = CardPart(card, "coolDownOverlayAnimation");
+        }
+
+        selector.devices.Find(d => d is DeviceConsumable).gameObject.AddComponent<CanvasGroup>();
+
+        var counting = (TreatmentD_CountingDevice)selector.devices.Find(d => d is TreatmentD_CountingDevice);
+        counting.symbolContainers = new List<CountingDeviceSymbolParticle>();
+        counting.staticNoiseStripes = new List<Image>();
+        counting.choiceButtons = new List<UIButton>();
+        for (int i = 1; i <= 9; i++)
+        {
+            var symbol = Child(counting, "symbol" + i).AddComponent<CountingDeviceSymbolParticle>();
+            symbol.symbolDisplay = symbol.gameObject.AddComponent<Image>();
+            counting.symbolContainers.Add(symbol);
+            counting.staticNoiseStripes.Add(Child(counting, "stripe" + i).AddComponent<Image>());
+            var choice = Child(counting, "choice" + i).AddComponent<UIButton>();
+            int value = i;
+            Wire(choice, () => counting.SubmitChoice(value));
+            counting.choiceButtons.Add(choice);
+        }
+        counting.symbolSprites = new List<Sprite> { new Sprite { name = "circle" }, new Sprite { name = "cross" }, new Sprite { name = "star" } };
+    }
+
+    static Image CardPart(GameObject card, string name)
+    {
+        var part = GameObject.CreateAsset(name);
+        part.transform.SetParent(card.transform);
+        return part.AddComponent<Image>();
+    }
+
+    // The card's pointer wiring in the scene: press picks the card up, release drops it where the cursor is.
+    class CardPointer : MonoBehaviour
+    {
+        void Awake()
+        {
+            var card = GetComponent<DraggableCard>();
+            var trigger = gameObject.AddComponent<UnityEngine.EventSystems.EventTrigger>();
+            Add(trigger, UnityEngine.EventSystems.EventTriggerType.PointerDown, card.OnMouseDown);
+            Add(trigger, UnityEngine.EventSystems.EventTriggerType.Drag, card.OnDrag);
+            Add(trigger, UnityEngine.EventSystems.EventTriggerType.PointerUp, card.OnDragEnded);
+        }
+
+        static void Add(UnityEngine.EventSystems.EventTrigger trigger, UnityEngine.EventSystems.EventTriggerType type, System.Action action)
+        {
+            var entry = new UnityEngine.EventSystems.EventTrigger.Entry { eventID = type };
+            entry.callback.AddListener(_ => action());
+            trigger.triggers.Add(entry);
+        }
     }
 }

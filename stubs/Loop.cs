@@ -374,7 +374,7 @@ namespace UnityEngine
                     continue;
                 }
                 object yielded = top.Current;
-                if (yielded is IEnumerator nested)
+                if (yielded is IEnumerator nested && !(yielded is CustomYieldInstruction))
                 {
                     c.stack.Push(nested);
                     continue;
@@ -400,6 +400,7 @@ namespace UnityEngine
                 {
                     case WaitForSeconds _: ready = Time.now >= c.wakeTime - 1e-6; break;
                     case Coroutine other: ready = other.done; break;
+                    case CustomYieldInstruction custom: ready = !custom.keepWaiting; break;
                     case AsyncOperation op: ready = op.isDone; break;
                     default: ready = true; break;
                 }
