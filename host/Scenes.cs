@@ -208,7 +208,28 @@ public static class Scenes
             Wire(choice, () => counting.SubmitChoice(value));
             counting.choiceButtons.Add(choice);
         }
+        var ui = Object.FindObjectOfType<MainUIHandler>();
+        ui.experimentationPanel = Child(ui, "experimentationPanel", false);
+        var experiment = ui.experimentationPanel.AddComponent<ExperimentationDevice>();
+        experiment.data = Load<DeviceData>("Devices/ExperimentationDevice");
+        experiment.middleKnob = Knob(experiment, "middleKnob");
+        experiment.leftKnob = Knob(experiment, "leftKnob");
+        experiment.cableSockets = new Bool[3];
+        experiment.needles = new List<NeedleMeter>();
+        for (int i = 0; i < 3; i++)
+        {
+            experiment.cableSockets[i] = Child(experiment, "cableSocket" + i).AddComponent<Bool>();
+            experiment.needles.Add(Child(experiment, "needle" + i).AddComponent<NeedleMeter>());
+        }
+
         counting.symbolSprites = new List<Sprite> { new Sprite { name = "circle" }, new Sprite { name = "cross" }, new Sprite { name = "star" } };
+    }
+
+    static UIKnob Knob(Component parent, string name)
+    {
+        var knob = Child(parent, name);
+        knob.AddComponent<UnityEngine.EventSystems.EventTrigger>();
+        return knob.AddComponent<UIKnob>();
     }
 
     static Image CardPart(GameObject card, string name)

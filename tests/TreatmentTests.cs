@@ -11,6 +11,13 @@ public class TreatmentTests
     // The visit's way in: Anna chosen on the map, declared insane, then "treatment" chosen.
     static PatientStats ToTreatment(params System.Type[] equip)
     {
+        var anna = ToVisit(equip);
+        Game.Run("call MainUIHandler.StartTreatment", "wait 3");
+        return anna;
+    }
+
+    static PatientStats ToVisit(System.Type[] equip)
+    {
         Game.ToMapOfDayOne();
         Game.Run("wait 3");
         var anna = Data.PatientStats[0];
@@ -26,7 +33,6 @@ public class TreatmentTests
         }
         Selector.SetUpCards();
         MainUIHandler.Instance.topRightTV.ShowCurrentPatient();
-        Game.Run("call MainUIHandler.StartTreatment", "wait 3");
         return anna;
     }
 
@@ -109,5 +115,46 @@ public class TreatmentTests
         Assert.Equal(ending == "stress", !anna.alive);
         Assert.Equal(ending == "overdose" ? 2 : 0, anna.mustRestUntil);
         Assert.Equal(0, Data.state.goodness);
+    }
+
+    // Turns a knob as the player does: press on it, move the cursor round to the step, release.
+    static void Turn(UIKnob knob, bool full)
+    {
+        float angle = (full ? 126f : 85f) * Mathf.PI / 180f;
+        EventTrigger.Send(knob.gameObject, EventTriggerType.PointerDown);
+        Input.mousePosition = new Vector3(320 + 50 * Mathf.Cos(angle) + knob.transform.position.x, 180 + 50 * Mathf.Sin(angle) + knob.transform.position.y, 0);
+        Game.Run("wait 0.04", "key Mouse0");
+    }
+
+    [Fact]
+    public void ExperimentSweepingTheControlsCompletesALevelForResearchPoints()
+    {
+        ToVisit(new System.Type[0]);
+        Game.Run("call MainUIHandler.StartExperiment", "wait 1");
+        var experiment = MainUIHandler.Instance.experimentationPanel.GetComponent<ExperimentationDevice>();
+        var anna = Data.currentPatient;
+        int points = Data.GetCurrentResearchPoints();
+
+        for (int combination = 0; combination < 64 && anna.experimentationLevel == 0; combination++)
+        {
+            Game.WaitFor(() => experiment.controls.interactable);
+            bool On(int control) => (combination >> control & 1) == 1;
+            if (On(0) != experiment.middleKnob.value > 0.5f)
+                Turn(experiment.middleKnob, On(0));
+            experiment.slider.value = On(1) ? 1 : 0;
+            if (On(2) != experiment.buttonToggle.IsOn)
+                Game.Run("click buttonToggle");
+            if (On(3) != experiment.leftKnob.value > 0.5f)
+                Turn(experiment.leftKnob, On(3));
+            if (On(4) != experiment.leftFlip.IsOn)
+                Game.Run("click leftFlip");
+            if (On(5) != experiment.rigthFlip.IsOn)
+                Game.Run("click rigthFlip");
+            Game.Run("wait 0.04");
+        }
+
+        Assert.True(Game.WaitFor(() => anna.experimentationLevel == 1));
+        Assert.Equal(points + 5, Data.GetCurrentResearchPoints());
+        Assert.Equal(6, anna.healthPoints);
     }
 }
