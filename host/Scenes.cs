@@ -208,6 +208,8 @@ public static class Scenes
             Wire(choice, () => counting.SubmitChoice(value));
             counting.choiceButtons.Add(choice);
         }
+        counting.symbolSprites = new List<Sprite> { new Sprite { name = "circle" }, new Sprite { name = "cross" }, new Sprite { name = "star" } };
+
         var ui = Object.FindObjectOfType<MainUIHandler>();
         ui.experimentationPanel = Child(ui, "experimentationPanel", false);
         var experiment = ui.experimentationPanel.AddComponent<ExperimentationDevice>();
@@ -221,8 +223,6 @@ public static class Scenes
             experiment.cableSockets[i] = Child(experiment, "cableSocket" + i).AddComponent<Bool>();
             experiment.needles.Add(Child(experiment, "needle" + i).AddComponent<NeedleMeter>());
         }
-
-        counting.symbolSprites = new List<Sprite> { new Sprite { name = "circle" }, new Sprite { name = "cross" }, new Sprite { name = "star" } };
     }
 
     static UIKnob Knob(Component parent, string name)
