@@ -1,7 +1,6 @@
 // The start: does the engine's part for the game in src/ (loads its scenes, runs the frame loop, feeds input).
 using System;
 using System.Linq;
-using System.Reflection;
 using UnityEngine;
 using UnityEngine.EventSystems;
 
@@ -81,18 +80,36 @@ public static class Program
         string[] parts = arg.Split(' ', 2);
         int dot = parts[0].LastIndexOf('.');
         string methodName = parts[0].Substring(dot + 1);
+        int given = parts.Length > 1 ? 1 : 0;
         foreach (var component in Find(parts[0].Substring(0, dot)).GetComponents<Component>())
         {
-            MethodInfo method = component.GetType().GetMethods().FirstOrDefault(m => m.Name == methodName && m.GetParameters().Length <= (parts.Length > 1 ? 1 : 0) + m.GetParameters().Count(p => p.IsOptional));
-            if (method == null)
-                continue;
-            var parameters = method.GetParameters();
-            object[] values = parameters.Select((p, i) => i == 0 && parts.Length > 1
-                ? Convert.ChangeType(parts[1], p.ParameterType, System.Globalization.CultureInfo.InvariantCulture)
-                : p.DefaultValue).ToArray();
-            method.Invoke(component, values);
-            return;
+            foreach (var method in component.GetType().GetMethods().Where(m => m.Name == methodName))
+            {
+                var parameters = method.GetParameters();
+                if (parameters.Length < given || parameters.Skip(given).Any(p => !p.IsOptional))
+                    continue;
+                object[] values = parameters.Select(p => p.DefaultValue).ToArray();
+                if (given == 1 && (values[0] = Argument(parts[1], parameters[0].ParameterType)) == null)
+                    continue;
+                method.Invoke(component, values);
+                return;
+            }
         }
         throw new ArgumentException("no method " + arg);
+    }
+
+    // A number, word or flag as it reads; an asset by its Resources path.
+    static object Argument(string text, Type type)
+    {
+        if (typeof(UnityEngine.Object).IsAssignableFrom(type))
+            return Resources.Load(text, type);
+        try
+        {
+            return Convert.ChangeType(text, type, System.Globalization.CultureInfo.InvariantCulture);
+        }
+        catch (Exception e) when (e is InvalidCastException || e is FormatException)
+        {
+            return null;
+        }
     }
 }
