@@ -20,6 +20,7 @@ public static class Scenes
         SlotFiller.companions[typeof(UIButton)] = new[] { typeof(Text) };
         SlotFiller.companions[typeof(CostButton)] = new[] { typeof(UIButton) };
         SlotFiller.companions[typeof(ResearchButton)] = new[] { typeof(UIButton) };
+        SlotFiller.companions[typeof(ImageSequencer)] = new[] { typeof(Image) };
     }
 
     public static void Start()
@@ -172,6 +173,7 @@ public static class Scenes
         BuildMenus();
         BuildExtras();
         BuildTreatmentDevices();
+        BuildDevicesB();
     }
 
     static void BuildDays()
@@ -511,5 +513,62 @@ public static class Scenes
             entry.callback.AddListener(_ => action());
             trigger.triggers.Add(entry);
         }
+    }
+
+    static void BuildDevicesB()
+    {
+        var selector = Object.FindObjectOfType<DeviceSelector>();
+        T Device<T>() where T : Device
+        {
+            return (T)selector.devices.Find(d => d is T);
+        }
+
+        var blood = Device<DeviceH_Blood>();
+        SlotFiller.FillObject(blood);
+        blood.validValuesForCurve1 = new[] { 0, 1, 2, 3, 4, 5 };
+        blood.validValuesForCurve2 = new[] { 0, 2, 4, 6, 8, 10 };
+        blood.slider1.maxValue = blood.slider2.maxValue = 5;
+        blood.bloodFlowInTube.customFrameRates = blood.bloodFlowOutTube.customFrameRates = new[] { 0.1f };
+
+        var nose = Device<DeviceN_Nose>();
+        SlotFiller.FillObject(nose);
+        nose.leftButtonFlipper.panels = NosePanels(nose, "left", nose.leftButtonFlipper, nose.correctLeftButton, nose.wrongLeftButton);
+        nose.rightButtonFlipper.panels = NosePanels(nose, "right", nose.rightButtonFlipper, nose.correctRightButton, nose.wrongRightButton);
+        Wire(nose.correctLeftButton, nose.OnLeftCorrectButtonPressed);
+        Wire(nose.correctRightButton, nose.OnRightCorrectButtonPressed);
+        Wire(nose.wrongLeftButton, nose.OnLeftFailButton);
+        Wire(nose.wrongRightButton, nose.OnRightFailButton);
+        for (int i = 1; i <= 6; i++)
+            nose.pointLamps.Add(Child(nose, "lamp" + i).AddComponent<Image>());
+
+        var cups = Device<Device_Cups2>();
+        cups.cupKnobs = new List<CupKnob>();
+        for (int i = 1; i <= 3; i++)
+        {
+            var cupKnob = Child(cups, "cupKnob" + i).AddComponent<CupKnob>();
+            cupKnob.knob = Knob(cupKnob, "knob" + i);
+            cupKnob.knob.steps = 12;
+            cupKnob.cup = Child(cupKnob, "cup" + i).AddComponent<Cup>();
+            cupKnob.cup.controlKnob = cupKnob.knob;
+            cups.cupKnobs.Add(cupKnob);
+        }
+        cups.confirmButton = Child(cups, "confirmButton").AddComponent<UIButton>();
+        Wire(cups.confirmButton, cups.OnConfirmButtonClicked);
+
+        var maze = Device<DeviceM_MindMaze>();
+        maze.knob = Knob(maze, "knob");
+        maze.mazes = new List<Rigidbody2D> { Child(maze, "maze").AddComponent<Rigidbody2D>() };
+        Object.FindObjectOfType<MainUIHandler>().patientContainer = Object.FindObjectOfType<TopRightTV>().transform;
+    }
+
+    // The covers the nose's buttons pop out from: panel 0 hides them, panel 1 holds them.
+    static List<GameObject> NosePanels(Component nose, string side, BinaryPanelFlipper flipper, UIButton correct, UIButton wrong)
+    {
+        var cover = Child(nose, side + "Cover");
+        var buttons = Child(nose, side + "Buttons", false);
+        flipper.tweenCurve = AnimationCurve.Linear(0, 0, 1, 1);
+        correct.transform.SetParent(buttons.transform);
+        wrong.transform.SetParent(buttons.transform);
+        return new List<GameObject> { cover, buttons };
     }
 }

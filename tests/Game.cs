@@ -1,8 +1,11 @@
 using System;
+using System.Collections.Generic;
+using System.Linq;
 using System.IO;
 using System.Reflection;
 using System.Runtime.CompilerServices;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -48,6 +51,60 @@ static class Game
         var map = MainUIHandler.Instance.mapScreen;
         WaitFor(() => intro == null && map.patientCards.Count == 2);
         return map;
+    }
+
+    // The visit's way in: Anna chosen on the map, declared insane, then "treatment" chosen.
+    public static PatientStats ToTreatment(params System.Type[] equip)
+    {
+        var anna = ToVisit(equip);
+        Run("call MainUIHandler.StartTreatment", "wait 3");
+        return anna;
+    }
+
+    // Her symptoms are all of the part named (a Resources path), if one is.
+    public static PatientStats ToVisit(System.Type[] equip, string symptoms = null)
+    {
+        ToMapOfDayOne();
+        Run("wait 3");
+        var anna = GameDataManager.Instance.PatientStats[0];
+        GameDataManager.Instance.SetCurrentPatient(anna.data);
+        MainUIHandler.isOnLocation = true;
+        anna.declaredInsane = true;
+        GameDataManager.Instance.SetSymptomPointsAmountForCurrentlyScannedPatient();
+        if (symptoms != null)
+        {
+            anna.possibleSymptomPartIndices = new List<int> { GameDataManager.Instance.allSymptomParts.list.IndexOf(Resources.Load<SymptomPartData>(symptoms)) };
+            anna._possibleSymptomParts = null;
+        }
+        anna.RerollSymptomDistribution();
+        if (symptoms != null)
+        {
+            // The bar shown anew, as on a visit, with her points.
+            var bar = MainUIHandler.Instance.symptomPointsBar.gameObject;
+            bar.SetActive(false);
+            bar.SetActive(true);
+        }
+        foreach (var info in GameDataManager.Instance.DeviceInfo.Where(d => equip.Any(t => t.Name == d.data.name)))
+        {
+            info.unlocked = info.equipped = true;
+            info.slot = GameDataManager.Instance.DeviceInfo.Count(d => d.equipped) - 1;
+        }
+        MainUIHandler.Instance.deviceSelector.SetUpCards();
+        MainUIHandler.Instance.topRightTV.ShowCurrentPatient();
+        return anna;
+    }
+
+    public static T Choose<T>() where T : Device
+    {
+        var selector = MainUIHandler.Instance.deviceSelector;
+        var card = selector.GetComponentsInChildren<DeviceCard>().First(c => c.device is T);
+        EventTrigger.Send(card.gameObject, EventTriggerType.PointerDown);
+        Input.mousePosition = new Vector3(320, 180, 0);
+        Run("wait 0.1");
+        EventTrigger.Send(card.gameObject, EventTriggerType.PointerUp);
+        Input.mousePosition = Vector3.zero;
+        WaitFor(() => selector.currentDevice is T && selector.currentDevice.controls.interactable);
+        return (T)selector.currentDevice;
     }
 
     public static bool WaitFor(Func<bool> condition, float seconds = 120f)

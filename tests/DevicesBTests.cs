@@ -1,0 +1,116 @@
+using System.Collections.Generic;
+using System.Linq;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using Xunit;
+
+public class DevicesBTests
+{
+    static GameDataManager Data => GameDataManager.Instance;
+    static DeviceSelector Selector => MainUIHandler.Instance.deviceSelector;
+
+    // Anna in treatment, her symptoms all of the kind the device T treats.
+    static PatientStats ToTreatment<T>(string symptoms, params System.Type[] equip) where T : Device
+    {
+        var anna = Game.ToVisit(equip.Append(typeof(T)).ToArray(), "SymptomParts/" + symptoms);
+        Game.Run("call MainUIHandler.StartTreatment", "wait 3");
+        return anna;
+    }
+
+    static DeviceInfo Stats(Device device) => Data.GetDevice(device.data);
+
+    // Sets both sliders to the curve shown as the task (or one notch off), and submits.
+    static void MatchCurve(DeviceH_Blood blood, bool right = true)
+    {
+        Game.WaitFor(() => blood.controls.interactable && blood.taskCurve.GetFloat("_Amplitude") > 0);
+        blood.slider1.value = System.Array.IndexOf(blood.validValuesForCurve1, (int)blood.taskCurve.GetFloat("_Curve1"));
+        blood.slider2.value = (System.Array.IndexOf(blood.validValuesForCurve2, (int)blood.taskCurve.GetFloat("_Curve2")) + (right ? 0 : 1)) % 6;
+        Game.Run("call DeviceH_Blood.Submit");
+        Game.WaitFor(() => !blood.isDoingExecutionFlow);
+    }
+
+    [Fact]
+    public void BloodMatchingTheCurveRemovesTwoFeversAndAMismatchStresses()
+    {
+        var anna = ToTreatment<DeviceH_Blood>("Fever");
+        var blood = Game.Choose<DeviceH_Blood>();
+
+        MatchCurve(blood);
+        Assert.Equal(1, Stats(blood).numberOfSuccesses);
+        Assert.True(Game.WaitFor(() => anna.symptomPoints == 1, 3));
+
+        MatchCurve(blood, right: false);
+        Assert.Equal(1, Stats(blood).numberOfFails);
+        Assert.Equal(5, anna.healthPoints);
+        Assert.Equal(1, anna.symptomPoints);
+    }
+
+    // Waits for a button of the kind asked for to pop up, and hits it.
+    static void Hit(DeviceN_Nose nose, bool correct = true)
+    {
+        var buttons = correct ? new[] { nose.correctLeftButton, nose.correctRightButton } : new[] { nose.wrongLeftButton, nose.wrongRightButton };
+        Assert.True(Game.WaitFor(() => nose.controls.interactable && buttons.Any(b => b.gameObject.activeInHierarchy && b.interactable), 20));
+        Game.Run("click " + buttons.First(b => b.gameObject.activeInHierarchy).name);
+        Game.Run("wait 1");
+    }
+
+    [Fact]
+    public void NoseThreeHitsRemoveTwoTwitchesAndAWrongButtonStartsOver()
+    {
+        var anna = ToTreatment<DeviceN_Nose>("Twitch");
+        var nose = Game.Choose<DeviceN_Nose>();
+
+        Hit(nose);
+        Hit(nose);
+        Assert.Equal(4, nose.pointLamps.Count(l => l.sprite == nose.lampOn));
+        Hit(nose);
+        Assert.True(Game.WaitFor(() => Stats(nose).numberOfSuccesses == 1, 3));
+        Assert.True(Game.WaitFor(() => anna.symptomPoints == 1, 3));
+
+        Game.Run("call DeviceN_Nose.NewTask");
+        Hit(nose);
+        Hit(nose, correct: false);
+        Assert.True(Game.WaitFor(() => Stats(nose).numberOfFails == 1, 3));
+        Assert.Equal(0, nose.pointLamps.Count(l => l.sprite == nose.lampOn));
+        Assert.Equal(1, Stats(nose).numberOfSuccesses);
+    }
+
+    // Turns a knob as the player does: press on it, move the cursor to the step, release.
+    static void Turn(UIKnob knob, int step)
+    {
+        float angle = (90f - 360f * step / knob.steps) * Mathf.PI / 180f;
+        EventTrigger.Send(knob.gameObject, EventTriggerType.PointerDown);
+        Input.mousePosition = new Vector3(320 + 50 * Mathf.Cos(angle) + knob.transform.position.x, 180 + 50 * Mathf.Sin(angle) + knob.transform.position.y, 0);
+        Game.Run("wait 0.04", "key Mouse0", "wait 0.04");
+    }
+
+    [Fact]
+    public void CupsAtTheFastestFlapPassAndWrongStepsFallBack()
+    {
+        var anna = ToTreatment<Device_Cups2>("Fog");
+        var cups = Game.Choose<Device_Cups2>();
+        Game.Run("wait 1");
+
+        Turn(cups.cupKnobs[0].knob, 1);
+        Game.Run("click confirmButton");
+        Assert.True(Game.WaitFor(() => Stats(cups).numberOfFails == 1, 3));
+        Assert.True(Game.WaitFor(() => cups.controls.interactable, 3));
+        Assert.Equal(0, cups.cupKnobs[0].knob.currentStep);
+        Assert.Equal(5, anna.healthPoints);
+
+        // Each cup flaps fastest with its knob on the hidden step.
+        foreach (var cupKnob in cups.cupKnobs)
+        {
+            var speeds = new float[cupKnob.knob.steps];
+            for (int step = 1; step < speeds.Length; step++)
+            {
+                Turn(cupKnob.knob, step);
+                speeds[step] = cupKnob.cup.flapSpeed;
+            }
+            Turn(cupKnob.knob, System.Array.IndexOf(speeds, speeds.Max()));
+        }
+        Game.Run("click confirmButton");
+        Assert.True(Game.WaitFor(() => Stats(cups).numberOfSuccesses == 1, 3));
+        Assert.True(Game.WaitFor(() => !anna.hasSymptoms, 3));
+    }
+}
