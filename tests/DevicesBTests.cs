@@ -22,7 +22,9 @@ public class DevicesBTests
     // Sets both sliders to the curve shown as the task (or one notch off), and submits.
     static void MatchCurve(DeviceH_Blood blood, bool right = true)
     {
-        Game.WaitFor(() => blood.controls.interactable && blood.taskCurve.GetFloat("_Amplitude") > 0);
+        Game.WaitFor(() => blood.controls.interactable);
+        Game.Run("wait 0.2");
+        Game.WaitFor(() => blood.taskCurve.GetFloat("_Amplitude") >= 1);
         blood.slider1.value = System.Array.IndexOf(blood.validValuesForCurve1, (int)blood.taskCurve.GetFloat("_Curve1"));
         blood.slider2.value = (System.Array.IndexOf(blood.validValuesForCurve2, (int)blood.taskCurve.GetFloat("_Curve2")) + (right ? 0 : 1)) % 6;
         Game.Run("call DeviceH_Blood.Submit");
@@ -49,8 +51,10 @@ public class DevicesBTests
     static void Hit(DeviceN_Nose nose, bool correct = true)
     {
         var buttons = correct ? new[] { nose.correctLeftButton, nose.correctRightButton } : new[] { nose.wrongLeftButton, nose.wrongRightButton };
-        Assert.True(Game.WaitFor(() => nose.controls.interactable && buttons.Any(b => b.gameObject.activeInHierarchy && b.interactable), 20));
-        Game.Run("click " + buttons.First(b => b.gameObject.activeInHierarchy).name);
+        bool Shown(UIButton b) => b.gameObject.activeInHierarchy && b.interactable
+            && (nose.leftButtonFlipper.currentPanel == b.transform.parent.gameObject || nose.rightButtonFlipper.currentPanel == b.transform.parent.gameObject);
+        Assert.True(Game.WaitFor(() => nose.controls.interactable && buttons.Any(Shown), 20));
+        Game.Run("click " + buttons.First(Shown).name);
         Game.Run("wait 1");
     }
 
@@ -67,12 +71,40 @@ public class DevicesBTests
         Assert.True(Game.WaitFor(() => Stats(nose).numberOfSuccesses == 1, 3));
         Assert.True(Game.WaitFor(() => anna.symptomPoints == 1, 3));
 
-        Game.Run("call DeviceN_Nose.NewTask");
+        Game.Run("wait 3", "call DeviceN_Nose.NewTask");
         Hit(nose);
+        Assert.Equal(2, nose.pointLamps.Count(l => l.sprite == nose.lampOn));
         Hit(nose, correct: false);
         Assert.True(Game.WaitFor(() => Stats(nose).numberOfFails == 1, 3));
-        Assert.Equal(0, nose.pointLamps.Count(l => l.sprite == nose.lampOn));
+        Assert.True(Game.WaitFor(() => nose.pointLamps.All(l => l.sprite == nose.lampOff), 3));
         Assert.Equal(1, Stats(nose).numberOfSuccesses);
+        Assert.Equal(5, anna.healthPoints);
+    }
+
+    [Fact]
+    public void StressedOutWithTheNoseEquippedTheTreatmentGoesOnWithTheNose()
+    {
+        var anna = ToTreatment<DeviceH_Blood>("Fever", typeof(DeviceN_Nose));
+        var blood = Game.Choose<DeviceH_Blood>();
+        MatchCurve(blood, right: false);
+        MatchCurve(blood);
+        for (int i = 0; i < 5 && anna.alive; i++)
+            MatchCurve(blood, right: false);
+
+        Assert.True(Game.WaitFor(() => Selector.currentDevice is DeviceN_Nose, 10));
+        var nose = (DeviceN_Nose)Selector.currentDevice;
+        Assert.True(DeviceSelector.isInTreatment);
+        Assert.False(MainUIHandler.Instance.resultScreen.open);
+
+        Hit(nose);
+        Hit(nose);
+        Hit(nose);
+        Assert.True(Game.WaitFor(() => Stats(nose).numberOfSuccesses == 1, 5));
+        Game.Run("wait 3");
+        Assert.Equal(2, anna.healthPoints);
+        Assert.True(DeviceSelector.isInTreatment);
+        Assert.False(MainUIHandler.Instance.resultScreen.open);
+        Assert.True(MainUIHandler.Instance.deviceCardsShutter.isOpen);
     }
 
     // Turns a knob as the player does: press on it, move the cursor to the step, release.
@@ -112,5 +144,23 @@ public class DevicesBTests
         Game.Run("click confirmButton");
         Assert.True(Game.WaitFor(() => Stats(cups).numberOfSuccesses == 1, 3));
         Assert.True(Game.WaitFor(() => !anna.hasSymptoms, 3));
+    }
+
+    // The maze's own rule, the ball rolling out under gravity, needs physics; what the knob and mount do does not.
+    [Fact]
+    public void MindMazeKnobSpinsTheMazeWithThePatientOnItAndRemovalPutsHerBack()
+    {
+        Game.ToTreatment(typeof(DeviceM_MindMaze));
+        var maze = Game.Choose<DeviceM_MindMaze>();
+        Game.Run("wait 1");
+        Assert.Same(maze.mount.transform, Patient.Get().transform.parent);
+        Assert.True(maze.ball.gameObject.activeSelf);
+
+        Turn(maze.knob, 2);
+        Assert.NotEqual(0, maze.mazes[0].angularVelocity);
+
+        Game.Choose<TreatmentD_CountingDevice>();
+        Assert.Same(MainUIHandler.Instance.topRightTV.transform, Patient.Get().transform.parent);
+        Assert.False(maze.gameObject.activeSelf);
     }
 }
