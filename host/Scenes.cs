@@ -172,6 +172,7 @@ public static class Scenes
         BuildMenus();
         BuildExtras();
         BuildTreatmentDevices();
+        BuildDevicesC();
     }
 
     static void BuildDays()
@@ -476,6 +477,64 @@ public static class Scenes
         {
             experiment.cableSockets[i] = Child(experiment, "cableSocket" + i).AddComponent<Bool>();
             experiment.needles.Add(Child(experiment, "needle" + i).AddComponent<NeedleMeter>());
+        }
+    }
+
+    static void BuildDevicesC()
+    {
+        var devices = Object.FindObjectOfType<DeviceSelector>().devices;
+        T Find<T>() where T : Device
+        {
+            var device = (T)devices.Find(d => d is T);
+            SlotFiller.FillObject(device);
+            return device;
+        }
+        // A button among the device's controls, wired in the scene.
+        UIButton Button(Device device, UIButton button, System.Action onClick)
+        {
+            button.canvasGroup = device.controls;
+            Wire(button, onClick);
+            return button;
+        }
+
+        var heart = Find<StressDeviceA_Heart>();
+        heart.order = new[] { 0, 1, 2, 3, 4, 3, 2, 1 };
+        heart.correctIndex = 2;
+        for (int i = 0; i < 5; i++)
+        {
+            heart.lamps.Add(Child(heart, "lamp" + i).AddComponent<Image>());
+            heart.lamps[i].enabled = false;
+        }
+        Button(heart, Child(heart, "heartButton").AddComponent<UIButton>(), heart.Submit);
+
+        var search = Find<PersonalityA_SymbolSearch>();
+        for (int i = 0; i < 5; i++)
+            search.symbolSprites.Add(new PersonalityA_SymbolSearch.SymbolSprites { big = new Sprite { name = "big" + i }, small = new Sprite { name = "small" + i } });
+        for (int i = 0; i < 3; i++)
+        {
+            int index = i;
+            search.symbolPoints.Add(new PersonalityA_SymbolSearch.SymbolPoint { point = Child(search, "point" + i).transform });
+            search.buttons.Add(Button(search, Child(search, "symbolButton" + i).AddComponent<UIButton>(), () => search.OnButtonClicked(index)));
+            search.buttonSymbolDisplays.Add(Child(search.buttons[i], "symbol").AddComponent<Image>());
+        }
+        Button(search, search.touchScreen, search.OnTochScreenTouched);
+
+        var harvester = Find<KnowledgeHarvesterDevice>();
+        harvester.neck.gameObject.AddComponent<Image>();
+        harvester.rod.gameObject.AddComponent<Image>();
+        Button(harvester, harvester.rodButton, harvester.OnRodFired);
+        for (int i = 0; i < 6; i++)
+        {
+            harvester.leftCounter.Add(Child(harvester, "leftCounter" + i).AddComponent<Image>());
+            harvester.rightCounter.Add(Child(harvester, "rightCounter" + i).AddComponent<Image>());
+        }
+        // The strings lie under the three lanes of the notes, which fall from 118 to -82.
+        foreach (float x in new[] { -21.5f, -0.5f, 21.5f })
+        {
+            int index = harvester.noteButtons.Count;
+            var button = Button(harvester, Child(harvester, "string" + index).AddComponent<UIButton>(), () => harvester.OnGuitarString(index));
+            button.transform.localPosition = new Vector3(x, -50, 0);
+            harvester.noteButtons.Add(button);
         }
     }
 
