@@ -1,8 +1,10 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using System.Runtime.CompilerServices;
 using UnityEngine;
+using UnityEngine.UI;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -55,5 +57,49 @@ static class Game
         for (float t = 0; t < seconds && !condition(); t += PlayerLoop.frameTime)
             PlayerLoop.Frame();
         return condition();
+    }
+
+    public static GameObject Shown(string name) =>
+        GameObject.AllLive().FirstOrDefault(g => g.name == name && g.activeInHierarchy && g.GetComponent<UIButton>().interactable
+            && (g.GetComponentInChildren<Text>() == null || g.GetComponentInChildren<Text>().text != ""));
+
+    public static void Click(string name)
+    {
+        Assert.True(WaitFor(() => Shown(name) != null), name + " never shown");
+        Run("click " + name, "wait 0.5");
+    }
+
+    public static void TravelToAnna()
+    {
+        ToMapOfDayOne();
+        Click("bigButton");
+        Click("Lighthouse");
+        Click("costButton");
+        Assert.True(WaitFor(() => MainUIHandler.isOnLocation));
+    }
+
+    public static MindScanA_Ink_Controller ScanAnna()
+    {
+        TravelToAnna();
+        Click("bigButton");
+        Click("trippleButton1");
+        Click("bigButton");
+        var scan = UnityEngine.Object.FindObjectOfType<MindScanA_Ink_Controller>();
+        var right = Patient.Get().data.associations.Select(a => a.rightChoice.Translation()).ToList();
+        for (int i = 0; i < 3; i++)
+        {
+            Assert.True(WaitFor(() => scan.controls.interactable));
+            Run("click choice" + (Array.FindIndex(scan.choices, c => right.Contains(c.value)) + 1));
+        }
+        return scan;
+    }
+
+    // Counts the symbols that match the indicator, as the player does, and answers (or answers wrong).
+    public static void Count(TreatmentD_CountingDevice counting, bool right = true)
+    {
+        WaitFor(() => counting.controls.interactable);
+        int n = counting.symbolContainers.Count(s => s.gameObject.activeSelf && s.symbolDisplay.sprite == counting.correctSpriteIndicator.sprite);
+        Run("click choice" + (right ? n : n % 9 + 1));
+        WaitFor(() => !counting.isDoingExecutionFlow);
     }
 }

@@ -2,6 +2,7 @@ using System.Linq;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using Xunit;
+using static Game;
 
 public class TreatmentTests
 {
@@ -46,15 +47,6 @@ public class TreatmentTests
         Input.mousePosition = Vector3.zero;
         Game.WaitFor(() => Selector.currentDevice is T && Selector.currentDevice.controls.interactable);
         return (T)Selector.currentDevice;
-    }
-
-    // Counts the symbols that match the indicator, as the player does, and answers (or answers wrong).
-    static void Count(TreatmentD_CountingDevice counting, bool right = true)
-    {
-        Game.WaitFor(() => counting.controls.interactable);
-        int n = counting.symbolContainers.Count(s => s.gameObject.activeSelf && s.symbolDisplay.sprite == counting.correctSpriteIndicator.sprite);
-        Game.Run("click choice" + (right ? n : n % 9 + 1));
-        Game.WaitFor(() => !counting.isDoingExecutionFlow);
     }
 
     [Fact]

@@ -3,45 +3,11 @@ using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
+using static Game;
 
 public class VisitTests
 {
     static GameDataManager Data => GameDataManager.Instance;
-
-    static GameObject Shown(string name) =>
-        GameObject.AllLive().FirstOrDefault(g => g.name == name && g.activeInHierarchy && g.GetComponent<UIButton>().interactable
-            && (g.GetComponentInChildren<Text>() == null || g.GetComponentInChildren<Text>().text != ""));
-
-    static void Click(string name)
-    {
-        Assert.True(Game.WaitFor(() => Shown(name) != null), name + " never shown");
-        Game.Run("click " + name, "wait 0.5");
-    }
-
-    static void TravelToAnna()
-    {
-        Game.ToMapOfDayOne();
-        Click("bigButton");
-        Click("Lighthouse");
-        Click("costButton");
-        Assert.True(Game.WaitFor(() => MainUIHandler.isOnLocation));
-    }
-
-    static MindScanA_Ink_Controller ScanAnna()
-    {
-        TravelToAnna();
-        Click("bigButton");
-        Click("trippleButton1");
-        Click("bigButton");
-        var scan = UnityEngine.Object.FindObjectOfType<MindScanA_Ink_Controller>();
-        var right = Patient.Get().data.associations.Select(a => a.rightChoice.Translation()).ToList();
-        for (int i = 0; i < 3; i++)
-        {
-            Assert.True(Game.WaitFor(() => scan.controls.interactable));
-            Game.Run("click choice" + (Array.FindIndex(scan.choices, c => right.Contains(c.value)) + 1));
-        }
-        return scan;
-    }
 
     [Fact]
     public void PickingAnnaOnTheMapAndTravellingTakesTheTimeAndGoesToHer()
