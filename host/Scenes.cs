@@ -172,6 +172,7 @@ public static class Scenes
         BuildMenus();
         BuildExtras();
         BuildTreatmentDevices();
+        BuildFlow();
     }
 
     static void BuildDays()
@@ -511,5 +512,15 @@ public static class Scenes
             entry.callback.AddListener(_ => action());
             trigger.triggers.Add(entry);
         }
+    }
+
+    static void BuildFlow()
+    {
+        var ui = Object.FindObjectOfType<MainUIHandler>();
+        ui.bottomRightTV = Child(ui, "bottomRightTV").AddComponent<TextMonitor>();
+        foreach (var patient in Object.FindObjectOfType<TopRightTV>().GetComponentsInChildren<Patient>(true))
+            patient.speechBox = ui.bottomRightTV;
+        typeof(ResultScreen).GetField("textMonitor", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(Object.FindObjectOfType<ResultScreen>(), ui.bottomRightTV);
+
     }
 }
