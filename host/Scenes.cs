@@ -522,5 +522,14 @@ public static class Scenes
             patient.speechBox = ui.bottomRightTV;
         typeof(ResultScreen).GetField("textMonitor", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(Object.FindObjectOfType<ResultScreen>(), ui.bottomRightTV);
 
+        foreach (var live in GameObject.AllLive())
+        {
+            var coffee = live.GetComponent<CoffeeMachine>();
+            if (coffee != null)
+            {
+                coffee.transform.SetParent(ui.transform);
+                ui.coffeeMachine = coffee;
+            }
+        }
     }
 }
