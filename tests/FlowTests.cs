@@ -1,0 +1,82 @@
+using System.Linq;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+using static Game;
+
+public class FlowTests
+{
+    static GameDataManager Data => GameDataManager.Instance;
+    static MainUIHandler UI => MainUIHandler.Instance;
+
+    // The first visit as a player plays it: Anna scanned and declared insane, the tutorials that follow, then "treatment".
+    static PatientStats VisitToTreatment()
+    {
+        ScanAnna();
+        Click("smallButton1");
+        Assert.True(WaitFor(() => UI.bookOfLunacy.isActiveAndEnabled));
+        Run("wait 1", "call MainUIHandler.OnBookButtonClicked");
+        while (WaitFor(() => Shown("bigButton") != null, 5))
+            Click("bigButton");
+        Run("call MainUIHandler.ShowDevicesPanel");
+        Click("bigButton");
+        Run("wait 1", "call MainUIHandler.MapButtonClicked");
+        Assert.True(WaitFor(() => !UI.researchScreen.isActiveAndEnabled));
+        Click("trippleButton2");
+        Assert.True(WaitFor(() => DeviceSelector.isInTreatment && UI.deviceSelector.GetComponentInChildren<DeviceCard>() != null));
+        return Data.currentPatient;
+    }
+
+    [Fact]
+    public void VisitFromTheMapToACureIsPaidOnOkAndEndsOnTheMap()
+    {
+        var anna = VisitToTreatment();
+        Assert.True(anna.declaredInsane && anna.hasSymptoms);
+        Assert.True(UI.eventHandler.reserachTutorial.IsSeenByPlayer());
+        int money = Data.GetCurrentMoney();
+
+        Run("call DeviceSelector.ChooseDevice Devices/TreatmentD_CountingDevice");
+        var counting = (TreatmentD_CountingDevice)UI.deviceSelector.currentDevice;
+        while (anna.hasSymptoms)
+            Count(counting);
+        Assert.True(WaitFor(() => Shown("bigButton") != null));
+        Assert.True(UI.resultScreen.open);
+        Assert.Equal(money, Data.GetCurrentMoney());
+
+        Click("bigButton");
+        Assert.Equal(money + Data.state.treatmentReward, Data.GetCurrentMoney());
+        // Anna, cured, says so; OK on her words leaves her.
+        Assert.True(WaitFor(() => UI.bottomRightTV.GetComponentsInChildren<Text>().Any(t => t.text.Contains("myself again"))));
+        Click("bigButton");
+        Assert.True(WaitFor(() => UI.mapScreen.gameObject.activeSelf && UI.IsInputRegionsActive()));
+        Assert.False(MainUIHandler.isOnLocation);
+        Assert.False(DeviceSelector.isInTreatment);
+        Assert.False(UI.resultScreen.open);
+        Assert.Equal(1, Data.state.goodness);
+        Assert.Equal(money + Data.state.treatmentReward, Data.GetCurrentMoney());
+    }
+
+    [Fact]
+    public void TimeRunningOutInTreatmentEndsTheDayOnLeavingThePatient()
+    {
+        var anna = VisitToTreatment();
+        int money = Data.GetCurrentMoney() - Data.state.maintenanceCost;
+
+        Assert.True(WaitFor(() => UI.resultScreen.open, 400));
+        Assert.Equal(0f, Data.currentTime);
+        Click("bigButton");
+        Assert.True(WaitFor(() => UI.resultScreen.endDayFlowRunning));
+        Assert.False(MainUIHandler.isOnLocation);
+        Assert.False(DeviceSelector.isInTreatment);
+
+        Assert.True(WaitFor(() => Shown("bigButton")?.GetComponentInChildren<Text>().text == "Sleep"));
+        Run("click Sleep");
+        Assert.True(WaitFor(() => UI.gameDisplay.material == UI.dreamMaterial));
+        Run("wait 3", "key Space");
+        Assert.True(WaitFor(() => Data.GetCurrentDay() == 2 && !UI.resultScreen.endDayFlowRunning));
+        Assert.Equal(money, Data.GetCurrentMoney());
+        Assert.Equal(240f, Data.currentTime);
+        Assert.True(anna.alive && anna.hasSymptoms);
+        Assert.True(Data.PatientStats.Find(p => p.data.name == "Clara").unlocked);
+    }
+}
