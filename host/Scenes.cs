@@ -173,6 +173,7 @@ public static class Scenes
         BuildExtras();
         BuildTreatmentDevices();
         BuildDevicesC();
+        BuildFlow();
     }
 
     static void BuildDays()
@@ -569,6 +570,25 @@ public static class Scenes
             var entry = new UnityEngine.EventSystems.EventTrigger.Entry { eventID = type };
             entry.callback.AddListener(_ => action());
             trigger.triggers.Add(entry);
+        }
+    }
+
+    static void BuildFlow()
+    {
+        var ui = Object.FindObjectOfType<MainUIHandler>();
+        ui.bottomRightTV = Child(ui, "bottomRightTV").AddComponent<TextMonitor>();
+        foreach (var patient in Object.FindObjectOfType<TopRightTV>().GetComponentsInChildren<Patient>(true))
+            patient.speechBox = ui.bottomRightTV;
+        typeof(ResultScreen).GetField("textMonitor", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(Object.FindObjectOfType<ResultScreen>(), ui.bottomRightTV);
+
+        foreach (var live in GameObject.AllLive())
+        {
+            var coffee = live.GetComponent<CoffeeMachine>();
+            if (coffee != null)
+            {
+                coffee.transform.SetParent(ui.transform);
+                ui.coffeeMachine = coffee;
+            }
         }
     }
 }

@@ -2,20 +2,12 @@ using System.Linq;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using Xunit;
+using static Game;
 
 public class TreatmentTests
 {
     static GameDataManager Data => GameDataManager.Instance;
     static DeviceSelector Selector => MainUIHandler.Instance.deviceSelector;
-
-    // Counts the symbols that match the indicator, as the player does, and answers (or answers wrong).
-    static void Count(TreatmentD_CountingDevice counting, bool right = true)
-    {
-        Game.WaitFor(() => counting.controls.interactable);
-        int n = counting.symbolContainers.Count(s => s.gameObject.activeSelf && s.symbolDisplay.sprite == counting.correctSpriteIndicator.sprite);
-        Game.Run("click choice" + (right ? n : n % 9 + 1));
-        Game.WaitFor(() => !counting.isDoingExecutionFlow);
-    }
 
     [Fact]
     public void CountingCardOnTheBoardTreatsEverySymptomAndEndsInACure()
