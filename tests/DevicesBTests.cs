@@ -9,10 +9,16 @@ public class DevicesBTests
     static GameDataManager Data => GameDataManager.Instance;
     static DeviceSelector Selector => MainUIHandler.Instance.deviceSelector;
 
-    // Anna in treatment, her symptoms all of the kind the device T treats.
+    // Anna in treatment, her symptoms all of the part the device T treats, shown anew on the bar.
     static PatientStats ToTreatment<T>(string symptoms, params System.Type[] equip) where T : Device
     {
-        var anna = Game.ToVisit(equip.Append(typeof(T)).ToArray(), "SymptomParts/" + symptoms);
+        var anna = Game.ToVisit(equip.Append(typeof(T)).ToArray());
+        anna.possibleSymptomPartIndices = new List<int> { Data.allSymptomParts.list.IndexOf(Resources.Load<SymptomPartData>("SymptomParts/" + symptoms)) };
+        anna._possibleSymptomParts = null;
+        anna.RerollSymptomDistribution();
+        var bar = MainUIHandler.Instance.symptomPointsBar.gameObject;
+        bar.SetActive(false);
+        bar.SetActive(true);
         Game.Run("call MainUIHandler.StartTreatment", "wait 3");
         return anna;
     }

@@ -1,11 +1,11 @@
 using System;
-using System.Collections.Generic;
-using System.Linq;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using System.Runtime.CompilerServices;
 using UnityEngine;
 using UnityEngine.EventSystems;
+using UnityEngine.UI;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -27,6 +27,7 @@ static class Game
             Directory.Delete(PersistentDataManager.baseSavePath, true);
         typeof(PersistentDataManager).GetField("masterSave", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
         GameDataManager.numberOfSceneLoads = 0;
+        DeviceT_Pendulum.timeStoppedInfo.RemoveCoolDown();
         Scenes.Start();
     }
 
@@ -54,46 +55,35 @@ static class Game
     }
 
     // The visit's way in: Anna chosen on the map, declared insane, then "treatment" chosen.
-    public static PatientStats ToTreatment(params System.Type[] equip)
+    public static PatientStats ToTreatment(params Type[] equip)
     {
         var anna = ToVisit(equip);
         Run("call MainUIHandler.StartTreatment", "wait 3");
         return anna;
     }
 
-    // Her symptoms are all of the part named (a Resources path), if one is.
-    public static PatientStats ToVisit(System.Type[] equip, string symptoms = null)
+    public static PatientStats ToVisit(params Type[] equip)
     {
         ToMapOfDayOne();
         Run("wait 3");
-        var anna = GameDataManager.Instance.PatientStats[0];
-        GameDataManager.Instance.SetCurrentPatient(anna.data);
+        var data = GameDataManager.Instance;
+        var anna = data.PatientStats[0];
+        data.SetCurrentPatient(anna.data);
         MainUIHandler.isOnLocation = true;
         anna.declaredInsane = true;
-        GameDataManager.Instance.SetSymptomPointsAmountForCurrentlyScannedPatient();
-        if (symptoms != null)
-        {
-            anna.possibleSymptomPartIndices = new List<int> { GameDataManager.Instance.allSymptomParts.list.IndexOf(Resources.Load<SymptomPartData>(symptoms)) };
-            anna._possibleSymptomParts = null;
-        }
+        data.SetSymptomPointsAmountForCurrentlyScannedPatient();
         anna.RerollSymptomDistribution();
-        if (symptoms != null)
-        {
-            // The bar shown anew, as on a visit, with her points.
-            var bar = MainUIHandler.Instance.symptomPointsBar.gameObject;
-            bar.SetActive(false);
-            bar.SetActive(true);
-        }
-        foreach (var info in GameDataManager.Instance.DeviceInfo.Where(d => equip.Any(t => t.Name == d.data.name)))
+        foreach (var info in data.DeviceInfo.Where(d => equip.Any(t => t.Name == d.data.name)))
         {
             info.unlocked = info.equipped = true;
-            info.slot = GameDataManager.Instance.DeviceInfo.Count(d => d.equipped) - 1;
+            info.slot = data.DeviceInfo.Count(d => d.equipped) - 1;
         }
         MainUIHandler.Instance.deviceSelector.SetUpCards();
         MainUIHandler.Instance.topRightTV.ShowCurrentPatient();
         return anna;
     }
 
+    // Drags the device's card onto the board and waits until the device is ready.
     public static T Choose<T>() where T : Device
     {
         var selector = MainUIHandler.Instance.deviceSelector;
@@ -112,5 +102,49 @@ static class Game
         for (float t = 0; t < seconds && !condition(); t += PlayerLoop.frameTime)
             PlayerLoop.Frame();
         return condition();
+    }
+
+    public static GameObject Shown(string name) =>
+        GameObject.AllLive().FirstOrDefault(g => g.name == name && g.activeInHierarchy && g.GetComponent<UIButton>().interactable
+            && (g.GetComponentInChildren<Text>() == null || g.GetComponentInChildren<Text>().text != ""));
+
+    public static void Click(string name)
+    {
+        Assert.True(WaitFor(() => Shown(name) != null), name + " never shown");
+        Run("click " + name, "wait 0.5");
+    }
+
+    public static void TravelToAnna()
+    {
+        ToMapOfDayOne();
+        Click("bigButton");
+        Click("Lighthouse");
+        Click("costButton");
+        Assert.True(WaitFor(() => MainUIHandler.isOnLocation));
+    }
+
+    public static MindScanA_Ink_Controller ScanAnna()
+    {
+        TravelToAnna();
+        Click("bigButton");
+        Click("trippleButton1");
+        Click("bigButton");
+        var scan = UnityEngine.Object.FindObjectOfType<MindScanA_Ink_Controller>();
+        var right = Patient.Get().data.associations.Select(a => a.rightChoice.Translation()).ToList();
+        for (int i = 0; i < 3; i++)
+        {
+            Assert.True(WaitFor(() => scan.controls.interactable));
+            Run("click choice" + (Array.FindIndex(scan.choices, c => right.Contains(c.value)) + 1));
+        }
+        return scan;
+    }
+
+    // Counts the symbols that match the indicator, as the player does, and answers (or answers wrong).
+    public static void Count(TreatmentD_CountingDevice counting, bool right = true)
+    {
+        WaitFor(() => counting.controls.interactable);
+        int n = counting.symbolContainers.Count(s => s.gameObject.activeSelf && s.symbolDisplay.sprite == counting.correctSpriteIndicator.sprite);
+        Run("click choice" + (right ? n : n % 9 + 1));
+        WaitFor(() => !counting.isDoingExecutionFlow);
     }
 }
