@@ -172,6 +172,7 @@ public static class Scenes
         BuildMenus();
         BuildExtras();
         BuildTreatmentDevices();
+        BuildDevicesA();
     }
 
     static void BuildDays()
@@ -477,6 +478,107 @@ public static class Scenes
             experiment.cableSockets[i] = Child(experiment, "cableSocket" + i).AddComponent<Bool>();
             experiment.needles.Add(Child(experiment, "needle" + i).AddComponent<NeedleMeter>());
         }
+    }
+
+    static void BuildDevicesA()
+    {
+        var selector = Object.FindObjectOfType<DeviceSelector>();
+        T Device<T>() where T : Device => (T)selector.devices.Find(d => d is T);
+        Sprite[] Sprites(string name, int count)
+        {
+            var sprites = new Sprite[count];
+            for (int i = 0; i < count; i++)
+                sprites[i] = new Sprite { name = name + i };
+            return sprites;
+        }
+        UIButton Button(Component parent, string name, System.Action onClick)
+        {
+            var button = Child(parent, name).AddComponent<UIButton>();
+            Wire(button, onClick);
+            return button;
+        }
+        SimpleSpriteAnimation Animation(Component parent, string name)
+        {
+            var animation = Child(parent, name).AddComponent<SimpleSpriteAnimation>();
+            animation.displayImage = animation.gameObject.AddComponent<Image>();
+            animation.sprites = new List<Sprite>(Sprites(name, 1));
+            return animation;
+        }
+
+        var eye = Device<DeviceA_Eye>();
+        eye.useRythm = eye.useSymbols = true;
+        eye.allPupilSymbols = Sprites("pupilSymbol", 4);
+        eye.chosenPupilSymbolDisplays = new Image[3];
+        eye.chosenPupilSymbolEyeLids = new Image[3];
+        for (int i = 0; i < 3; i++)
+        {
+            int index = i;
+            var choice = Button(eye, "choiceEye" + (i + 1), () => eye.ChangeSymbolChoice(index));
+            eye.chosenPupilSymbolDisplays[i] = choice.gameObject.AddComponent<Image>();
+            eye.chosenPupilSymbolEyeLids[i] = Child(choice, "eyeLid" + (i + 1)).AddComponent<Image>();
+        }
+        Button(eye, "eyeSubmit", eye.SubmitChoice);
+
+        var mouth = Device<DeviceB_Mouth>();
+        mouth.knob = Knob(mouth, "mouthKnob");
+        mouth.mouthSprites = Sprites("mouth", 5);
+
+        var words = Device<DeviceC_Words>();
+        words.display = Child(words, "display").AddComponent<Image>();
+        words.display.rectTransform.sizeDelta = new Vector2(120, 96);
+        words.scaleFactor = 10;
+        var letter = GameObject.CreateAsset("letter");
+        letter.AddComponent<WordPuzzleLetter>().text = letter.AddComponent<Text>();
+        words.letterPrefab = letter;
+        words.deletionButton = Button(words, "deleteWord", words.DeleteWord);
+        words.nextButton = Button(words, "nextWord", words.NextTask);
+
+        var ear = Device<DeviceE_Ear>();
+        ear.mount = Child(ear, "earMount").AddComponent<MultipartMount>();
+        ear.phone = Child(ear, "phone").AddComponent<EarPhone>();
+        ear.phone.foldOutAnimation = Animation(ear.phone, "foldOutAnimation");
+        ear.flatCurve = Animation(ear, "flatCurve");
+        ear.wildCurve = Animation(ear, "wildCurve");
+        ear.inputs = new UIToggle[6];
+        for (int i = 0; i < 6; i++)
+            ear.inputs[i] = Child(ear, "earInput" + (i + 1)).AddComponent<UIToggle>();
+        ear.submitButton = Button(ear, "earSubmit", ear.Submit);
+        ear.visualRythmCue = Child(ear, "visualRythmCue").AddComponent<Image>();
+        ear.visualRythmCue.enabled = false;
+
+        var light = Device<DeviceG_Light>();
+        light.frequencySlider = Child(light, "frequencySlider").AddComponent<Slider>();
+        light.frequencySlider.maxValue = 6;
+        light.powerSwitch = Child(light, "powerSwitch").AddComponent<Slider>();
+        light.typeButtons = new UIToggle[3];
+        light.faceButtons = new List<UIToggle>();
+        for (int i = 0; i < 3; i++)
+        {
+            var type = light.typeButtons[i] = Child(light, "lightType" + (i + 1)).AddComponent<UIToggle>();
+            Wire(type, () => light.OnTypeButtonClicked(type));
+            var face = Child(light, "faceLight" + (i + 1)).AddComponent<UIToggle>();
+            Wire(face, () => light.OnFaceButtonClicked(face));
+            light.faceButtons.Add(face);
+        }
+        light.rythmKnob = Knob(light, "rythmKnob");
+        light.rythmKnob.steps = 4;
+        SlotFiller.FillObject(light.rythmKnob);
+        light.rythmKnob.OnKnobValueChanged.AddListener(light.OnRythmChanged);
+        light.rythmKnob.yourCustomEvent.AddListener(light.OnRythmKnobLetGo);
+        light.rythmSettings = new Image[4];
+        for (int i = 0; i < 4; i++)
+            light.rythmSettings[i] = Child(light, "rythmLamp" + (i + 1)).AddComponent<Image>();
+        light.setFrequency = new LightDeviceTaskSetFrequency { device = light, taskText = Load<TextData>("LightTasks/Frequency") };
+        light.setLightType = new LightDeviceTaskSetType { device = light, taskText = Load<TextData>("LightTasks/Type") };
+        light.setRythm = new LightDeviceTaskSetRythm { device = light, taskText = Load<TextData>("LightTasks/Rythm") };
+        light.setFaceButton = new SetFaceButton { device = light, taskTexts = Load<TextDataList>("LightTasks/Face") };
+        light.togglePower = new TogglePower
+        {
+            device = light,
+            toggleOn = Load<TextData>("LightTasks/PowerOn"),
+            toggleOff = Load<TextData>("LightTasks/PowerOff"),
+            toggleXTimes = Load<TextData>("LightTasks/PowerTimes")
+        };
     }
 
     static UIKnob Knob(Component parent, string name)

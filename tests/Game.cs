@@ -1,8 +1,10 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using System.Runtime.CompilerServices;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -48,6 +50,49 @@ static class Game
         var map = MainUIHandler.Instance.mapScreen;
         WaitFor(() => intro == null && map.patientCards.Count == 2);
         return map;
+    }
+
+    // The visit's way in: Anna chosen on the map, declared insane, then "treatment" chosen.
+    public static PatientStats ToTreatment(params System.Type[] equip)
+    {
+        var anna = ToVisit(equip);
+        Run("call MainUIHandler.StartTreatment", "wait 3");
+        return anna;
+    }
+
+    public static PatientStats ToVisit(System.Type[] equip)
+    {
+        ToMapOfDayOne();
+        Run("wait 3");
+        var data = GameDataManager.Instance;
+        var anna = data.PatientStats[0];
+        data.SetCurrentPatient(anna.data);
+        MainUIHandler.isOnLocation = true;
+        anna.declaredInsane = true;
+        data.SetSymptomPointsAmountForCurrentlyScannedPatient();
+        anna.RerollSymptomDistribution();
+        foreach (var info in data.DeviceInfo.Where(d => equip.Any(t => t.Name == d.data.name)))
+        {
+            info.unlocked = info.equipped = true;
+            info.slot = data.DeviceInfo.Count(d => d.equipped) - 1;
+        }
+        MainUIHandler.Instance.deviceSelector.SetUpCards();
+        MainUIHandler.Instance.topRightTV.ShowCurrentPatient();
+        return anna;
+    }
+
+    // Drags the device's card onto the board, as the player does.
+    public static T Choose<T>() where T : Device
+    {
+        var selector = MainUIHandler.Instance.deviceSelector;
+        var card = selector.GetComponentsInChildren<DeviceCard>().First(c => c.device is T);
+        EventTrigger.Send(card.gameObject, EventTriggerType.PointerDown);
+        Input.mousePosition = new Vector3(320, 180, 0);
+        Run("wait 0.1");
+        EventTrigger.Send(card.gameObject, EventTriggerType.PointerUp);
+        Input.mousePosition = Vector3.zero;
+        WaitFor(() => selector.currentDevice is T && selector.currentDevice.controls.interactable);
+        return (T)selector.currentDevice;
     }
 
     public static bool WaitFor(Func<bool> condition, float seconds = 120f)

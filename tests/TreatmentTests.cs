@@ -8,46 +8,6 @@ public class TreatmentTests
     static GameDataManager Data => GameDataManager.Instance;
     static DeviceSelector Selector => MainUIHandler.Instance.deviceSelector;
 
-    // The visit's way in: Anna chosen on the map, declared insane, then "treatment" chosen.
-    static PatientStats ToTreatment(params System.Type[] equip)
-    {
-        var anna = ToVisit(equip);
-        Game.Run("call MainUIHandler.StartTreatment", "wait 3");
-        return anna;
-    }
-
-    static PatientStats ToVisit(System.Type[] equip)
-    {
-        Game.ToMapOfDayOne();
-        Game.Run("wait 3");
-        var anna = Data.PatientStats[0];
-        Data.SetCurrentPatient(anna.data);
-        MainUIHandler.isOnLocation = true;
-        anna.declaredInsane = true;
-        Data.SetSymptomPointsAmountForCurrentlyScannedPatient();
-        anna.RerollSymptomDistribution();
-        foreach (var info in Data.DeviceInfo.Where(d => equip.Any(t => t.Name == d.data.name)))
-        {
-            info.unlocked = info.equipped = true;
-            info.slot = Data.DeviceInfo.Count(d => d.equipped) - 1;
-        }
-        Selector.SetUpCards();
-        MainUIHandler.Instance.topRightTV.ShowCurrentPatient();
-        return anna;
-    }
-
-    static T Choose<T>() where T : Device
-    {
-        var card = Selector.GetComponentsInChildren<DeviceCard>().First(c => c.device is T);
-        EventTrigger.Send(card.gameObject, EventTriggerType.PointerDown);
-        Input.mousePosition = new Vector3(320, 180, 0);
-        Game.Run("wait 0.1");
-        EventTrigger.Send(card.gameObject, EventTriggerType.PointerUp);
-        Input.mousePosition = Vector3.zero;
-        Game.WaitFor(() => Selector.currentDevice is T && Selector.currentDevice.controls.interactable);
-        return (T)Selector.currentDevice;
-    }
-
     // Counts the symbols that match the indicator, as the player does, and answers (or answers wrong).
     static void Count(TreatmentD_CountingDevice counting, bool right = true)
     {
@@ -60,8 +20,8 @@ public class TreatmentTests
     [Fact]
     public void CountingCardOnTheBoardTreatsEverySymptomAndEndsInACure()
     {
-        var anna = ToTreatment();
-        var counting = Choose<TreatmentD_CountingDevice>();
+        var anna = Game.ToTreatment();
+        var counting = Game.Choose<TreatmentD_CountingDevice>();
 
         Count(counting);
         Assert.Equal(2, anna.symptomPoints);
@@ -83,10 +43,10 @@ public class TreatmentTests
     [InlineData("time")]
     public void TreatmentEndsByStressOverdoseOrTime(string ending)
     {
-        var anna = ToTreatment(typeof(DeviceConsumable));
+        var anna = Game.ToTreatment(typeof(DeviceConsumable));
         if (ending == "stress")
         {
-            var counting = Choose<TreatmentD_CountingDevice>();
+            var counting = Game.Choose<TreatmentD_CountingDevice>();
             Count(counting, right: false);
             Count(counting, right: false);
             Assert.Equal(5, anna.healthPoints);
@@ -99,7 +59,7 @@ public class TreatmentTests
             Data.GetDevice(Selector.devices.Find(d => d is DeviceConsumable).data).quantity.value = 5;
             for (int i = 0; i < 4; i++)
             {
-                Choose<DeviceConsumable>();
+                Game.Choose<DeviceConsumable>();
                 Game.WaitFor(() => Selector.currentDevice == null && !Selector.GetComponentsInChildren<DeviceCard>().Any(c => c.coolDownOverlayAnimation.enabled));
             }
             Assert.True(Patient.Get().OverDosed);
@@ -129,7 +89,7 @@ public class TreatmentTests
     [Fact]
     public void ExperimentSweepingTheControlsCompletesALevelForResearchPoints()
     {
-        ToVisit(new System.Type[0]);
+        Game.ToVisit(new System.Type[0]);
         Game.Run("call MainUIHandler.StartExperiment", "wait 1");
         var experiment = MainUIHandler.Instance.experimentationPanel.GetComponent<ExperimentationDevice>();
         var anna = Data.currentPatient;
