@@ -72,6 +72,20 @@ public static class Scenes
         button.AddOnClickEvent(onClick);
     }
 
+    static UIButton Button(Component parent, string name, System.Action onClick = null)
+    {
+        var button = Child(parent, name).AddComponent<UIButton>();
+        if (onClick != null)
+            Wire(button, onClick);
+        return button;
+    }
+
+    // A private serialized field, as the scene sets it.
+    static void Set(object target, string field, object value)
+    {
+        target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).SetValue(target, value);
+    }
+
     static FaxHandler Fax(Component parent, string name)
     {
         var fax = Child(parent, name).AddComponent<FaxHandler>();
@@ -114,7 +128,7 @@ public static class Scenes
         Root<SymptomPointsBar>("SymptomPointsBar").symptomPointPrfab = Prefab<SymptomPoint>("SymptomPoint").gameObject;
         Root<BottomRightButtonPanel>("BottomRightButtonPanel");
         Root<RadiophonePanel>("RadiophonePanel");
-        Root<CoffeeMachine>("CoffeeMachine");
+        ui.coffeeMachine = Child(ui, "CoffeeMachine").AddComponent<CoffeeMachine>();
         Root<OutroHandler>("OutroHandler");
         Root<AlarmHandler>("AlarmHandler");
 
@@ -212,8 +226,6 @@ public static class Scenes
 
     static void BuildVisit()
     {
-        void Set(object target, string field, object value) =>
-            target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).SetValue(target, value);
         GameObject Slot(Component owner, string field)
         {
             object value = owner.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(owner);
@@ -280,19 +292,11 @@ public static class Scenes
 
     static void BuildMenus()
     {
-        UIButton Button(Component parent, string name, System.Action onClick = null)
-        {
-            var button = Child(parent, name).AddComponent<UIButton>();
-            if (onClick != null)
-                Wire(button, onClick);
-            return button;
-        }
-
         // A shutter that rests open when the scene starts, as the start screen's are.
         ScreenShutHandler Shutter(Component parent, string name)
         {
             var shutter = Child(parent, name).AddComponent<ScreenShutHandler>();
-            typeof(ScreenShutHandler).GetField("isOpenFromStart", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).SetValue(shutter, true);
+            Set(shutter, "isOpenFromStart", true);
             return shutter;
         }
 
@@ -357,10 +361,6 @@ public static class Scenes
 
     static void BuildExtras()
     {
-        void Set(object target, string field, object value)
-        {
-            target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).SetValue(target, value);
-        }
         BookListPage ListPage(BookController book, string name)
         {
             var page = Child(book, name, false).AddComponent<BookListPage>();
@@ -494,7 +494,7 @@ public static class Scenes
             return device;
         }
         // A button among the device's controls, wired in the scene.
-        UIButton Button(Device device, UIButton button, System.Action onClick)
+        UIButton Control(Device device, UIButton button, System.Action onClick)
         {
             button.canvasGroup = device.controls;
             Wire(button, onClick);
@@ -509,7 +509,7 @@ public static class Scenes
             heart.lamps.Add(Child(heart, "lamp" + i).AddComponent<Image>());
             heart.lamps[i].enabled = false;
         }
-        Button(heart, Child(heart, "heartButton").AddComponent<UIButton>(), heart.Submit);
+        Control(heart, Child(heart, "heartButton").AddComponent<UIButton>(), heart.Submit);
 
         var search = Find<PersonalityA_SymbolSearch>();
         for (int i = 0; i < 5; i++)
@@ -518,15 +518,15 @@ public static class Scenes
         {
             int index = i;
             search.symbolPoints.Add(new PersonalityA_SymbolSearch.SymbolPoint { point = Child(search, "point" + i).transform });
-            search.buttons.Add(Button(search, Child(search, "symbolButton" + i).AddComponent<UIButton>(), () => search.OnButtonClicked(index)));
+            search.buttons.Add(Control(search, Child(search, "symbolButton" + i).AddComponent<UIButton>(), () => search.OnButtonClicked(index)));
             search.buttonSymbolDisplays.Add(Child(search.buttons[i], "symbol").AddComponent<Image>());
         }
-        Button(search, search.touchScreen, search.OnTochScreenTouched);
+        Control(search, search.touchScreen, search.OnTochScreenTouched);
 
         var harvester = Find<KnowledgeHarvesterDevice>();
         harvester.neck.gameObject.AddComponent<Image>();
         harvester.rod.gameObject.AddComponent<Image>();
-        Button(harvester, harvester.rodButton, harvester.OnRodFired);
+        Control(harvester, harvester.rodButton, harvester.OnRodFired);
         for (int i = 0; i < 6; i++)
         {
             harvester.leftCounter.Add(Child(harvester, "leftCounter" + i).AddComponent<Image>());
@@ -536,7 +536,7 @@ public static class Scenes
         foreach (float x in new[] { -21.5f, -0.5f, 21.5f })
         {
             int index = harvester.noteButtons.Count;
-            var button = Button(harvester, Child(harvester, "string" + index).AddComponent<UIButton>(), () => harvester.OnGuitarString(index));
+            var button = Control(harvester, Child(harvester, "string" + index).AddComponent<UIButton>(), () => harvester.OnGuitarString(index));
             button.transform.localPosition = new Vector3(x, -50, 0);
             harvester.noteButtons.Add(button);
         }
@@ -552,12 +552,6 @@ public static class Scenes
             for (int i = 0; i < count; i++)
                 sprites[i] = new Sprite { name = name + i };
             return sprites;
-        }
-        UIButton Button(Component parent, string name, System.Action onClick)
-        {
-            var button = Child(parent, name).AddComponent<UIButton>();
-            Wire(button, onClick);
-            return button;
         }
         SimpleSpriteAnimation Animation(Component parent, string name)
         {
@@ -740,16 +734,6 @@ public static class Scenes
         ui.bottomRightTV = Child(ui, "bottomRightTV").AddComponent<TextMonitor>();
         foreach (var patient in Object.FindObjectOfType<TopRightTV>().GetComponentsInChildren<Patient>(true))
             patient.speechBox = ui.bottomRightTV;
-        typeof(ResultScreen).GetField("textMonitor", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(Object.FindObjectOfType<ResultScreen>(), ui.bottomRightTV);
-
-        foreach (var live in GameObject.AllLive())
-        {
-            var coffee = live.GetComponent<CoffeeMachine>();
-            if (coffee != null)
-            {
-                coffee.transform.SetParent(ui.transform);
-                ui.coffeeMachine = coffee;
-            }
-        }
+        Set(Object.FindObjectOfType<ResultScreen>(), "textMonitor", ui.bottomRightTV);
     }
 }
