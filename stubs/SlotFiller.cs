@@ -135,17 +135,19 @@ namespace UnityEngine
                 {
                     return null;
                 }
-                // Below the first two levels, one blank per type stands in for all, so the fill stays small.
+                // Below the first two levels, one blank per type stands in for all, so the fill stays small;
+                // it stands at the top of the scene, where no owner's hiding hides it.
                 Component c;
-                if (depth >= 2 && !prefab && !isTransform && fill.shared.TryGetValue(made, out c)) return c;
-                GameObject go = NewObject(name, owner, prefab);
+                bool shared = depth >= 2 && !prefab && !isTransform;
+                if (shared && fill.shared.TryGetValue(made, out c)) return c;
+                GameObject go = shared && !(owner is null) && !owner.isAsset ? new GameObject(name) : NewObject(name, owner, prefab);
                 c = isTransform ? go.tr : go.GetComponent(made) ?? go.AddComponent(made);
                 Type[] more;
                 if (companions.TryGetValue(made, out more))
                 {
                     foreach (Type t in more) if (go.GetComponent(t) == null) go.AddComponent(t);
                 }
-                if (depth >= 2 && !prefab && !isTransform) fill.shared[made] = c;
+                if (shared) fill.shared[made] = c;
                 foreach (Component each in go.components.ToArray()) FillFields(each, go, fill, depth + 1);
                 return c;
             }
