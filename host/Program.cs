@@ -11,8 +11,17 @@ public static class Program
         Scenes.Register();
         Scenes.Start();
         string line;
-        while ((line = Console.ReadLine()) != null && Run(line))
+        while ((line = Console.ReadLine()) != null)
         {
+            try
+            {
+                if (!Run(line))
+                    break;
+            }
+            catch (ArgumentException e)
+            {
+                Console.WriteLine(e.Message);
+            }
         }
     }
 
