@@ -325,6 +325,8 @@ public static class Scenes
         settings.audioSlider = Child(settings, "audioSlider").AddComponent<Slider>();
         settings.musicSlider = Child(settings, "musicSlider").AddComponent<Slider>();
         settings.audioSlider.maxValue = settings.musicSlider.maxValue = 10;
+        settings.audioSlider.onValueChanged.AddListener(_ => settings.OnAudioSliderChanged());
+        settings.musicSlider.onValueChanged.AddListener(_ => settings.OnMusicSliderChanged());
 
         var language = Child(settings, "LanguageDropdown").AddComponent<LanguageDropdown>();
         language.container = Child(language, "container");

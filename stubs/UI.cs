@@ -109,7 +109,19 @@ namespace UnityEngine.UI
         public float value
         {
             get { return current; }
-            set { current = Mathf.Clamp(value, minimum, maximum); }
+            set
+            {
+                float next = Mathf.Clamp(value, minimum, maximum);
+                if (next == current) return;
+                current = next;
+                onValueChanged.Invoke(current);
+            }
+        }
+
+        public SliderEvent onValueChanged { get; set; } = new SliderEvent();
+
+        public class SliderEvent : UnityEngine.Events.UnityEvent<float>
+        {
         }
     }
 

@@ -109,19 +109,24 @@ public class MenuTests
     {
         Game.ToMapOfDayOne();
         Game.Run("key Escape", "wait 1", "click settingsButton", "wait 1",
-            "call settingsScreen.SetAudioSlider 3", "call settingsScreen.OnAudioSliderChanged",
-            "call settingsScreen.SetMusicSlider 0", "call settingsScreen.OnMusicSliderChanged");
-        float volume;
-        AudioHandler.Instance.soundFXMixer.audioMixer.GetFloat("AudioVolume", out volume);
-        Assert.Equal(SettingsScreen.SliderStepToVolume(3), volume);
-        MusicHandler.Instance.mixer.audioMixer.GetFloat("MusicVolume", out volume);
-        Assert.Equal(-80, volume);
+            "call audioSlider.set_value 3", "call musicSlider.set_value 7");
+        AssertMixers();
 
         Game.Run("key Escape", "wait 1");
         StartAgain();
         Game.Run("wait 0.1");
         Assert.Equal(3, Menu.settingsScreen.audioSlider.value);
-        Assert.Equal(0, Menu.settingsScreen.musicSlider.value);
+        Assert.Equal(7, Menu.settingsScreen.musicSlider.value);
+        AssertMixers();
+    }
+
+    static void AssertMixers()
+    {
+        float volume;
+        AudioHandler.Instance.soundFXMixer.audioMixer.GetFloat("AudioVolume", out volume);
+        Assert.Equal(SettingsScreen.SliderStepToVolume(3), volume);
+        MusicHandler.Instance.mixer.audioMixer.GetFloat("MusicVolume", out volume);
+        Assert.Equal(SettingsScreen.SliderStepToVolume(7), volume);
     }
 
     [Fact]
