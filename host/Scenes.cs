@@ -204,13 +204,12 @@ public static class Scenes
         map.map.AddComponent<Draggable>();
 
         var ui = Object.FindObjectOfType<MainUIHandler>();
-        ui.dayButton = Child(ui, "dayButton").AddComponent<UIButton>();
-        Wire(ui.dayButton, ui.DayButtonClicked);
+        ui.dayButton = Button(ui, "dayButton", ui.DayButtonClicked);
         var overview = Object.FindObjectOfType<DayOverview>();
         var card = overview.dayCardPrefab.GetComponent<DayCard>();
         card.button = card.gameObject.AddComponent<UIButton>();
-        Wire(Child(overview, "rewindButton").AddComponent<UIButton>(), overview.OnRewindButtonPressed);
-        Wire(Child(overview, "cancelRewindButton").AddComponent<UIButton>(), overview.CancelRewind);
+        Button(overview, "rewindButton", overview.OnRewindButtonPressed);
+        Button(overview, "cancelRewindButton", overview.CancelRewind);
         overview.gameObject.SetActive(false);
 
         var outro = Object.FindObjectOfType<OutroHandler>();
@@ -464,10 +463,8 @@ public static class Scenes
             symbol.symbolDisplay = symbol.gameObject.AddComponent<Image>();
             counting.symbolContainers.Add(symbol);
             counting.staticNoiseStripes.Add(Child(counting, "stripe" + i).AddComponent<Image>());
-            var choice = Child(counting, "choice" + i).AddComponent<UIButton>();
             int value = i;
-            Wire(choice, () => counting.SubmitChoice(value));
-            counting.choiceButtons.Add(choice);
+            counting.choiceButtons.Add(Button(counting, "choice" + i, () => counting.SubmitChoice(value)));
         }
         counting.symbolSprites = new List<Sprite> { new Sprite { name = "circle" }, new Sprite { name = "cross" }, new Sprite { name = "star" } };
 
@@ -710,8 +707,7 @@ public static class Scenes
             cupKnob.cup.controlKnob = cupKnob.knob;
             cups.cupKnobs.Add(cupKnob);
         }
-        cups.confirmButton = Child(cups, "confirmButton").AddComponent<UIButton>();
-        Wire(cups.confirmButton, cups.OnConfirmButtonClicked);
+        cups.confirmButton = Button(cups, "confirmButton", cups.OnConfirmButtonClicked);
 
         var maze = Device<DeviceM_MindMaze>();
         maze.knob = Knob(maze, "knob");

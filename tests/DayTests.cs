@@ -9,7 +9,7 @@ public class DayTests
     static GameDataManager Data => GameDataManager.Instance;
     static MainUIHandler UI => MainUIHandler.Instance;
 
-    static bool Offered(string name) => GameObject.AllLive().Any(g => g.name == name && g.activeInHierarchy && g.GetComponent<UIButton>().interactable);
+    static bool Offered(string name) => Game.Shown(name) != null;
 
     static PatientStats Patient(string name) => Data.PatientStats.Find(p => p.data.name == name);
 
