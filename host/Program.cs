@@ -41,8 +41,35 @@ public static class Program
                 break;
             case "click":
                 var target = Find(arg);
-                Input.mousePosition = target.transform.position + new Vector3(Screen.width / 2f, Screen.height / 2f);
+                MoveMouse(target.transform.position);
                 EventTrigger.Click(target);
+                PlayerLoop.Frame();
+                break;
+            case "press":
+                pressed = Find(arg);
+                MoveMouse(pressed.transform.position);
+                Input.PressKey(KeyCode.Mouse0, true);
+                EventTrigger.Pointer(pressed, EventTriggerType.PointerDown, "OnMouseDown");
+                EventTrigger.Send(pressed, EventTriggerType.BeginDrag);
+                PlayerLoop.Frame();
+                break;
+            case "move":
+                string[] xy = arg.Split(' ');
+                Vector3 from = Input.mousePosition - Centre, to = xy.Length == 2
+                    ? new Vector3(float.Parse(xy[0], System.Globalization.CultureInfo.InvariantCulture), float.Parse(xy[1], System.Globalization.CultureInfo.InvariantCulture))
+                    : Find(arg).transform.position;
+                for (int i = 1; i <= 10; i++)
+                {
+                    MoveMouse(Vector3.Lerp(from, to, i / 10f));
+                    EventTrigger.Send(pressed, EventTriggerType.Drag);
+                    PlayerLoop.Frame();
+                }
+                break;
+            case "release":
+                Input.ReleaseKey(KeyCode.Mouse0);
+                EventTrigger.Pointer(pressed, EventTriggerType.PointerUp, "OnMouseUp");
+                EventTrigger.Send(pressed, EventTriggerType.EndDrag);
+                pressed = null;
                 PlayerLoop.Frame();
                 break;
             case "call":
@@ -52,6 +79,10 @@ public static class Program
             case "texts":
                 foreach (var text in Active<UnityEngine.UI.Text>())
                     Console.WriteLine(text.name + ": " + text.text);
+                break;
+            case "images":
+                foreach (var image in Active<UnityEngine.UI.Image>().Where(i => i.enabled && i.sprite != null))
+                    Console.WriteLine(image.name + ": " + image.sprite.name + " at " + image.transform.position.x + " " + image.transform.position.y);
                 break;
             case "buttons":
                 foreach (var button in Active<UIButton>().Where(b => b.interactable))
@@ -68,20 +99,42 @@ public static class Program
         return true;
     }
 
+    static GameObject pressed;
+    static readonly Vector3 Centre = new Vector3(Screen.width / 2f, Screen.height / 2f);
+
+    static void MoveMouse(Vector3 scenePoint)
+    {
+        Input.mousePosition = scenePoint + Centre;
+    }
+
     static T[] Active<T>() where T : Component
     {
         return GameObject.AllLive().Where(g => g.activeInHierarchy).SelectMany(g => g.GetComponents<T>()).ToArray();
     }
 
+    // A name, a button's label, or either with #N for the Nth active one of several.
     static GameObject Find(string name)
     {
+        int hash = name.LastIndexOf('#'), place;
+        if (hash > 0 && int.TryParse(name.Substring(hash + 1), out place))
+        {
+            var active = GameObject.AllLive().Where(g => g.activeInHierarchy && Named(g, name.Substring(0, hash))).ToList();
+            if (place < 1 || place > active.Count)
+                throw new ArgumentException("no object named " + name);
+            return active[place - 1];
+        }
         var all = GameObject.AllLive().Where(g => g.name == name).ToList();
         if (all.Count == 0)
-            all = GameObject.AllLive().Where(g => g.activeInHierarchy && g.GetComponent<UIButton>() && g.GetComponentInChildren<UnityEngine.UI.Text>()?.text == name).ToList();
+            all = GameObject.AllLive().Where(g => g.activeInHierarchy && Named(g, name)).ToList();
         var found = all.FirstOrDefault(g => g.activeInHierarchy) ?? all.FirstOrDefault();
         if (found == null)
             throw new ArgumentException("no object named " + name);
         return found;
+    }
+
+    static bool Named(GameObject g, string name)
+    {
+        return g.name == name || g.GetComponent<UIButton>() && g.GetComponentInChildren<UnityEngine.UI.Text>()?.text == name;
     }
 
     public static void Call(string arg)

@@ -103,19 +103,22 @@ namespace UnityEngine.EventSystems
 
         public static void Click(GameObject target)
         {
+            Pointer(target, EventTriggerType.PointerDown, "OnMouseDown");
+            Pointer(target, EventTriggerType.PointerUp, "OnMouseUp");
+            Pointer(target, EventTriggerType.PointerClick, "OnMouseUpAsButton");
+        }
+
+        // A pointer event goes to the object's EventTriggers, or, where it has none, the mouse message to its behaviours.
+        public static void Pointer(GameObject target, EventTriggerType type, string message)
+        {
             if (target == null) return;
             if (target.GetComponents<EventTrigger>().Length > 0)
             {
-                Send(target, EventTriggerType.PointerDown);
-                Send(target, EventTriggerType.PointerUp);
-                Send(target, EventTriggerType.PointerClick);
+                Send(target, type);
                 return;
             }
             if (!target.activeInHierarchy) return;
-            foreach (string message in new[] { "OnMouseDown", "OnMouseUp", "OnMouseUpAsButton" })
-            {
-                foreach (MonoBehaviour mb in target.GetComponents<MonoBehaviour>()) PlayerLoop.Send(mb, message);
-            }
+            foreach (MonoBehaviour mb in target.GetComponents<MonoBehaviour>()) PlayerLoop.Send(mb, message);
         }
     }
 }

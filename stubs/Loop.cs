@@ -636,11 +636,16 @@ namespace UnityEngine
             return axes.TryGetValue(axisName, out value) ? value : 0f;
         }
 
-        public static void PressKey(KeyCode key)
+        public static void PressKey(KeyCode key, bool hold = false)
         {
             down.Add(key);
             held.Add(key);
-            pressed.Add(key);
+            if (!hold) pressed.Add(key);
+        }
+
+        public static void ReleaseKey(KeyCode key)
+        {
+            if (held.Remove(key)) up.Add(key);
         }
 
         public static void SetAxis(string name, float value)
