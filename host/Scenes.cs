@@ -1,5 +1,6 @@
 // The game's scenes, built the way the engine would load them: root objects of the game's own classes; SlotFiller blanks the rest.
 using System.Collections.Generic;
+using System.Linq;
 using System.Reflection;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -191,6 +192,63 @@ public static class Scenes
         BuildDevicesC();
         BuildFlow();
         BuildDevicesA();
+        BuildLocalization();
+    }
+
+    // The scene's own texts and language variants, with the localization components the scene gives them.
+    static void BuildLocalization()
+    {
+        GameObject Named(string name) => GameObject.AllLive().First(g => g.name == name);
+        Text Label(GameObject target, string english)
+        {
+            var text = target.AddComponent<Text>();
+            text.text = english;
+            target.AddComponent<LocalizeTextField>().text = text;
+            return text;
+        }
+        GameObject Art(Component parent, string name, bool active = true)
+        {
+            var art = Child(parent, name, active);
+            art.AddComponent<Image>().sprite = new Sprite { name = name };
+            return art;
+        }
+
+        var labels = new[]
+        {
+            ("resumeButton", "Resume"), ("profilesButton", "Profiles"), ("settingsButton", "Settings"), ("exitButton", "Exit"),
+            ("confirmExitButton", "Quit"), ("cancelExitButton", "Cancel"), ("confirmEraseProfileButton", "Erase"),
+            ("cancelEraseProfileButton", "Cancel"), ("audioSlider", "Sound"), ("musicSlider", "Music"),
+            ("changeLanguageButton", "Language"), ("confirmLanguageChangeButton", "Change language"), ("cancelLanguageChangeButton", "Cancel")
+        };
+        foreach (var (name, english) in labels)
+            Label(Named(name), english);
+        for (int i = 1; i <= 3; i++)
+        {
+            var slot = Named("profile" + i).GetComponent<ProfileSlot>();
+            slot.newGameTextDisplay = Label(Child(slot.newGameButton, "newGameTextDisplay"), "New game");
+            Label(Named("loadButton" + i), "Load");
+            Label(Named("eraseButton" + i), "Erase");
+        }
+
+        var intro = Object.FindObjectOfType<IntroHandler>();
+        intro.disclaimer = Label(Child(intro, "disclaimer", false), "All characters and events in this game are fictional. Any likeness to real persons is coincidental.");
+        intro.logo2 = Child(intro, "logo2", false).AddComponent<Image>();
+        var logo = intro.logo2.gameObject.AddComponent<LocalizedObjectSelector>();
+        logo.original = Art(intro.logo2, "logoEnglish");
+        logo.alternative = Art(intro.logo2, "logoTranslated");
+
+        var title = Child(Object.FindObjectOfType<StartScreenHandler>().rootGameObject.transform, "startScreenTitle").AddComponent<LocalizedObjectSelectorAdvanced>();
+        title.defaultObject = Art(title, "titleEnglish");
+        title.variants = new List<localizedObject> { new localizedObject { languageID = "de", gameObject = Art(title, "titleGerman", false) } };
+
+        // The day button's label, drawn larger in Chinese.
+        var ui = Object.FindObjectOfType<MainUIHandler>();
+        var days = Label(ui.dayButton.gameObject, "Days");
+        days.fontSize = 8;
+        days.font = ui.normalTextFont = new Font { name = "normalTextFont" };
+        var chinese = days.gameObject.AddComponent<LocalizedTextFieldSettings>();
+        chinese.languageSpecific = new OptionalString { isSet = true, value = "zh" };
+        chinese.fontSize = new OptionalInt { isSet = true, value = 12 };
     }
 
     static void BuildDays()

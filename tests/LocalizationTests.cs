@@ -1,3 +1,7 @@
+using System.Linq;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
 using Xunit;
 
 public class LocalizationTests
@@ -16,5 +20,36 @@ public class LocalizationTests
 
         LocalizedDictionary.SetUpLanguage(new StructuredLocalizationData(), "en");
         Assert.Equal("OK", "OK".Translation());
+    }
+
+    static string Shown(params string[] names) =>
+        string.Join(",", GameObject.AllLive().Where(g => names.Contains(g.name) && g.activeInHierarchy).Select(g => g.name));
+
+    [Theory]
+    [InlineData("de", "Alle Figuren", "logoTranslated", "Fortsetzen", "titleGerman", 8)]
+    [InlineData("en", "All characters", "logoEnglish", "Resume", "titleEnglish", 8)]
+    [InlineData("zh", "All characters", "logoTranslated", "Resume", "titleEnglish", 12)]
+    public void FirstLaunchShowsTheScenesOwnTextsAndArtInTheChosenLanguage(string language, string disclaimer, string logo, string resume, string title, int daysSize)
+    {
+        Game.Start();
+        Game.Run("call PreGameLanguageSelection.SelectLanguage " + language);
+        Assert.True(Game.WaitFor(() => SceneManager.GetActiveScene().name == "Treatment"));
+        Assert.Equal(daysSize, MainUIHandler.Instance.dayButton.GetComponent<Text>().fontSize);
+
+        var intro = Object.FindObjectOfType<IntroHandler>();
+        Game.Run("wait 1");
+        Assert.StartsWith(disclaimer, intro.disclaimer.text);
+        Game.Run("key Escape", "wait 1", "key Escape");
+        Assert.True(Game.WaitFor(() => intro.logo2.gameObject.activeSelf));
+        Game.Run("wait 0.1");
+        Assert.Equal(logo, Shown("logoEnglish", "logoTranslated"));
+        Game.Run("call IntroHandler.ChooseDifficulty 0");
+        Assert.True(Game.WaitFor(() => intro.currentSkipType == IntroHandler.SkipType.Cut));
+        Game.Run("key Escape", "wait 1", "key Escape");
+        Assert.True(Game.WaitFor(() => intro == null));
+
+        Game.Run("wait 3", "key Escape", "wait 1");
+        Assert.Equal(resume, Object.FindObjectOfType<StartScreenHandler>().resumeButton.GetComponent<Text>().text);
+        Assert.Equal(title, Shown("titleEnglish", "titleGerman"));
     }
 }
