@@ -41,10 +41,20 @@ public static class Scenes
         return child;
     }
 
+    // The sound effects' player, which every UIButton of a scene plays through.
+    static void Audio()
+    {
+        var audio = Root<AudioHandler>("AudioHandler");
+        audio.defaultAudioSource = new List<AudioSource> { audio.gameObject.AddComponent<AudioSource>() };
+    }
+
     static void BuildLanguageSelection()
     {
+        Audio();
         var selection = Root<PreGameLanguageSelection>("PreGameLanguageSelection");
         selection.selectionPanel = Child(selection, "selectionPanel", false);
+        foreach (var (code, name) in new[] { ("en", "English"), ("da", "Dansk"), ("de", "Deutsch"), ("fr", "Français"), ("zh", "中文"), ("ru", "Русский"), ("pl", "Polski") })
+            Button(selection.selectionPanel.transform, name, () => selection.SelectLanguage(code)).gameObject.AddComponent<Text>().text = name;
     }
 
     static void BuildCompanyLogos()
@@ -80,6 +90,23 @@ public static class Scenes
         return button;
     }
 
+    // A prefab's button wired in the scene to its own component, so that each copy calls its own.
+    static UIButton WireOwn<T>(T prefab, System.Func<T, System.Action> onClick) where T : Component
+    {
+        prefab.gameObject.AddComponent<OwnClick>().onClick = copy => onClick(copy.GetComponent<T>());
+        return prefab.gameObject.AddComponent<UIButton>();
+    }
+
+    class OwnClick : MonoBehaviour
+    {
+        internal System.Func<GameObject, System.Action> onClick;
+
+        void Awake()
+        {
+            GetComponent<UIButton>().AddOnClickEvent(onClick(gameObject));
+        }
+    }
+
     // A private serialized field, as the scene sets it.
     static void Set(object target, string field, object value)
     {
@@ -101,14 +128,16 @@ public static class Scenes
         "PersonalityA_SymbolSearch", "StressDeviceA_Heart", "KnowledgeHarvesterDevice", "DeviceConsumable"
     };
 
+    // Where the markers of the game data's locations (Home, Lighthouse, Market, Library, Bakery) stand on the map.
+    static readonly Vector3[] places = { new Vector3(0, 0), new Vector3(-250, -150), new Vector3(-120, -60), new Vector3(180, 140), new Vector3(120, 80) };
+
     static void BuildTreatment()
     {
         Root<Camera>("Main Camera");
         var gameData = Object.Instantiate(Resources.Load("GameDataManager") as GameObject).GetComponent<GameDataManager>();
         gameData.name = "GameDataManager";
         Root<PatientManager>("PatientManager");
-        var audio = Root<AudioHandler>("AudioHandler");
-        audio.defaultAudioSource = new List<AudioSource> { audio.gameObject.AddComponent<AudioSource>() };
+        Audio();
         Root<MusicHandler>("MusicHandler");
 
         var ui = Root<MainUIHandler>("MainUIHandler");
@@ -122,6 +151,10 @@ public static class Scenes
         Root<PatientMonitor>("PatientMonitor");
         var book = Root<BookController>("BookController");
         book.pages = new List<GameObject> { Child(book, "tableOfContent") };
+        book.turnPrevPage = Button(book, "turnPrevPage", book.TurnPrevPage);
+        book.turnNextPage = Button(book, "turnNextPage", book.TurnNextPage);
+        book.contentButtonInBack = Button(book, "contentButtonInBack", book.GoToTableOfContent);
+        book.contentButtonInFront = Button(book, "contentButtonInFront", book.GoToTableOfContent);
         Root<ResearchScreen>("ResearchScreen");
         Root<DayOverview>("DayOverview").dayCardPrefab = Prefab<DayCard>("DayCard").gameObject;
         Root<ResultScreen>("ResultScreen");
@@ -143,6 +176,10 @@ public static class Scenes
         var intro = Root<IntroHandler>("IntroHandler");
         intro.moon = Child(intro, "moon").AddComponent<Image>();
         intro.moon.gameObject.AddComponent<UIButton>();
+        intro.difficulties = Child(intro, "difficulties").AddComponent<CanvasGroup>();
+        intro.difficulties.interactable = false;
+        foreach (int difficulty in new[] { -1, 0, 1 })
+            Button(intro.difficulties, new[] { "easyButton", "normalButton", "hardButton" }[difficulty + 1], () => intro.ChooseDifficulty(difficulty)).canvasGroup = intro.difficulties;
         intro.fax = Fax(intro, "storyIntroObject");
         intro.storyIntroObject = intro.fax.gameObject;
         intro.introLetterHandler = intro.fax.letterHandler;
@@ -165,11 +202,17 @@ public static class Scenes
             Child(tv, data.name, false).AddComponent<Patient>().data = data;
 
         var map = Root<MapScreenNew>("MapScreenNew");
-        map.patientCardPrefab = Prefab<PatientCard>("PatientCard").gameObject;
+        var card = Prefab<PatientCard>("PatientCard");
+        card.button = WireOwn(card, c => c.OnClicked);
+        map.patientCardPrefab = card.gameObject;
+        map.locationArrowPrefab = Prefab<LocationArrow>("LocationArrow").gameObject;
+        map.map = Child(map, "map");
+        map.map.GetComponent<RectTransform>().sizeDelta = new Vector2(800, 600);
         map.markers = new List<LocationMarker>();
         foreach (var location in gameData.allLocations)
         {
-            var marker = Child(map, location.name).AddComponent<LocationMarker>();
+            var marker = Child(map.map.transform, location.name).AddComponent<LocationMarker>();
+            marker.transform.localPosition = places[map.markers.Count];
             Wire(marker.gameObject.AddComponent<UIButton>(), marker.OnClicked);
             marker.location = location;
             map.markers.Add(marker);
@@ -197,14 +240,18 @@ public static class Scenes
     {
         var clock = Object.FindObjectOfType<Clock>();
         clock.button = Child(clock, "clockButton").AddComponent<UIButton>();
+        clock.dayDisplays = new List<Text> { Child(clock, "dayDisplay").AddComponent<Text>() };
 
         var map = Object.FindObjectOfType<MapScreenNew>();
-        map.map = Child(map, "map");
         map.map.AddComponent<Image>();
         map.map.AddComponent<Draggable>();
 
         var ui = Object.FindObjectOfType<MainUIHandler>();
         ui.dayButton = Button(ui, "dayButton", ui.DayButtonClicked);
+        ui.mapButton = Button(ui, "mapButton", ui.MapButtonClicked);
+        ui.bookButton = Button(ui, "bookButton", ui.OnBookButtonClicked);
+        var selector = Object.FindObjectOfType<DeviceSelector>();
+        selector.mainButton = Button(selector, "mainButton", ui.ShowDevicesPanel);
         var overview = Object.FindObjectOfType<DayOverview>();
         var card = overview.dayCardPrefab.GetComponent<DayCard>();
         card.button = card.gameObject.AddComponent<UIButton>();
@@ -312,6 +359,8 @@ public static class Scenes
             var slot = Child(profiles, "profile" + i).AddComponent<ProfileSlot>();
             slot.infoPanel = Child(slot, "infoPanel" + i);
             slot.infoPanel.AddComponent<Image>();
+            foreach (string text in new[] { "profileNameDisplay", "moneyAmountDisplay", "scienceAmountDisplay", "devicesAmountDisplay", "patientsAmountDisplay", "timeStampDisplay", "dayDisplay" })
+                Set(slot, text, Child(slot.infoPanel.transform, text).AddComponent<Text>());
             slot.newGameButton = Button(slot, "newGameButton" + i);
             slot.loadButton = Button(slot.infoPanel.transform, "loadButton" + i);
             slot.eraseButton = Button(slot.infoPanel.transform, "eraseButton" + i);
@@ -362,6 +411,12 @@ public static class Scenes
 
     static void BuildExtras()
     {
+        GameObject MenuItem<T>(string name) where T : BookMenuItem
+        {
+            var item = Prefab<T>(name);
+            WireOwn(item, i => i.OnItemClicked);
+            return item.gameObject;
+        }
         BookListPage ListPage(BookController book, string name)
         {
             var page = Child(book, name, false).AddComponent<BookListPage>();
@@ -378,7 +433,11 @@ public static class Scenes
         {
             var tab = Child(research, type + "Tab").AddComponent<ResearchGridTab>();
             Set(tab, "deviceType", type);
-            tab.deviceCardPrefab = tab.consumableCardPrefab = Prefab<DeviceCard>(type == DeviceData.DeviceType.Consumable ? "ShopCard" : type + "Card").gameObject;
+            var card = Prefab<DeviceCard>(type == DeviceData.DeviceType.Consumable ? "ShopCard" : type + "Card");
+            card.button = WireOwn(card, c => c.OnClicked);
+            foreach (string part in new[] { "border", "illustrationDisplay", "glow", "symbolDisplay", "coolDownOverlay", "coolDownOverlayAnimation" })
+                Set(card, part, CardPart(card.gameObject, part));
+            tab.deviceCardPrefab = tab.consumableCardPrefab = card.gameObject;
             tab.shopSlotPrefab = Prefab<ShopSlot>("ShopSlot").gameObject;
             tabs.Add(tab);
         }
@@ -393,7 +452,7 @@ public static class Scenes
             chapter.controller = book;
             chapter.deviceListPages = new List<BookListPage> { ListPage(book, type + "List") };
             chapter.deviceListPage = chapter.deviceListPages[0].gameObject;
-            chapter.deviceListInfoBoxPrefab = Prefab<DeviceInfoBox>("DeviceInfoBox").gameObject;
+            chapter.deviceListInfoBoxPrefab = MenuItem<DeviceInfoBox>("DeviceInfoBox");
             chapter.allDevices = new List<DevicePage>();
             foreach (var data in gameData.allDevices)
             {
@@ -409,16 +468,25 @@ public static class Scenes
         patients.patientListPages = new List<BookListPage> { ListPage(book, "PatientList") };
         patients.patientPagePrefab = Prefab<PatientPage>("PatientPage").gameObject;
         patients.patientPagePrefab.SetActive(false);
-        patients.patientListInfoBoxPrefab = Prefab<PatientInfoBox>("PatientInfoBox").gameObject;
+        patients.patientListInfoBoxPrefab = MenuItem<PatientInfoBox>("PatientInfoBox");
         patients.pagesParent = book.transform;
         var districts = Child(book, "DistrictList", false).AddComponent<DistrictsListHandler>();
-        districts.textMenuItemPrefab = Prefab<BookTextMenuItem>("DistrictItem").gameObject;
+        districts.textMenuItemPrefab = MenuItem<BookTextMenuItem>("DistrictItem");
         var info = Child(book, "DistrictInfo", false);
         info.AddComponent<Text>();
         info.AddComponent<BookInfoPage>().info = new List<BookInfoBitData> { Load<BookInfoBitData>("Book/Harbour"), Load<BookInfoBitData>("Book/OldTown") };
         districts.infoPage = info;
         book.pages.Add(districts.gameObject);
         book.pages.Add(info);
+        string[] chapters = { "Treatments", "Specials", "Patients", "Districts" };
+        for (int i = 0; i < chapters.Length; i++)
+        {
+            var link = Child(book.pages[0].transform, chapters[i]).AddComponent<BookTextMenuItem>();
+            link.text = link.gameObject.AddComponent<Text>();
+            link.text.text = chapters[i];
+            link.linkPage = book.pages[i + 1];
+            Wire(link.gameObject.AddComponent<UIButton>(), link.OnItemClicked);
+        }
         book.gameObject.SetActive(false);
 
         var coffee = Object.FindObjectOfType<CoffeeMachine>();
