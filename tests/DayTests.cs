@@ -69,6 +69,7 @@ public class DayTests
         Assert.Equal(15, PersistentDataManager.GetStateOfCurrentProfile(2).money);
         PlayMorning();
         Assert.True(UI.IsInputRegionsActive());
+        Assert.Equal("2", UI.clock.dayDisplays[0].text);
     }
 
     [Fact]

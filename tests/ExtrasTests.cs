@@ -29,17 +29,17 @@ public class ExtrasTests
     public void ResearchScreenSellsConsumablesAndDevelopsDevicesIntoTheLoadout()
     {
         ToMapAfterMorningEvent();
-        Game.Run("call MainUIHandler.ShowDevicesPanel", "wait 1");
+        Game.Run("click mainButton", "wait 1");
         Assert.True(MainUIHandler.Instance.researchScreen.isActiveAndEnabled);
 
-        Game.Run("call ShopCard(Clone).OnClicked", "click researchButton");
+        Game.Run("click ShopCard(Clone)", "click researchButton");
         var pill = Data.DeviceInfo.Find(d => d.data.type == DeviceData.DeviceType.Consumable);
         Assert.Equal(1, pill.quantity.value);
         Assert.Equal(15, Data.GetCurrentMoney());
 
         Data.AddResearchPoints(10);
         float time = Data.currentTime;
-        Game.Run("call TreatmentCard(Clone).OnClicked", "click researchButton", "wait 1");
+        Game.Run("click TreatmentCard(Clone)", "click researchButton", "wait 1");
         var eye = Data.DeviceInfo.Find(d => d.data.name == "DeviceA_Eye");
         Assert.True(eye.unlocked && eye.equipped);
         Assert.Equal(1, eye.slot);
@@ -54,23 +54,26 @@ public class ExtrasTests
     {
         ToMapAfterMorningEvent();
         Data.GetPatient(Data.allPatients[0]).declaredInsane = true;
-        Game.Run("call MainUIHandler.OnBookButtonClicked", "wait 1");
+        Game.Run("click bookButton", "wait 1");
         var book = BookController.Instance;
         Assert.True(book.gameObject.activeSelf);
         Assert.Equal(0, book.CurrentPageIndex);
         Assert.Equal(new[] { "tableOfContent", "TreatmentList", "TreatmentD_CountingDevice", "SpecialList", "PatientList", "PatientPage(Clone)", "DistrictList", "DistrictInfo" },
             book.pages.Select(p => p.name));
 
-        Game.Run("call DeviceInfoBox(Clone).OnItemClicked");
+        Game.Run("click Treatments", "click DeviceInfoBox(Clone)");
+        Assert.Equal(2, book.CurrentPageIndex);
         Assert.Equal("Tally Tuner", book.pages[2].GetComponent<DevicePage>().title.text);
-        Game.Run("call PatientInfoBox(Clone).OnItemClicked");
+        Game.Run("click turnNextPage", "click turnNextPage", "click PatientInfoBox(Clone)");
         Assert.Equal(5, book.CurrentPageIndex);
-        Game.Run("call BookController.TurnNextPage", "wait 0.1");
+        Game.Run("click turnNextPage", "wait 0.1");
         Assert.Equal(2, book.pages[6].GetComponent<DistrictsListHandler>().listParent.childCount);
-        Game.Run("call DistrictItem(Clone).OnItemClicked");
+        Game.Run("click DistrictItem(Clone)");
         Assert.Equal("Harbour\nFishers and dock workers. Nights are loud.", book.pages[7].GetComponent<Text>().text);
+        Game.Run("click turnPrevPage", "click contentButtonInBack");
+        Assert.Equal(0, book.CurrentPageIndex);
 
-        Game.Run("call MainUIHandler.OnBookButtonClicked", "wait 1");
+        Game.Run("click bookButton", "wait 1");
         Assert.False(book.gameObject.activeSelf);
     }
 

@@ -15,12 +15,13 @@ public class FlowTests
         ScanAnna();
         Click("smallButton1");
         Assert.True(WaitFor(() => UI.bookOfLunacy.isActiveAndEnabled));
-        Run("wait 1", "call MainUIHandler.OnBookButtonClicked");
+        Run("wait 1", "click bookButton");
         while (WaitFor(() => Shown("bigButton") != null, 5))
             Click("bigButton");
-        Run("call MainUIHandler.ShowDevicesPanel");
+        Click("mainButton");
         Click("bigButton");
-        Run("wait 1", "call MainUIHandler.MapButtonClicked");
+        Run("wait 1");
+        Click("mapButton");
         Assert.True(WaitFor(() => !UI.researchScreen.isActiveAndEnabled));
         Click("trippleButton2");
         Assert.True(WaitFor(() => DeviceSelector.isInTreatment && UI.deviceSelector.GetComponentInChildren<DeviceCard>() != null));

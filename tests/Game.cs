@@ -41,12 +41,11 @@ static class Game
     public static MapScreenNew ToMapOfDayOne(int difficulty = 0)
     {
         Start();
-        Run("call PreGameLanguageSelection.SelectLanguage en");
+        Click("English");
         WaitFor(() => UnityEngine.SceneManagement.SceneManager.GetActiveScene().name == "Treatment");
         var intro = UnityEngine.Object.FindObjectOfType<IntroHandler>();
         Run("wait 1", "key Escape", "wait 1", "key Escape");
-        WaitFor(() => intro.difficulties.interactable);
-        Run("call IntroHandler.ChooseDifficulty " + difficulty);
+        Click(new[] { "easyButton", "normalButton", "hardButton" }[difficulty + 1]);
         WaitFor(() => intro.currentSkipType == IntroHandler.SkipType.Cut);
         Run("key Escape", "wait 1", "key Escape");
         var map = MainUIHandler.Instance.mapScreen;

@@ -28,7 +28,7 @@ public class MenuTests
         var intro = Object.FindObjectOfType<IntroHandler>();
         Game.Run("wait 1", "key Escape", "wait 1", "key Escape");
         Assert.True(Game.WaitFor(() => intro.difficulties.interactable));
-        Game.Run("call IntroHandler.ChooseDifficulty 0");
+        Game.Run("click normalButton");
         Assert.True(Game.WaitFor(() => intro.currentSkipType == IntroHandler.SkipType.Cut));
         Game.Run("key Escape", "wait 1", "key Escape");
         Assert.True(Game.WaitFor(() => intro == null));
@@ -93,7 +93,9 @@ public class MenuTests
 
         Game.Run("key Escape", "wait 1", "click profilesButton", "wait 1", "click eraseButton2", "wait 1", "click confirmEraseProfileButton", "wait 1");
         Assert.False(File.Exists(PersistentDataManager.GetSavePath(1, 2)));
-        Assert.True(Object.FindObjectOfType<ProfileScreen>().profileSlots[1].newGameButton.interactable);
+        var erased = Object.FindObjectOfType<ProfileScreen>().profileSlots[1];
+        Assert.True(erased.newGameButton.interactable);
+        Assert.False(erased.dayDisplay.gameObject.activeInHierarchy);
         Assert.Equal(0, Master.chosenProfile);
 
         // Erasing the profile in play starts it again from day 1.

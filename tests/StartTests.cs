@@ -15,7 +15,7 @@ public class StartTests
         Game.Run("wait 0.1");
         Assert.True(Object.FindObjectOfType<PreGameLanguageSelection>().selectionPanel.activeSelf);
 
-        Game.Run("call PreGameLanguageSelection.SelectLanguage en");
+        Game.Run("click English");
         Assert.True(InScene("CompanyLogos"));
         Assert.True(Game.WaitFor(() => InScene("Treatment")));
         Assert.Equal(1, GameDataManager.Instance.GetCurrentDay());
@@ -26,7 +26,7 @@ public class StartTests
         Game.Run("wait 1", "key Escape", "wait 1", "key Escape");
         Assert.True(Game.WaitFor(() => intro.difficulties.interactable));
         int money = GameDataManager.Instance.GetCurrentMoney();
-        Game.Run("call IntroHandler.ChooseDifficulty -1");
+        Game.Run("click easyButton");
         Assert.Equal(money + 5, GameDataManager.Instance.GetCurrentMoney());
 
         Assert.True(Game.WaitFor(() => intro.currentSkipType == IntroHandler.SkipType.Cut));
@@ -40,7 +40,7 @@ public class StartTests
     public void SecondStartSkipsTheLanguagePanelAndContinuesTheProfile()
     {
         Game.Start();
-        Game.Run("call PreGameLanguageSelection.SelectLanguage de");
+        Game.Run("wait 0.1", "click Deutsch");
         Assert.True(Game.WaitFor(() => InScene("Treatment")));
 
         Game.Start(keepSaves: true);
@@ -55,7 +55,7 @@ public class StartTests
     public void EscapeSkipsTheLogoVideosAndStillLoadsTheGame()
     {
         Game.Start();
-        Game.Run("call PreGameLanguageSelection.SelectLanguage en", "key Escape");
+        Game.Run("wait 0.1", "click English", "key Escape");
         var logos = Object.FindObjectOfType<LogoIntroHandler>();
         Assert.True(logos.spriteLogos.activeSelf);
         Assert.False(logos.theSolraRix.gameObject.activeSelf);

@@ -9,18 +9,26 @@ public class VisitTests
 {
     static GameDataManager Data => GameDataManager.Instance;
 
+    static int Travel()
+    {
+        Assert.True(Game.WaitFor(() => Shown("costButton") != null));
+        return int.Parse(Shown("costButton").GetComponentsInChildren<Text>().First(t => t.name == "amountField").text);
+    }
+
     [Fact]
     public void PickingAnnaOnTheMapAndTravellingTakesTheTimeAndGoesToHer()
     {
         var map = Game.ToMapOfDayOne();
         Click("bigButton");
-        Click("Lighthouse");
+        Click("Bakery");
+        Assert.Equal("Bruno", Data.currentPatient.data.name);
+        int toBruno = Travel();
+        Game.Run("click PatientCard(Clone)", "wait 1");
         Assert.Equal("Anna", Data.currentPatient.data.name);
         Assert.Equal("anna lind", MainUIHandler.Instance.topRightLabel.text);
         float time = Data.currentTime;
-        Assert.True(Game.WaitFor(() => Shown("costButton") != null));
-        int travel = int.Parse(Shown("costButton").GetComponentsInChildren<Text>().First(t => t.name == "amountField").text);
-        Assert.True(travel > 0);
+        int travel = Travel();
+        Assert.True(travel > 0 && travel != toBruno);
 
         Click("costButton");
         Assert.True(Game.WaitFor(() => MainUIHandler.isOnLocation));
@@ -69,7 +77,7 @@ public class VisitTests
         var page = MainUIHandler.Instance.bookOfLunacy.FindPage<PatientPage>(p => p.data == patient.data);
         Assert.True(Game.WaitFor(() => page.insane.activeSelf && page.currentStatus.text != ""));
         Assert.False(page.sane.activeSelf);
-        Game.Run("call MainUIHandler.OnBookButtonClicked");
+        Game.Run("click bookButton");
         Assert.True(Game.WaitFor(() => Shown("bigButton") != null));
         Assert.False(MainUIHandler.Instance.bookOfLunacy.gameObject.activeSelf);
     }
