@@ -261,10 +261,13 @@ public static class Scenes
             ("resumeButton", "Resume"), ("profilesButton", "Profiles"), ("settingsButton", "Settings"), ("exitButton", "Exit"),
             ("confirmExitButton", "Quit"), ("cancelExitButton", "Cancel"), ("confirmEraseProfileButton", "Erase"),
             ("cancelEraseProfileButton", "Cancel"), ("audioSlider", "Sound"), ("musicSlider", "Music"),
-            ("changeLanguageButton", "Language"), ("confirmLanguageChangeButton", "Change language"), ("cancelLanguageChangeButton", "Cancel")
+            ("changeLanguageButton", "Language"), ("confirmLanguageChangeButton", "Change language"), ("cancelLanguageChangeButton", "Cancel"),
+            ("easyButton", "Easy"), ("normalButton", "Normal"), ("hardButton", "Hard")
         };
         foreach (var (name, english) in labels)
             Label(Named(name), english);
+        foreach (var link in Named("BookController").GetComponent<BookController>().pages[0].GetComponentsInChildren<BookTextMenuItem>(true))
+            link.gameObject.AddComponent<LocalizeTextField>().text = link.text;
         for (int i = 1; i <= 3; i++)
         {
             var slot = Named("profile" + i).GetComponent<ProfileSlot>();

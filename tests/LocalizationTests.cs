@@ -26,13 +26,13 @@ public class LocalizationTests
         string.Join(",", GameObject.AllLive().Where(g => names.Contains(g.name) && g.activeInHierarchy).Select(g => g.name));
 
     [Theory]
-    [InlineData("de", "Alle Figuren", "logoTranslated", "Fortsetzen", "titleGerman", 8)]
-    [InlineData("en", "All characters", "logoEnglish", "Resume", "titleEnglish", 8)]
-    [InlineData("zh", "All characters", "logoTranslated", "Resume", "titleEnglish", 12)]
-    public void FirstLaunchShowsTheScenesOwnTextsAndArtInTheChosenLanguage(string language, string disclaimer, string logo, string resume, string title, int daysSize)
+    [InlineData("Deutsch", "Alle Figuren", "logoTranslated", "Leicht", "Fortsetzen", "titleGerman", 8)]
+    [InlineData("English", "All characters", "logoEnglish", "Easy", "Resume", "titleEnglish", 8)]
+    [InlineData("中文", "All characters", "logoTranslated", "Easy", "Resume", "titleEnglish", 12)]
+    public void FirstLaunchShowsTheScenesOwnTextsAndArtInTheChosenLanguage(string language, string disclaimer, string logo, string easy, string resume, string title, int daysSize)
     {
         Game.Start();
-        Game.Run("call PreGameLanguageSelection.SelectLanguage " + language);
+        Game.Run("wait 0.1", "click " + language);
         Assert.True(Game.WaitFor(() => SceneManager.GetActiveScene().name == "Treatment"));
         Assert.Equal(daysSize, MainUIHandler.Instance.dayButton.GetComponent<Text>().fontSize);
 
@@ -43,7 +43,8 @@ public class LocalizationTests
         Assert.True(Game.WaitFor(() => intro.logo2.gameObject.activeSelf));
         Game.Run("wait 0.1");
         Assert.Equal(logo, Shown("logoEnglish", "logoTranslated"));
-        Game.Run("call IntroHandler.ChooseDifficulty 0");
+        Assert.Equal(easy, intro.difficulties.GetComponentsInChildren<Text>()[0].text);
+        Game.Click("normalButton");
         Assert.True(Game.WaitFor(() => intro.currentSkipType == IntroHandler.SkipType.Cut));
         Game.Run("key Escape", "wait 1", "key Escape");
         Assert.True(Game.WaitFor(() => intro == null));
