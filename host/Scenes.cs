@@ -125,7 +125,6 @@ public static class Scenes
         Root<ResearchScreen>("ResearchScreen");
         Root<DayOverview>("DayOverview").dayCardPrefab = Prefab<DayCard>("DayCard").gameObject;
         Root<ResultScreen>("ResultScreen");
-        Root<SymptomPointsBar>("SymptomPointsBar").symptomPointPrfab = Prefab<SymptomPoint>("SymptomPoint").gameObject;
         Root<BottomRightButtonPanel>("BottomRightButtonPanel");
         Root<RadiophonePanel>("RadiophonePanel");
         ui.coffeeMachine = Child(ui, "CoffeeMachine").AddComponent<CoffeeMachine>();
@@ -257,6 +256,9 @@ public static class Scenes
         }
 
         ui.midRightSlimPanel = Root<MidRightSlimPanel>("MidRightSlimPanel");
+        ui.symptomPointsBar = Child(ui.midRightSlimPanel, "symptomPoints", false).AddComponent<SymptomPointsBar>();
+        ui.symptomPointsBar.symptomPointPrfab = Prefab<SymptomPoint>("SymptomPoint").gameObject;
+        Set(ui.midRightSlimPanel, "symptomPoints", ui.symptomPointsBar.gameObject);
         SlotFiller.FillObject(ui.midRightSlimPanel);
         ui.midRightSlimPanel.flipper.tweenCurve = panel.flipper.tweenCurve;
         var info = Slot(ui.midRightSlimPanel, "symptomInfo").AddComponent<SymptomInfoBar>();
@@ -273,12 +275,14 @@ public static class Scenes
         Set(scan, "tutorial", Load<EventData>("Events/Tutorial/MindScanTutorial"));
         scan.infoScreen = Child(scan, "infoScreen");
         scan.infoScreen.AddComponent<MindScanA_Ink_Display>();
+        scan.controls = Child(scan, "controls").AddComponent<CanvasGroup>();
         scan.choices = new TextChoiceButton[3];
         for (int i = 0; i < 3; i++)
         {
             int choice = i;
             scan.choices[i] = Child(scan, "choice" + (i + 1)).AddComponent<TextChoiceButton>();
             scan.choices[i].button = scan.choices[i].gameObject.AddComponent<UIButton>();
+            scan.choices[i].button.canvasGroup = scan.controls;
             Wire(scan.choices[i].button, () => scan.SubmitChoice(choice));
         }
 

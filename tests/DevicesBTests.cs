@@ -16,9 +16,6 @@ public class DevicesBTests
         anna.possibleSymptomPartIndices = new List<int> { Data.allSymptomParts.list.IndexOf(Resources.Load<SymptomPartData>("SymptomParts/" + symptoms)) };
         anna._possibleSymptomParts = null;
         anna.RerollSymptomDistribution();
-        var bar = MainUIHandler.Instance.symptomPointsBar.gameObject;
-        bar.SetActive(false);
-        bar.SetActive(true);
         Game.Run("call MainUIHandler.StartTreatment", "wait 3");
         return anna;
     }

@@ -57,6 +57,35 @@ public class FlowTests
     }
 
     [Fact]
+    public void TwoPatientsTreatedInTurnAreEachCuredOfTheirOwnSymptomPoints()
+    {
+        var anna = VisitToTreatment();
+        Run("call DeviceSelector.ChooseDevice Devices/TreatmentD_CountingDevice");
+        var counting = (TreatmentD_CountingDevice)UI.deviceSelector.currentDevice;
+        while (anna.hasSymptoms)
+            Count(counting);
+        Click("bigButton");
+        Click("bigButton");
+        Assert.True(WaitFor(() => UI.IsInputRegionsActive()));
+        Click("Bakery");
+        Click("costButton");
+        Click("bigButton");
+        Click("trippleButton1");
+        Scan();
+        Click("smallButton1");
+        var bruno = Data.currentPatient;
+        Assert.Equal(5, bruno.symptomPoints);
+        Run("wait 1", "call MainUIHandler.OnBookButtonClicked");
+        Click("bigButton");
+        Click("trippleButton2");
+        Run("call DeviceSelector.ChooseDevice Devices/TreatmentD_CountingDevice");
+        for (int i = 0; i < 5; i++)
+            Count(counting);
+        Assert.False(bruno.hasSymptoms);
+        Assert.True(WaitFor(() => Data.state.goodness == 2));
+    }
+
+    [Fact]
     public void TimeRunningOutInTreatmentEndsTheDayOnLeavingThePatient()
     {
         var anna = VisitToTreatment();

@@ -129,12 +129,20 @@ static class Game
         Click("bigButton");
         Click("trippleButton1");
         Click("bigButton");
+        return Scan();
+    }
+
+    // Clicks the right word three times, each twice: a word counts once.
+    public static MindScanA_Ink_Controller Scan()
+    {
         var scan = UnityEngine.Object.FindObjectOfType<MindScanA_Ink_Controller>();
         var right = Patient.Get().data.associations.Select(a => a.rightChoice.Translation()).ToList();
         for (int i = 0; i < 3; i++)
         {
             Assert.True(WaitFor(() => scan.controls.interactable));
-            Run("click choice" + (Array.FindIndex(scan.choices, c => right.Contains(c.value)) + 1));
+            string choice = "click choice" + (Array.FindIndex(scan.choices, c => right.Contains(c.value)) + 1);
+            Run(choice, choice);
+            Assert.Equal(i + 1, InkTestScoreModule.Get().currentPoints);
         }
         return scan;
     }
