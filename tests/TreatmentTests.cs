@@ -29,6 +29,23 @@ public class TreatmentTests
         Assert.Equal(3, Data.GetDevice(counting.data).numberOfSuccesses);
     }
 
+    [Fact]
+    public void TreatmentGoesOnAfterARestartFromTheDaysSave()
+    {
+        Game.ToVisit();
+        Game.Run("call GameDataManager.AdvanceCurrentDay");
+        Game.Start(keepSaves: true);
+        Click("resumeButton");
+        Click("bigButton");
+        Click(Data.PatientStats[0].currentLocation.name);
+        Click("costButton");
+        Click("bigButton");
+        Click("trippleButton2");
+        Game.Run("call DeviceSelector.ChooseDevice Devices/TreatmentD_CountingDevice");
+        Count((TreatmentD_CountingDevice)Selector.currentDevice);
+        Assert.Equal(2, Data.currentPatient.symptomPoints);
+    }
+
     [Theory]
     [InlineData("stress")]
     [InlineData("overdose")]
