@@ -471,6 +471,10 @@ public static class Scenes
             counting.choiceButtons.Add(Button(counting, "choice" + i, () => counting.SubmitChoice(value)));
         }
         counting.symbolSprites = new List<Sprite> { new Sprite { name = "circle" }, new Sprite { name = "cross" }, new Sprite { name = "star" } };
+        counting.searchButton = Button(counting, "searchButton");
+        var searchDown = new UnityEngine.Events.UnityEvent();
+        searchDown.AddListener(counting.OnSearchButtonDown);
+        Set(counting.searchButton, "OnPressedEvent", searchDown);
 
         var ui = Object.FindObjectOfType<MainUIHandler>();
         ui.experimentationPanel = Child(ui, "experimentationPanel", false);
@@ -591,6 +595,9 @@ public static class Scenes
         words.letterPrefab = letter;
         words.deletionButton = Button(words, "deleteWord", words.DeleteWord);
         words.nextButton = Button(words, "nextWord", words.NextTask);
+        SlotFiller.FillObject(words);
+        words.slider1.onValueChanged.AddListener(_ => words.OnSearch());
+        words.slider2.onValueChanged.AddListener(_ => words.OnSearch());
 
         var ear = Device<DeviceE_Ear>();
         ear.mount = Child(ear, "earMount").AddComponent<MultipartMount>();
@@ -608,7 +615,12 @@ public static class Scenes
         var light = Device<DeviceG_Light>();
         light.frequencySlider = Child(light, "frequencySlider").AddComponent<Slider>();
         light.frequencySlider.maxValue = 6;
+        light.frequencySlider.onValueChanged.AddListener(light.OnFrequencyChanged);
+        var letGo = new UnityEngine.EventSystems.EventTrigger.Entry { eventID = UnityEngine.EventSystems.EventTriggerType.PointerUp };
+        letGo.callback.AddListener(_ => light.OnFrequencySliderLetGo());
+        light.frequencySlider.gameObject.AddComponent<UnityEngine.EventSystems.EventTrigger>().triggers.Add(letGo);
         light.powerSwitch = Child(light, "powerSwitch").AddComponent<Slider>();
+        light.powerSwitch.onValueChanged.AddListener(light.OnPowerToggle);
         light.typeButtons = new UIToggle[3];
         light.faceButtons = new List<UIToggle>();
         for (int i = 0; i < 3; i++)
@@ -688,6 +700,7 @@ public static class Scenes
         blood.validValuesForCurve2 = new[] { 0, 2, 4, 6, 8, 10 };
         blood.slider1.maxValue = blood.slider2.maxValue = 5;
         blood.bloodFlowInTube.customFrameRates = blood.bloodFlowOutTube.customFrameRates = new[] { 0.1f };
+        Button(blood, "bloodSubmit", blood.Submit).canvasGroup = blood.controls;
 
         var nose = Device<DeviceN_Nose>();
         SlotFiller.FillObject(nose);
@@ -719,10 +732,11 @@ public static class Scenes
         Object.FindObjectOfType<MainUIHandler>().patientContainer = Object.FindObjectOfType<TopRightTV>().transform;
     }
 
-    // The covers the nose's buttons pop out from: panel 0 hides them, panel 1 holds them.
-    static List<GameObject> NosePanels(Component nose, string side, BinaryPanelFlipper flipper, UIButton correct, UIButton wrong)
+    // The covers the nose's buttons pop out from: panel 0 hides them, panel 1 holds them; a click on a cover starts a round.
+    static List<GameObject> NosePanels(DeviceN_Nose nose, string side, BinaryPanelFlipper flipper, UIButton correct, UIButton wrong)
     {
         var cover = Child(nose, side + "Cover");
+        Wire(cover.AddComponent<UIButton>(), nose.NewTask);
         var buttons = Child(nose, side + "Buttons", false);
         flipper.tweenCurve = AnimationCurve.Linear(0, 0, 1, 1);
         correct.transform.SetParent(buttons.transform);

@@ -156,12 +156,6 @@ public class DevicesATests
         return light.taskTextDisplay.text.Split('<')[0].TrimEnd();
     }
 
-    static void Slide(UnityEngine.UI.Slider slider, float value, System.Action<float> changed)
-    {
-        slider.value = value;
-        changed(value);
-    }
-
     // Does what the order says, with the control it names.
     static void Obey(DeviceG_Light light, string order)
     {
@@ -170,7 +164,7 @@ public class DevicesATests
         if (order.StartsWith("Switch the power") || order.StartsWith("Flip"))
         {
             for (int n = order.StartsWith("Flip") ? int.Parse(order.Split(' ')[4]) : 1; n > 0; n--)
-                Slide(light.powerSwitch, 1 - light.powerSwitch.value, light.OnPowerToggle);
+                Game.Run("call powerSwitch.set_value " + (1 - light.powerSwitch.value));
         }
         else if (face >= 0)
         {
@@ -178,8 +172,7 @@ public class DevicesATests
         }
         else if (order.Contains("frequency"))
         {
-            Slide(light.frequencySlider, int.Parse(x, System.Globalization.NumberStyles.AllowThousands) / DeviceG_Light.frequencyScalar, light.OnFrequencyChanged);
-            light.OnFrequencySliderLetGo();
+            Game.Run("press frequencySlider", "call frequencySlider.set_value " + int.Parse(x, System.Globalization.NumberStyles.AllowThousands) / DeviceG_Light.frequencyScalar, "release");
         }
         else if (order.Contains("type"))
         {
@@ -207,7 +200,7 @@ public class DevicesATests
         var info = Data.GetDevice(light.data);
 
         Assert.Equal("Switch the power on.", Order(light));
-        Slide(light.frequencySlider, 2, light.OnFrequencyChanged);
+        Game.Run("call frequencySlider.set_value 2");
         Assert.Equal(1, info.numberOfFails);
         Assert.Equal(5, anna.healthPoints);
         for (int n = 0; n < 3; n++)

@@ -30,7 +30,7 @@ public class DevicesBTests
         Game.WaitFor(() => blood.taskCurve.GetFloat("_Amplitude") >= 1);
         blood.slider1.value = System.Array.IndexOf(blood.validValuesForCurve1, (int)blood.taskCurve.GetFloat("_Curve1"));
         blood.slider2.value = (System.Array.IndexOf(blood.validValuesForCurve2, (int)blood.taskCurve.GetFloat("_Curve2")) + (right ? 0 : 1)) % 6;
-        Game.Run("call DeviceH_Blood.Submit");
+        Game.Run("click bloodSubmit");
         Game.WaitFor(() => !blood.isDoingExecutionFlow);
     }
 
@@ -74,7 +74,7 @@ public class DevicesBTests
         Assert.True(Game.WaitFor(() => Stats(nose).numberOfSuccesses == 1, 3));
         Assert.True(Game.WaitFor(() => anna.symptomPoints == 1, 3));
 
-        Game.Run("wait 3", "call DeviceN_Nose.NewTask");
+        Game.Run("wait 3", "click leftCover");
         Hit(nose);
         Assert.Equal(2, nose.pointLamps.Count(l => l.sprite == nose.lampOn));
         Hit(nose, correct: false);
