@@ -86,6 +86,17 @@ public static class Scenes
         target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).SetValue(target, value);
     }
 
+    // A pointer event wired in the scene through the object's EventTrigger.
+    static void On(Component target, UnityEngine.EventSystems.EventTriggerType type, System.Action action)
+    {
+        var trigger = target.GetComponent<UnityEngine.EventSystems.EventTrigger>();
+        if (!trigger)
+            trigger = target.gameObject.AddComponent<UnityEngine.EventSystems.EventTrigger>();
+        var entry = new UnityEngine.EventSystems.EventTrigger.Entry { eventID = type };
+        entry.callback.AddListener(_ => action());
+        trigger.triggers.Add(entry);
+    }
+
     static FaxHandler Fax(Component parent, string name)
     {
         var fax = Child(parent, name).AddComponent<FaxHandler>();
@@ -487,7 +498,22 @@ public static class Scenes
         for (int i = 0; i < 3; i++)
         {
             experiment.cableSockets[i] = Child(experiment, "cableSocket" + i).AddComponent<Bool>();
+            experiment.cableSockets[i].transform.localPosition = new Vector3(40 * i - 40, -60, 0);
             experiment.needles.Add(Child(experiment, "needle" + i).AddComponent<NeedleMeter>());
+        }
+        // Two cables for the three sockets, plugged into the first two.
+        for (int i = 0; i < 2; i++)
+        {
+            var cable = Child(experiment, "cable" + (i + 1)).AddComponent<DraggableCable>();
+            cable.sockets = experiment.cableSockets;
+            cable.snapDist = 10;
+            cable.snapToClosest = true;
+            cable.currentSocket = experiment.cableSockets[i];
+            cable.currentSocket.value = true;
+            cable.transform.position = cable.currentSocket.transform.position;
+            On(cable, UnityEngine.EventSystems.EventTriggerType.BeginDrag, cable.OnDragStarted);
+            On(cable, UnityEngine.EventSystems.EventTriggerType.Drag, cable.OnDrag);
+            On(cable, UnityEngine.EventSystems.EventTriggerType.EndDrag, cable.OnDragEnded);
         }
     }
 
@@ -616,9 +642,7 @@ public static class Scenes
         light.frequencySlider = Child(light, "frequencySlider").AddComponent<Slider>();
         light.frequencySlider.maxValue = 6;
         light.frequencySlider.onValueChanged.AddListener(light.OnFrequencyChanged);
-        var letGo = new UnityEngine.EventSystems.EventTrigger.Entry { eventID = UnityEngine.EventSystems.EventTriggerType.PointerUp };
-        letGo.callback.AddListener(_ => light.OnFrequencySliderLetGo());
-        light.frequencySlider.gameObject.AddComponent<UnityEngine.EventSystems.EventTrigger>().triggers.Add(letGo);
+        On(light.frequencySlider, UnityEngine.EventSystems.EventTriggerType.PointerUp, light.OnFrequencySliderLetGo);
         light.powerSwitch = Child(light, "powerSwitch").AddComponent<Slider>();
         light.powerSwitch.onValueChanged.AddListener(light.OnPowerToggle);
         light.typeButtons = new UIToggle[3];

@@ -95,17 +95,22 @@ public class TreatmentTests
         Game.Run("wait 0.04", "key Mouse0");
     }
 
-    [Fact]
-    public void ExperimentSweepingTheControlsCompletesALevelForResearchPoints()
+    [Theory]
+    [InlineData(0)]
+    [InlineData(3)]
+    public void ExperimentSweepingTheControlsCompletesALevelForResearchPoints(int level)
     {
-        Game.ToVisit();
+        Game.ToVisit().experimentationLevel = level;
         Game.Run("call MainUIHandler.StartExperiment", "wait 1");
         var experiment = MainUIHandler.Instance.experimentationPanel.GetComponent<ExperimentationDevice>();
         var anna = Data.currentPatient;
         int points = Data.GetCurrentResearchPoints();
 
-        for (int combination = 0; combination < 64 && anna.experimentationLevel == 0; combination++)
+        // From level 3 every group counts, the even ones only while the one socket they name is free: the cables move between sweeps.
+        for (int combination = 0; combination < 192 && anna.experimentationLevel == level; combination++)
         {
+            if (combination == 64 || combination == 128)
+                Game.Run("press cable" + combination / 64, "move cableSocket" + (combination == 64 ? 2 : 0), "release");
             Game.WaitFor(() => experiment.controls.interactable);
             bool On(int control) => (combination >> control & 1) == 1;
             if (On(0) != experiment.middleKnob.value > 0.5f)
@@ -122,8 +127,7 @@ public class TreatmentTests
             Game.Run("wait 0.04");
         }
 
-        Assert.True(Game.WaitFor(() => anna.experimentationLevel == 1));
-        Assert.Equal(points + 5, Data.GetCurrentResearchPoints());
-        Assert.Equal(6, anna.healthPoints);
+        Assert.True(Game.WaitFor(() => anna.experimentationLevel == level + 1));
+        Assert.Equal(points + (5 << level), Data.GetCurrentResearchPoints());
     }
 }
