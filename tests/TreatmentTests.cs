@@ -106,7 +106,7 @@ public class TreatmentTests
         var anna = Data.currentPatient;
         int points = Data.GetCurrentResearchPoints();
 
-        // From level 3 every group counts, the even ones only while the one socket they name is free: the cables move between sweeps.
+        // At level 3 all groups but one are needed, the even ones found only while the socket they name is the free one: the cables move between sweeps.
         for (int combination = 0; combination < 192 && anna.experimentationLevel == level; combination++)
         {
             if (combination == 64 || combination == 128)
