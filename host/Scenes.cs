@@ -114,6 +114,17 @@ public static class Scenes
         target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).SetValue(target, value);
     }
 
+    // A pointer event wired in the scene through the object's EventTrigger.
+    static void On(Component target, UnityEngine.EventSystems.EventTriggerType type, System.Action action)
+    {
+        var trigger = target.GetComponent<UnityEngine.EventSystems.EventTrigger>();
+        if (!trigger)
+            trigger = target.gameObject.AddComponent<UnityEngine.EventSystems.EventTrigger>();
+        var entry = new UnityEngine.EventSystems.EventTrigger.Entry { eventID = type };
+        entry.callback.AddListener(_ => action());
+        trigger.triggers.Add(entry);
+    }
+
     static FaxHandler Fax(Component parent, string name)
     {
         var fax = Child(parent, name).AddComponent<FaxHandler>();
@@ -159,7 +170,6 @@ public static class Scenes
         Root<ResearchScreen>("ResearchScreen");
         Root<DayOverview>("DayOverview").dayCardPrefab = Prefab<DayCard>("DayCard").gameObject;
         Root<ResultScreen>("ResultScreen");
-        Root<SymptomPointsBar>("SymptomPointsBar").symptomPointPrfab = Prefab<SymptomPoint>("SymptomPoint").gameObject;
         Root<BottomRightButtonPanel>("BottomRightButtonPanel");
         Root<RadiophonePanel>("RadiophonePanel");
         ui.coffeeMachine = Child(ui, "CoffeeMachine").AddComponent<CoffeeMachine>();
@@ -365,6 +375,9 @@ public static class Scenes
         }
 
         ui.midRightSlimPanel = Root<MidRightSlimPanel>("MidRightSlimPanel");
+        ui.symptomPointsBar = Child(ui.midRightSlimPanel, "symptomPoints", false).AddComponent<SymptomPointsBar>();
+        ui.symptomPointsBar.symptomPointPrfab = Prefab<SymptomPoint>("SymptomPoint").gameObject;
+        Set(ui.midRightSlimPanel, "symptomPoints", ui.symptomPointsBar.gameObject);
         SlotFiller.FillObject(ui.midRightSlimPanel);
         ui.midRightSlimPanel.flipper.tweenCurve = panel.flipper.tweenCurve;
         var info = Slot(ui.midRightSlimPanel, "symptomInfo").AddComponent<SymptomInfoBar>();
@@ -381,12 +394,14 @@ public static class Scenes
         Set(scan, "tutorial", Load<EventData>("Events/Tutorial/MindScanTutorial"));
         scan.infoScreen = Child(scan, "infoScreen");
         scan.infoScreen.AddComponent<MindScanA_Ink_Display>();
+        scan.controls = Child(scan, "controls").AddComponent<CanvasGroup>();
         scan.choices = new TextChoiceButton[3];
         for (int i = 0; i < 3; i++)
         {
             int choice = i;
             scan.choices[i] = Child(scan, "choice" + (i + 1)).AddComponent<TextChoiceButton>();
             scan.choices[i].button = scan.choices[i].gameObject.AddComponent<UIButton>();
+            scan.choices[i].button.canvasGroup = scan.controls;
             Wire(scan.choices[i].button, () => scan.SubmitChoice(choice));
         }
 
@@ -596,6 +611,10 @@ public static class Scenes
             counting.choiceButtons.Add(Button(counting, "choice" + i, () => counting.SubmitChoice(value)));
         }
         counting.symbolSprites = new List<Sprite> { new Sprite { name = "circle" }, new Sprite { name = "cross" }, new Sprite { name = "star" } };
+        counting.searchButton = Button(counting, "searchButton");
+        var searchDown = new UnityEngine.Events.UnityEvent();
+        searchDown.AddListener(counting.OnSearchButtonDown);
+        Set(counting.searchButton, "OnPressedEvent", searchDown);
 
         var ui = Object.FindObjectOfType<MainUIHandler>();
         ui.experimentationPanel = Child(ui, "experimentationPanel", false);
@@ -608,7 +627,22 @@ public static class Scenes
         for (int i = 0; i < 3; i++)
         {
             experiment.cableSockets[i] = Child(experiment, "cableSocket" + i).AddComponent<Bool>();
+            experiment.cableSockets[i].transform.localPosition = new Vector3(40 * i - 40, -60, 0);
             experiment.needles.Add(Child(experiment, "needle" + i).AddComponent<NeedleMeter>());
+        }
+        // Two cables for the three sockets, plugged into the first two.
+        for (int i = 0; i < 2; i++)
+        {
+            var cable = Child(experiment, "cable" + (i + 1)).AddComponent<DraggableCable>();
+            cable.sockets = experiment.cableSockets;
+            cable.snapDist = 10;
+            cable.snapToClosest = true;
+            cable.currentSocket = experiment.cableSockets[i];
+            cable.currentSocket.value = true;
+            cable.transform.position = cable.currentSocket.transform.position;
+            On(cable, UnityEngine.EventSystems.EventTriggerType.BeginDrag, cable.OnDragStarted);
+            On(cable, UnityEngine.EventSystems.EventTriggerType.Drag, cable.OnDrag);
+            On(cable, UnityEngine.EventSystems.EventTriggerType.EndDrag, cable.OnDragEnded);
         }
     }
 
@@ -716,6 +750,9 @@ public static class Scenes
         words.letterPrefab = letter;
         words.deletionButton = Button(words, "deleteWord", words.DeleteWord);
         words.nextButton = Button(words, "nextWord", words.NextTask);
+        SlotFiller.FillObject(words);
+        words.slider1.onValueChanged.AddListener(_ => words.OnSearch());
+        words.slider2.onValueChanged.AddListener(_ => words.OnSearch());
 
         var ear = Device<DeviceE_Ear>();
         ear.mount = Child(ear, "earMount").AddComponent<MultipartMount>();
@@ -733,7 +770,10 @@ public static class Scenes
         var light = Device<DeviceG_Light>();
         light.frequencySlider = Child(light, "frequencySlider").AddComponent<Slider>();
         light.frequencySlider.maxValue = 6;
+        light.frequencySlider.onValueChanged.AddListener(light.OnFrequencyChanged);
+        On(light.frequencySlider, UnityEngine.EventSystems.EventTriggerType.PointerUp, light.OnFrequencySliderLetGo);
         light.powerSwitch = Child(light, "powerSwitch").AddComponent<Slider>();
+        light.powerSwitch.onValueChanged.AddListener(light.OnPowerToggle);
         light.typeButtons = new UIToggle[3];
         light.faceButtons = new List<UIToggle>();
         for (int i = 0; i < 3; i++)
@@ -813,6 +853,7 @@ public static class Scenes
         blood.validValuesForCurve2 = new[] { 0, 2, 4, 6, 8, 10 };
         blood.slider1.maxValue = blood.slider2.maxValue = 5;
         blood.bloodFlowInTube.customFrameRates = blood.bloodFlowOutTube.customFrameRates = new[] { 0.1f };
+        Button(blood, "bloodSubmit", blood.Submit).canvasGroup = blood.controls;
 
         var nose = Device<DeviceN_Nose>();
         SlotFiller.FillObject(nose);
@@ -844,10 +885,11 @@ public static class Scenes
         Object.FindObjectOfType<MainUIHandler>().patientContainer = Object.FindObjectOfType<TopRightTV>().transform;
     }
 
-    // The covers the nose's buttons pop out from: panel 0 hides them, panel 1 holds them.
-    static List<GameObject> NosePanels(Component nose, string side, BinaryPanelFlipper flipper, UIButton correct, UIButton wrong)
+    // The covers the nose's buttons pop out from: panel 0 hides them, panel 1 holds them; a click on a cover starts a round.
+    static List<GameObject> NosePanels(DeviceN_Nose nose, string side, BinaryPanelFlipper flipper, UIButton correct, UIButton wrong)
     {
         var cover = Child(nose, side + "Cover");
+        Wire(cover.AddComponent<UIButton>(), nose.NewTask);
         var buttons = Child(nose, side + "Buttons", false);
         flipper.tweenCurve = AnimationCurve.Linear(0, 0, 1, 1);
         correct.transform.SetParent(buttons.transform);

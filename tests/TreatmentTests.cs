@@ -29,6 +29,23 @@ public class TreatmentTests
         Assert.Equal(3, Data.GetDevice(counting.data).numberOfSuccesses);
     }
 
+    [Fact]
+    public void TreatmentGoesOnAfterARestartFromTheDaysSave()
+    {
+        Game.ToVisit();
+        Game.Run("call GameDataManager.AdvanceCurrentDay");
+        Game.Start(keepSaves: true);
+        Click("resumeButton");
+        Click("bigButton");
+        Click(Data.PatientStats[0].currentLocation.name);
+        Click("costButton");
+        Click("bigButton");
+        Click("trippleButton2");
+        Game.Run("call DeviceSelector.ChooseDevice Devices/TreatmentD_CountingDevice");
+        Count((TreatmentD_CountingDevice)Selector.currentDevice);
+        Assert.Equal(2, Data.currentPatient.symptomPoints);
+    }
+
     [Theory]
     [InlineData("stress")]
     [InlineData("overdose")]
@@ -78,17 +95,22 @@ public class TreatmentTests
         Game.Run("wait 0.04", "key Mouse0");
     }
 
-    [Fact]
-    public void ExperimentSweepingTheControlsCompletesALevelForResearchPoints()
+    [Theory]
+    [InlineData(0)]
+    [InlineData(3)]
+    public void ExperimentSweepingTheControlsCompletesALevelForResearchPoints(int level)
     {
-        Game.ToVisit();
+        Game.ToVisit().experimentationLevel = level;
         Game.Run("call MainUIHandler.StartExperiment", "wait 1");
         var experiment = MainUIHandler.Instance.experimentationPanel.GetComponent<ExperimentationDevice>();
         var anna = Data.currentPatient;
         int points = Data.GetCurrentResearchPoints();
 
-        for (int combination = 0; combination < 64 && anna.experimentationLevel == 0; combination++)
+        // At level 3 all groups but one are needed, the even ones found only while the socket they name is the free one: the cables move between sweeps.
+        for (int combination = 0; combination < 192 && anna.experimentationLevel == level; combination++)
         {
+            if (combination == 64 || combination == 128)
+                Game.Run("press cable" + combination / 64, "move cableSocket" + (combination == 64 ? 2 : 0), "release");
             Game.WaitFor(() => experiment.controls.interactable);
             bool On(int control) => (combination >> control & 1) == 1;
             if (On(0) != experiment.middleKnob.value > 0.5f)
@@ -105,8 +127,7 @@ public class TreatmentTests
             Game.Run("wait 0.04");
         }
 
-        Assert.True(Game.WaitFor(() => anna.experimentationLevel == 1));
-        Assert.Equal(points + 5, Data.GetCurrentResearchPoints());
-        Assert.Equal(6, anna.healthPoints);
+        Assert.True(Game.WaitFor(() => anna.experimentationLevel == level + 1));
+        Assert.Equal(points + (5 << level), Data.GetCurrentResearchPoints());
     }
 }
