@@ -122,6 +122,8 @@ public static class Scenes
         Root<PatientMonitor>("PatientMonitor");
         var book = Root<BookController>("BookController");
         book.pages = new List<GameObject> { Child(book, "tableOfContent") };
+        book.dutyPart1 = Load<TextData>("Book/Duty1");
+        book.dutyPart2 = Load<TextData>("Book/Duty2");
         Root<ResearchScreen>("ResearchScreen");
         Root<DayOverview>("DayOverview").dayCardPrefab = Prefab<DayCard>("DayCard").gameObject;
         Root<ResultScreen>("ResultScreen");
@@ -166,6 +168,7 @@ public static class Scenes
 
         var map = Root<MapScreenNew>("MapScreenNew");
         map.patientCardPrefab = Prefab<PatientCard>("PatientCard").gameObject;
+        map.locationArrowPrefab = Prefab<LocationArrow>("LocationArrow").gameObject;
         map.markers = new List<LocationMarker>();
         foreach (var location in gameData.allLocations)
         {
@@ -175,6 +178,7 @@ public static class Scenes
             map.markers.Add(marker);
         }
         map.homeMarker = map.markers[0];
+        Set(map.locationArrowPrefab.GetComponent<LocationArrow>(), "locationMarker", map.homeMarker);
         map.districts = new List<District>();
         foreach (string district in new[] { "Harbour", "OldTown" })
         {

@@ -13,11 +13,11 @@ public class DayTests
 
     static PatientStats Patient(string name) => Data.PatientStats.Find(p => p.data.name == name);
 
-    // Clicks OK on the morning's events until the day's map takes input.
+    // Clicks OK on the morning's events (and the coffee) until the day's map takes input.
     static void PlayMorning()
     {
-        while (Game.WaitFor(() => UI.clock.button.interactable || Offered("bigButton")) && !UI.clock.button.interactable)
-            Game.Run("click bigButton", "wait 1");
+        while (Game.WaitFor(() => UI.clock.button.interactable || Offered("bigButton") || Offered("coffeeCup")) && !UI.clock.button.interactable)
+            Game.Run(Offered("coffeeCup") ? "click coffeeCup" : "click bigButton", "wait 1");
     }
 
     static void EndDayEarly()
@@ -116,12 +116,9 @@ public class DayTests
     [Fact]
     public void TheWallDayPlaysTheOutroCreditsAndEndStatistics()
     {
-        Game.ToMapOfDayOne();
-        PlayDay();
-        PlayDay();
-        PlayMorning();
-        EndDayEarly();
-        Sleep();
+        Game.ToMapOfDayOne(-1);
+        for (int day = 1; day < 8; day++)
+            PlayDay();
 
         var outro = UI.outroHandler;
         Assert.True(Data.isWallDay);
@@ -131,9 +128,12 @@ public class DayTests
         Assert.True(Game.WaitFor(() => outro.creditsTitleDisplay.text == "Thanks"));
         Game.Run("key Escape");
         Assert.True(Game.WaitFor(() => Offered("endStatisticsOKButton")));
-        Assert.Equal("4", outro.endingStatistics.days.text);
+        Assert.Equal("8", outro.endingStatistics.days.text);
         Assert.Equal("Behind the wall", outro.endingStatistics.ending.text);
-        Assert.Equal("36", outro.endingStatistics.sciencePoints.text);
+        Assert.Equal("84", outro.endingStatistics.sciencePoints.text);
+        Assert.Equal(("0", "0"), (outro.endingStatistics.patientsScanned.text, outro.endingStatistics.patientsDeclaredInsane.text));
+        Assert.All(new[] { "Extras/Fax", "Extras/Letter", "Extras/Coffee", "Extras/Alarm", "Extras/AlarmOff", "LibraryCall" },
+            e => Assert.True(Resources.Load<EventData>("Events/" + e).IsSeenByPlayer(), e));
 
         Game.Run("click endStatisticsOKButton");
         Assert.True(Game.WaitFor(() => !outro.gameObject.activeSelf));
@@ -147,6 +147,7 @@ public class DayTests
         Game.ToMapOfDayOne(1);
         PlayDay();
         PlayDay();
+        PlayDay();
         PlayMorning();
         EndDayEarly();
         while (Game.WaitFor(() => Offered("bigButton") || Data.gameOver) && !Data.gameOver)
@@ -156,7 +157,7 @@ public class DayTests
         Assert.Equal(-1, Data.GetCurrentMoney());
         Assert.True(Data.gamePaused);
         Assert.True(UI.dayOverview.isActiveAndEnabled);
-        Assert.Equal(3, Data.GetCurrentDay());
-        Assert.False(File.Exists(PersistentDataManager.GetSavePath(0, 4)));
+        Assert.Equal(4, Data.GetCurrentDay());
+        Assert.False(File.Exists(PersistentDataManager.GetSavePath(0, 5)));
     }
 }
