@@ -43,7 +43,7 @@ public class ExtrasTests
         var eye = Data.DeviceInfo.Find(d => d.data.name == "DeviceA_Eye");
         Assert.True(eye.unlocked && eye.equipped);
         Assert.Equal(1, eye.slot);
-        Assert.Equal(5, Data.GetCurrentMoney());
+        Assert.Equal(14, Data.GetCurrentMoney());
         Assert.Equal(time - 20, Data.currentTime, 0);
         Assert.Contains(MainUIHandler.Instance.deviceSelector.GetComponentsInChildren<DeviceCard>(), c => c.data == eye.data);
         Assert.Equal(eye.data, BookController.Instance.FindPage<DevicePage>(p => p.gameObject.activeSelf).data);
@@ -58,6 +58,8 @@ public class ExtrasTests
         var book = BookController.Instance;
         Assert.True(book.gameObject.activeSelf);
         Assert.Equal(0, book.CurrentPageIndex);
+        Assert.NotEqual("", book.dutiesDisplay1.text);
+        Assert.EndsWith("Each cure pays 10 $.", book.dutiesDisplay2.text);
         Assert.Equal(new[] { "tableOfContent", "TreatmentList", "TreatmentD_CountingDevice", "SpecialList", "PatientList", "PatientPage(Clone)", "DistrictList", "DistrictInfo" },
             book.pages.Select(p => p.name));
 
@@ -129,6 +131,10 @@ public class ExtrasTests
         Assert.True(Game.WaitFor(() => Shows("OK")));
         Assert.True(Game.WaitFor(() => alarm.display.material == alarm.material, 3));
         Game.Run("click bigButton", "wait 1");
+        Show("Events/Extras/AlarmOff");
+        Assert.True(Game.WaitFor(() => Shows("OK")));
+        Assert.False(Game.WaitFor(() => alarm.display.material == alarm.material, 3));
+        Game.Run("click bigButton", "wait 1");
 
         var dreamText = MainUIHandler.Instance.dreamText;
         Show("Events/Dream1");
@@ -137,6 +143,24 @@ public class ExtrasTests
         Assert.True(dreamText.gameObject.activeSelf);
         Game.Run("key Space", "wait 2");
         Assert.False(dreamText.gameObject.activeSelf);
+    }
+
+    [Fact]
+    public void AnEventsPlaceGetsAnArrowOnTheMapAndItsQuestLocationComesAndGoes()
+    {
+        ToMapAfterMorningEvent();
+        Data.state.currentDay = 5;
+        Show("Events/LibraryCall");
+        Assert.True(Game.WaitFor(() => Shows("OK")));
+        Game.Run("click bigButton", "wait 1");
+        Assert.Equal(new[] { "loc-library" }, Data.state.questLocations);
+        Assert.True(Object.FindObjectOfType<LocationArrow>().gameObject.activeInHierarchy);
+
+        Game.Click("Library");
+        Game.Click("costButton");
+        Assert.True(Game.WaitFor(() => Resources.Load<EventData>("Events/LibraryBook").IsSeenByPlayer() && Shows("OK")));
+        Game.Run("click bigButton");
+        Assert.Empty(Data.state.questLocations);
     }
 
     static Requirement R(Requirement.Type type, IntRelation.Is relation = IntRelation.Is.Exactly, int value = 0, bool boolVal = true, int patient = 0, string eventRef = null)
@@ -294,7 +318,6 @@ public class ExtrasTests
         Assert.Same(Resources.Load<EventData>("Events/Dream1"), handler.FindBestEvent(EventTiming.Timing.Dream));
         Assert.Null(handler.FindBestEvent(EventTiming.Timing.Evening));
         Data.state.currentDay = 3;
-        handler.MarkEventAsSeen(Resources.Load<EventData>("Events/DayBeforeWallDay"));
         Assert.Same(Resources.Load<EventData>("Events/Extras/Fax"), handler.FindBestEvent(EventTiming.Timing.Evening));
         handler.eventPacks[1].requirements.Add(R(Requirement.Type.Money, IntRelation.Is.AtLeast, 100));
         Assert.Null(handler.FindBestEvent(EventTiming.Timing.Evening));
