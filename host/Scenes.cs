@@ -167,6 +167,8 @@ public static class Scenes
         book.turnNextPage = Button(book, "turnNextPage", book.TurnNextPage);
         book.contentButtonInBack = Button(book, "contentButtonInBack", book.GoToTableOfContent);
         book.contentButtonInFront = Button(book, "contentButtonInFront", book.GoToTableOfContent);
+        book.dutyPart1 = Load<TextData>("Book/Duty1");
+        book.dutyPart2 = Load<TextData>("Book/Duty2");
         Root<ResearchScreen>("ResearchScreen");
         Root<DayOverview>("DayOverview").dayCardPrefab = Prefab<DayCard>("DayCard").gameObject;
         Root<ResultScreen>("ResultScreen");
@@ -229,6 +231,7 @@ public static class Scenes
             map.markers.Add(marker);
         }
         map.homeMarker = map.markers[0];
+        Set(map.locationArrowPrefab.GetComponent<LocationArrow>(), "locationMarker", map.homeMarker);
         map.districts = new List<District>();
         foreach (string district in new[] { "Harbour", "OldTown" })
         {
