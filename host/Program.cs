@@ -23,6 +23,7 @@ public static class Program
                 Console.WriteLine(e.Message);
             }
         }
+        Application.Quit();
     }
 
     public static bool Run(string line)
@@ -48,21 +49,21 @@ public static class Program
             case "press":
                 pressed = Find(arg);
                 MoveMouse(pressed.transform.position);
+                PlayerLoop.Frame();
                 Input.PressKey(KeyCode.Mouse0, true);
                 EventTrigger.Pointer(pressed, EventTriggerType.PointerDown, "OnMouseDown");
                 EventTrigger.Send(pressed, EventTriggerType.BeginDrag);
-                PlayerLoop.Frame();
                 break;
             case "move":
                 string[] xy = arg.Split(' ');
-                Vector3 from = Input.mousePosition - Centre, to = xy.Length == 2
-                    ? new Vector3(float.Parse(xy[0], System.Globalization.CultureInfo.InvariantCulture), float.Parse(xy[1], System.Globalization.CultureInfo.InvariantCulture))
-                    : Find(arg).transform.position;
+                float x, y;
+                Vector3 from = Input.mousePosition - Centre, to = xy.Length == 2 && Number(xy[0], out x) && Number(xy[1], out y)
+                    ? new Vector3(x, y) : Find(arg).transform.position;
                 for (int i = 1; i <= 10; i++)
                 {
                     MoveMouse(Vector3.Lerp(from, to, i / 10f));
-                    EventTrigger.Send(pressed, EventTriggerType.Drag);
                     PlayerLoop.Frame();
+                    EventTrigger.Send(pressed, EventTriggerType.Drag);
                 }
                 break;
             case "release":
@@ -77,7 +78,7 @@ public static class Program
                 PlayerLoop.Frame();
                 break;
             case "texts":
-                foreach (var text in Active<UnityEngine.UI.Text>())
+                foreach (var text in Active<UnityEngine.UI.Text>().Where(t => t.enabled))
                     Console.WriteLine(text.name + ": " + text.text);
                 break;
             case "images":
@@ -89,18 +90,24 @@ public static class Program
                     Console.WriteLine(button.name);
                 break;
             case "quit":
-                return false;
+                Application.Quit();
+                break;
             case "":
                 break;
             default:
                 Console.WriteLine("unknown command: " + line);
                 break;
         }
-        return true;
+        return !PlayerLoop.hasQuit;
     }
 
     static GameObject pressed;
     static readonly Vector3 Centre = new Vector3(Screen.width / 2f, Screen.height / 2f);
+
+    static bool Number(string text, out float value)
+    {
+        return float.TryParse(text, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out value);
+    }
 
     static void MoveMouse(Vector3 scenePoint)
     {

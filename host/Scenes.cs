@@ -379,6 +379,7 @@ public static class Scenes
             var tab = Child(research, type + "Tab").AddComponent<ResearchGridTab>();
             Set(tab, "deviceType", type);
             tab.deviceCardPrefab = tab.consumableCardPrefab = Prefab<DeviceCard>(type == DeviceData.DeviceType.Consumable ? "ShopCard" : type + "Card").gameObject;
+            tab.deviceCardPrefab.AddComponent<CardPointer>();
             tab.shopSlotPrefab = Prefab<ShopSlot>("ShopSlot").gameObject;
             tabs.Add(tab);
         }
@@ -650,22 +651,23 @@ public static class Scenes
         return part.AddComponent<Image>();
     }
 
-    // The card's pointer wiring in the scene: press picks the card up, release drops it where the cursor is.
+    // The card's pointer wiring in the scene: press, begin, drag and end of a drag go to the card.
     class CardPointer : MonoBehaviour
     {
         void Awake()
         {
             var card = GetComponent<DraggableCard>();
             var trigger = gameObject.AddComponent<UnityEngine.EventSystems.EventTrigger>();
-            Add(trigger, UnityEngine.EventSystems.EventTriggerType.PointerDown, card.OnMouseDown);
-            Add(trigger, UnityEngine.EventSystems.EventTriggerType.Drag, card.OnDrag);
-            Add(trigger, UnityEngine.EventSystems.EventTriggerType.PointerUp, card.OnDragEnded);
+            Add(trigger, UnityEngine.EventSystems.EventTriggerType.PointerDown, _ => card.OnMouseDown());
+            Add(trigger, UnityEngine.EventSystems.EventTriggerType.BeginDrag, data => card.OnBeginDrag((UnityEngine.EventSystems.PointerEventData)data));
+            Add(trigger, UnityEngine.EventSystems.EventTriggerType.Drag, _ => card.OnDrag());
+            Add(trigger, UnityEngine.EventSystems.EventTriggerType.EndDrag, _ => card.OnDragEnded());
         }
 
-        static void Add(UnityEngine.EventSystems.EventTrigger trigger, UnityEngine.EventSystems.EventTriggerType type, System.Action action)
+        static void Add(UnityEngine.EventSystems.EventTrigger trigger, UnityEngine.EventSystems.EventTriggerType type, UnityEngine.Events.UnityAction<UnityEngine.EventSystems.BaseEventData> action)
         {
             var entry = new UnityEngine.EventSystems.EventTrigger.Entry { eventID = type };
-            entry.callback.AddListener(_ => action());
+            entry.callback.AddListener(action);
             trigger.triggers.Add(entry);
         }
     }

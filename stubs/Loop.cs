@@ -13,6 +13,8 @@ namespace UnityEngine
     {
         public static float frameTime = 0.02f;
 
+        public static bool hasQuit { get; private set; }
+
         internal static readonly List<GameObject> liveObjects = new List<GameObject>();
         internal static readonly List<MonoBehaviour> behaviours = new List<MonoBehaviour>();
         internal static readonly List<Coroutine> coroutines = new List<Coroutine>();
@@ -26,6 +28,7 @@ namespace UnityEngine
 
         public static void Frame()
         {
+            if (hasQuit) return;
             inFrame = true;
             try
             {
@@ -77,11 +80,26 @@ namespace UnityEngine
             pendingDestroys.Clear();
             holdDepth = 0;
             inFrame = false;
+            hasQuit = false;
             frameCount = 0;
             Time.Clear();
             Input.Clear();
             SceneManager.Clear();
             Resources.ClearCache();
+        }
+
+        // At Application.Quit the engine runs no more frames, tells the live behaviours, and disables the live objects.
+        internal static void Quit()
+        {
+            hasQuit = true;
+            foreach (MonoBehaviour b in behaviours.ToArray())
+            {
+                if (Runs(b)) Send(b, "OnApplicationQuit");
+            }
+            foreach (GameObject g in liveObjects.ToArray())
+            {
+                if (!g.destroyed && g.tr.parentTr is null) g.SetActive(false);
+            }
         }
 
         internal static void Register(GameObject go)

@@ -43,7 +43,9 @@ namespace UnityEngine
 
         public static void Quit()
         {
+            if (PlayerLoop.hasQuit) return;
             quitting?.Invoke();
+            PlayerLoop.Quit();
         }
     }
 

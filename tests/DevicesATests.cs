@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
-using UnityEngine.EventSystems;
 using Xunit;
 
 public class DevicesATests
@@ -53,12 +52,10 @@ public class DevicesATests
         Assert.Equal(5, anna.healthPoints);
     }
 
-    // Puts the cursor where the knob points at the step, counted from the knob's rest angle.
-    static void Point(UIKnob knob, float zero, int step)
+    // Moves the mouse to where the knob points at the step, counted from the knob's rest angle.
+    static string Point(UIKnob knob, float zero, int step)
     {
-        float angle = (90 + zero - step * knob.maxRotation / (float)knob.steps) * Mathf.PI / 180f;
-        Input.mousePosition = new Vector3(320 + 50 * Mathf.Cos(angle) + knob.transform.position.x, 180 + 50 * Mathf.Sin(angle) + knob.transform.position.y, 0);
-        Game.Run("wait 0.1");
+        return Game.MoveAround(knob, (90 + zero - step * knob.maxRotation / (float)knob.steps) * Mathf.PI / 180f);
     }
 
     [Fact]
@@ -70,17 +67,14 @@ public class DevicesATests
         Game.Run("wait 0.5");
 
         float zero = mouth.knob.transform.eulerAngles.z;
-        EventTrigger.Send(mouth.knob.gameObject, EventTriggerType.PointerDown);
+        Game.Run("press mouthKnob");
         for (int step = 1; step < mouth.knob.steps && info.numberOfSuccesses == 0; step++)
-        {
-            Point(mouth.knob, zero, step);
-            Game.Run("wait 3");
-        }
+            Game.Run(Point(mouth.knob, zero, step), "wait 3");
+        Game.Run("release");
         Assert.True(Game.WaitFor(() => info.numberOfSuccesses == 1));
         Game.WaitFor(() => mouth.controls.interactable);
         zero = mouth.knob.transform.eulerAngles.z;
-        EventTrigger.Send(mouth.knob.gameObject, EventTriggerType.PointerDown);
-        Point(mouth.knob, zero, 3);
+        Game.Run("press mouthKnob", Point(mouth.knob, zero, 3));
 
         Assert.Equal(1, info.numberOfFails);
         Assert.Equal(5, anna.healthPoints);
@@ -192,9 +186,7 @@ public class DevicesATests
         }
         else
         {
-            EventTrigger.Send(light.rythmKnob.gameObject, EventTriggerType.PointerDown);
-            Point(light.rythmKnob, 0, int.Parse(x));
-            Game.Run("key Mouse0");
+            Game.Run("press rythmKnob", Point(light.rythmKnob, 0, int.Parse(x)), "release");
         }
         Game.Run("wait 0.1");
     }

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
-using UnityEngine.EventSystems;
 using Xunit;
 
 public class DevicesBTests
@@ -116,10 +115,7 @@ public class DevicesBTests
     // Turns a knob as the player does: press on it, move the cursor to the step, release.
     static void Turn(UIKnob knob, int step)
     {
-        float angle = (90f - 360f * step / knob.steps) * Mathf.PI / 180f;
-        EventTrigger.Send(knob.gameObject, EventTriggerType.PointerDown);
-        Input.mousePosition = new Vector3(320 + 50 * Mathf.Cos(angle) + knob.transform.position.x, 180 + 50 * Mathf.Sin(angle) + knob.transform.position.y, 0);
-        Game.Run("wait 0.04", "key Mouse0", "wait 0.04");
+        Game.Run("press " + knob.name, Game.MoveAround(knob, (90f - 360f * step / knob.steps) * Mathf.PI / 180f), "release", "wait 0.04");
     }
 
     [Fact]

@@ -1,6 +1,5 @@
 using System.Linq;
 using UnityEngine;
-using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Xunit;
 
@@ -33,19 +32,15 @@ public class DevicesCTests
     // the crystal's pulse from one dim point to the next; else a steady, hurried swing.
     static void Swing(DeviceT_Pendulum pendulum, float seconds, bool inTime)
     {
-        var handle = pendulum.pendulumButton.gameObject;
-        EventTrigger.Send(handle, EventTriggerType.PointerDown);
-        float w = 2 * Mathf.PI / 0.6f;
-        for (float t = 0; t < seconds; t += PlayerLoop.frameTime)
+        Game.Run("press pendulumButton");
+        float w = 2 * Mathf.PI / 0.6f, step = 10 * PlayerLoop.frameTime;
+        for (float t = 0; t < seconds; t += step)
         {
-            float now = Time.time + PlayerLoop.frameTime;
+            float now = Time.time + step;
             float swing = inTime ? (now + Mathf.Sin(w * now) / w) * w / 2 - Mathf.PI / 2 : now * 20;
-            float angle = -Mathf.Abs(swing % (2 * Mathf.PI) - Mathf.PI);
-            Vector2 at = (Vector2)pendulum.circleCenter.position + 45 * new Vector2(Mathf.Cos(angle), Mathf.Sin(angle));
-            Input.mousePosition = new Vector3(at.x + Screen.width / 2f, at.y + Screen.height / 2f);
-            PlayerLoop.Frame();
+            Game.Run(Game.MoveAround(pendulum.circleCenter, -Mathf.Abs(swing % (2 * Mathf.PI) - Mathf.PI), 45));
         }
-        EventTrigger.Send(handle, EventTriggerType.PointerUp);
+        Game.Run("release");
     }
 
     [Fact]

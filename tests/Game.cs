@@ -4,7 +4,6 @@ using System.Linq;
 using System.Reflection;
 using System.Runtime.CompilerServices;
 using UnityEngine;
-using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Xunit;
 
@@ -87,14 +86,17 @@ static class Game
     public static T Choose<T>() where T : Device
     {
         var selector = MainUIHandler.Instance.deviceSelector;
-        var card = selector.GetComponentsInChildren<DeviceCard>().First(c => c.device is T);
-        EventTrigger.Send(card.gameObject, EventTriggerType.PointerDown);
-        Input.mousePosition = new Vector3(320, 180, 0);
-        Run("wait 0.1");
-        EventTrigger.Send(card.gameObject, EventTriggerType.PointerUp);
-        Input.mousePosition = Vector3.zero;
+        var card = selector.GetComponentsInChildren<DeviceCard>().First(c => c.device is T).gameObject;
+        Run("press " + card.name + "#" + (GameObject.AllLive().Where(g => g.activeInHierarchy && g.name == card.name).ToList().IndexOf(card) + 1), "move 0 0", "release");
         WaitFor(() => selector.currentDevice is T && selector.currentDevice.controls.interactable);
         return (T)selector.currentDevice;
+    }
+
+    // The command that moves the mouse to the point at the angle (radians) and distance from the object.
+    public static string MoveAround(Component target, float angle, float distance = 50)
+    {
+        Vector3 at = target.transform.position + distance * new Vector3(Mathf.Cos(angle), Mathf.Sin(angle));
+        return FormattableString.Invariant($"move {at.x} {at.y}");
     }
 
     public static bool WaitFor(Func<bool> condition, float seconds = 120f)

@@ -1,7 +1,6 @@
 using System.IO;
 using System.Linq;
 using UnityEngine;
-using UnityEngine.EventSystems;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
@@ -134,11 +133,7 @@ public class MenuTests
     {
         Game.ToMapOfDayOne();
         Game.Run("key Escape", "wait 1", "click settingsButton", "wait 1");
-        // The mouse rests on the language button, in the middle of the screen, so its list stays open.
-        Input.mousePosition = new Vector3(Screen.width / 2, Screen.height / 2);
-        Game.Run("wait 0.1", "click changeLanguageButton");
-        var german = Object.FindObjectOfType<LanguageDropdown>().container.GetComponentsInChildren<Text>().Single(t => t.text == "Deutsch");
-        EventTrigger.Click(german.transform.parent.gameObject);
+        Game.Run("wait 0.1", "click changeLanguageButton", "click Deutsch");
 
         var old = GameDataManager.Instance;
         Game.Run("wait 1", "click confirmLanguageChangeButton");

@@ -1,6 +1,5 @@
 using System.Linq;
 using UnityEngine;
-using UnityEngine.EventSystems;
 using Xunit;
 using static Game;
 
@@ -72,10 +71,7 @@ public class TreatmentTests
     // Turns a knob as the player does: press on it, move the cursor round to the step, release.
     static void Turn(UIKnob knob, bool full)
     {
-        float angle = (full ? 126f : 85f) * Mathf.PI / 180f;
-        EventTrigger.Send(knob.gameObject, EventTriggerType.PointerDown);
-        Input.mousePosition = new Vector3(320 + 50 * Mathf.Cos(angle) + knob.transform.position.x, 180 + 50 * Mathf.Sin(angle) + knob.transform.position.y, 0);
-        Game.Run("wait 0.04", "key Mouse0");
+        Game.Run("press " + knob.name, Game.MoveAround(knob, (full ? 126f : 85f) * Mathf.PI / 180f), "release");
     }
 
     [Fact]
