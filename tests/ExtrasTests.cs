@@ -47,6 +47,12 @@ public class ExtrasTests
         Assert.Equal(time - 20, Data.currentTime, 0);
         Assert.Contains(MainUIHandler.Instance.deviceSelector.GetComponentsInChildren<DeviceCard>(), c => c.data == eye.data);
         Assert.Equal(eye.data, BookController.Instance.FindPage<DevicePage>(p => p.gameObject.activeSelf).data);
+
+        // Dragged off the loadout, the eye is unequipped; dragged from its research card onto the loadout, equipped again.
+        Game.Run("press " + Game.NameOf(MainUIHandler.Instance.deviceSelector.GetComponentsInChildren<DeviceCard>().First(c => c.data == eye.data)), "move 0 -50", "release");
+        Assert.False(eye.equipped);
+        Game.Run("press TreatmentCard(Clone)", "move -250 0", "release");
+        Assert.True(eye.equipped);
     }
 
     [Fact]

@@ -86,11 +86,14 @@ static class Game
     public static T Choose<T>() where T : Device
     {
         var selector = MainUIHandler.Instance.deviceSelector;
-        var card = selector.GetComponentsInChildren<DeviceCard>().First(c => c.device is T).gameObject;
-        Run("press " + card.name + "#" + (GameObject.AllLive().Where(g => g.activeInHierarchy && g.name == card.name).ToList().IndexOf(card) + 1), "move 0 0", "release");
+        Run("press " + NameOf(selector.GetComponentsInChildren<DeviceCard>().First(c => c.device is T)), "move 0 0", "release");
         WaitFor(() => selector.currentDevice is T && selector.currentDevice.controls.interactable);
         return (T)selector.currentDevice;
     }
+
+    // The name the host finds the object by among the active ones of its name: NAME#N.
+    public static string NameOf(Component c) =>
+        c.name + "#" + (GameObject.AllLive().Where(g => g.activeInHierarchy && g.name == c.name).ToList().IndexOf(c.gameObject) + 1);
 
     // The command that moves the mouse to the point at the angle (radians) and distance from the object.
     public static string MoveAround(Component target, float angle, float distance = 50)

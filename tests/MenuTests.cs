@@ -104,14 +104,16 @@ public class MenuTests
     }
 
     [Fact]
-    public void VolumesSetInSettingsReachTheMixersAndComeBackFromTheMasterSave()
+    public void VolumesSetInSettingsReachTheMixersAndComeBackFromTheMasterSaveAfterExitEndsTheGame()
     {
         Game.ToMapOfDayOne();
         Game.Run("key Escape", "wait 1", "click settingsButton", "wait 1",
             "call audioSlider.set_value 3", "call musicSlider.set_value 7");
         AssertMixers();
 
-        Game.Run("key Escape", "wait 1");
+        Game.Run("click exitButton", "wait 1");
+        Assert.False(Program.Run("click confirmExitButton"));
+        Assert.Equal(7, JsonUtility.FromJson<PersistentDataManager.MasterSave>(File.ReadAllText(PersistentDataManager.GetMasterPath())).musicVolumeSlider);
         StartAgain();
         Game.Run("wait 0.1");
         Assert.Equal(3, Menu.settingsScreen.audioSlider.value);
