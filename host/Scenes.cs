@@ -657,6 +657,7 @@ public static class Scenes
         void Awake()
         {
             var card = GetComponent<DraggableCard>();
+            card.currentSocket = null; // a card rests in no socket, so a drop that takes it nowhere puts it back
             var trigger = gameObject.AddComponent<UnityEngine.EventSystems.EventTrigger>();
             Add(trigger, UnityEngine.EventSystems.EventTriggerType.PointerDown, _ => card.OnMouseDown());
             Add(trigger, UnityEngine.EventSystems.EventTriggerType.BeginDrag, data => card.OnBeginDrag((UnityEngine.EventSystems.PointerEventData)data));
