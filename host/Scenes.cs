@@ -517,6 +517,7 @@ public static class Scenes
             foreach (string part in new[] { "border", "illustrationDisplay", "glow", "symbolDisplay", "coolDownOverlay", "coolDownOverlayAnimation" })
                 Set(card, part, CardPart(card.gameObject, part));
             tab.deviceCardPrefab = tab.consumableCardPrefab = card.gameObject;
+            tab.deviceCardPrefab.AddComponent<CardPointer>();
             tab.shopSlotPrefab = Prefab<ShopSlot>("ShopSlot").gameObject;
             tabs.Add(tab);
         }
@@ -822,22 +823,24 @@ public static class Scenes
         return part.AddComponent<Image>();
     }
 
-    // The card's pointer wiring in the scene: press picks the card up, release drops it where the cursor is.
+    // The card's pointer wiring in the scene: press, begin, drag and end of a drag go to the card.
     class CardPointer : MonoBehaviour
     {
         void Awake()
         {
             var card = GetComponent<DraggableCard>();
+            card.currentSocket = null; // a card rests in no socket, so a drop that takes it nowhere puts it back
             var trigger = gameObject.AddComponent<UnityEngine.EventSystems.EventTrigger>();
-            Add(trigger, UnityEngine.EventSystems.EventTriggerType.PointerDown, card.OnMouseDown);
-            Add(trigger, UnityEngine.EventSystems.EventTriggerType.Drag, card.OnDrag);
-            Add(trigger, UnityEngine.EventSystems.EventTriggerType.PointerUp, card.OnDragEnded);
+            Add(trigger, UnityEngine.EventSystems.EventTriggerType.PointerDown, _ => card.OnMouseDown());
+            Add(trigger, UnityEngine.EventSystems.EventTriggerType.BeginDrag, data => card.OnBeginDrag((UnityEngine.EventSystems.PointerEventData)data));
+            Add(trigger, UnityEngine.EventSystems.EventTriggerType.Drag, _ => card.OnDrag());
+            Add(trigger, UnityEngine.EventSystems.EventTriggerType.EndDrag, _ => card.OnDragEnded());
         }
 
-        static void Add(UnityEngine.EventSystems.EventTrigger trigger, UnityEngine.EventSystems.EventTriggerType type, System.Action action)
+        static void Add(UnityEngine.EventSystems.EventTrigger trigger, UnityEngine.EventSystems.EventTriggerType type, UnityEngine.Events.UnityAction<UnityEngine.EventSystems.BaseEventData> action)
         {
             var entry = new UnityEngine.EventSystems.EventTrigger.Entry { eventID = type };
-            entry.callback.AddListener(_ => action());
+            entry.callback.AddListener(action);
             trigger.triggers.Add(entry);
         }
     }

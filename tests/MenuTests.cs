@@ -1,7 +1,6 @@
 using System.IO;
 using System.Linq;
 using UnityEngine;
-using UnityEngine.EventSystems;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
@@ -107,14 +106,16 @@ public class MenuTests
     }
 
     [Fact]
-    public void VolumesSetInSettingsReachTheMixersAndComeBackFromTheMasterSave()
+    public void VolumesSetInSettingsReachTheMixersAndComeBackFromTheMasterSaveAfterExitEndsTheGame()
     {
         Game.ToMapOfDayOne();
         Game.Run("key Escape", "wait 1", "click settingsButton", "wait 1",
             "call audioSlider.set_value 3", "call musicSlider.set_value 7");
         AssertMixers();
 
-        Game.Run("key Escape", "wait 1");
+        Game.Run("click exitButton", "wait 1");
+        Assert.False(Program.Run("click confirmExitButton"));
+        Assert.Equal(7, JsonUtility.FromJson<PersistentDataManager.MasterSave>(File.ReadAllText(PersistentDataManager.GetMasterPath())).musicVolumeSlider);
         StartAgain();
         Game.Run("wait 0.1");
         Assert.Equal(3, Menu.settingsScreen.audioSlider.value);
@@ -136,11 +137,7 @@ public class MenuTests
     {
         Game.ToMapOfDayOne();
         Game.Run("key Escape", "wait 1", "click settingsButton", "wait 1");
-        // The mouse rests on the language button, in the middle of the screen, so its list stays open.
-        Input.mousePosition = new Vector3(Screen.width / 2, Screen.height / 2);
-        Game.Run("wait 0.1", "click changeLanguageButton");
-        var german = Object.FindObjectOfType<LanguageDropdown>().container.GetComponentsInChildren<Text>().Single(t => t.text == "Deutsch");
-        EventTrigger.Click(german.transform.parent.gameObject);
+        Game.Run("wait 0.1", "click changeLanguageButton", "click Deutsch");
 
         var old = GameDataManager.Instance;
         Game.Run("wait 1", "click confirmLanguageChangeButton");
