@@ -318,7 +318,12 @@ public static class Scenes
 
         var map = Object.FindObjectOfType<MapScreenNew>();
         map.map.AddComponent<Image>();
-        map.map.AddComponent<Draggable>();
+        var drag = map.map.AddComponent<Draggable>();
+        drag.snapToCenter = false;
+        map.map.AddComponent<Unsocketed>();
+        On(drag, UnityEngine.EventSystems.EventTriggerType.BeginDrag, drag.OnDragStarted);
+        On(drag, UnityEngine.EventSystems.EventTriggerType.Drag, drag.OnDrag);
+        On(drag, UnityEngine.EventSystems.EventTriggerType.EndDrag, drag.OnDragEnded);
 
         var ui = Object.FindObjectOfType<MainUIHandler>();
         ui.dayButton = Button(ui, "dayButton", ui.DayButtonClicked);
@@ -824,6 +829,15 @@ public static class Scenes
     }
 
     // The card's pointer wiring in the scene: press, begin, drag and end of a drag go to the card.
+    // A draggable that rests in no socket, so a drop that takes it nowhere leaves it where it is.
+    class Unsocketed : MonoBehaviour
+    {
+        void Awake()
+        {
+            GetComponent<Draggable>().currentSocket = null;
+        }
+    }
+
     class CardPointer : MonoBehaviour
     {
         void Awake()

@@ -20,6 +20,8 @@ public class VisitTests
     {
         var map = Game.ToMapOfDayOne();
         Click("bigButton");
+        Game.Run("press map", "move 60 40", "release");
+        Assert.Equal(new Vector3(120 + 60, 80 + 40), map.markers.Find(m => m.name == "Bakery").transform.position);
         Click("Bakery");
         Assert.Equal("Bruno", Data.currentPatient.data.name);
         int toBruno = Travel();
