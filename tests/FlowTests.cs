@@ -36,8 +36,7 @@ public class FlowTests
         Assert.True(UI.eventHandler.reserachTutorial.IsSeenByPlayer());
         int money = Data.GetCurrentMoney();
 
-        Run("call DeviceSelector.ChooseDevice Devices/TreatmentD_CountingDevice");
-        var counting = (TreatmentD_CountingDevice)UI.deviceSelector.currentDevice;
+        var counting = Choose<TreatmentD_CountingDevice>();
         while (anna.hasSymptoms)
             Count(counting);
         Assert.True(WaitFor(() => Shown("bigButton") != null));
@@ -61,8 +60,7 @@ public class FlowTests
     public void TwoPatientsTreatedInTurnAreEachCuredOfTheirOwnSymptomPoints()
     {
         var anna = VisitToTreatment();
-        Run("call DeviceSelector.ChooseDevice Devices/TreatmentD_CountingDevice");
-        var counting = (TreatmentD_CountingDevice)UI.deviceSelector.currentDevice;
+        var counting = Choose<TreatmentD_CountingDevice>();
         while (anna.hasSymptoms)
             Count(counting);
         Click("bigButton");
@@ -76,10 +74,10 @@ public class FlowTests
         Click("smallButton1");
         var bruno = Data.currentPatient;
         Assert.Equal(5, bruno.symptomPoints);
-        Run("wait 1", "call MainUIHandler.OnBookButtonClicked");
+        Run("wait 1", "click bookButton");
         Click("bigButton");
         Click("trippleButton2");
-        Run("call DeviceSelector.ChooseDevice Devices/TreatmentD_CountingDevice");
+        Choose<TreatmentD_CountingDevice>();
         for (int i = 0; i < 5; i++)
             Count(counting);
         Assert.False(bruno.hasSymptoms);

@@ -40,8 +40,7 @@ public class TreatmentTests
         Click("costButton");
         Click("bigButton");
         Click("trippleButton2");
-        Game.Run("call DeviceSelector.ChooseDevice Devices/TreatmentD_CountingDevice");
-        Count((TreatmentD_CountingDevice)Selector.currentDevice);
+        Count(Game.Choose<TreatmentD_CountingDevice>());
         Assert.Equal(2, Data.currentPatient.symptomPoints);
     }
 
