@@ -140,6 +140,14 @@ public static class Scenes
         "PersonalityA_SymbolSearch", "StressDeviceA_Heart", "KnowledgeHarvesterDevice", "DeviceConsumable"
     };
 
+    // A draggable's drag events wired in the scene.
+    static void Dragged(Draggable draggable)
+    {
+        On(draggable, UnityEngine.EventSystems.EventTriggerType.BeginDrag, draggable.OnDragStarted);
+        On(draggable, UnityEngine.EventSystems.EventTriggerType.Drag, draggable.OnDrag);
+        On(draggable, UnityEngine.EventSystems.EventTriggerType.EndDrag, draggable.OnDragEnded);
+    }
+
     // Where the markers of the game data's locations (Home, Lighthouse, Market, Library, Bakery) stand on the map.
     static readonly Vector3[] places = { new Vector3(0, 0), new Vector3(-250, -150), new Vector3(-120, -60), new Vector3(180, 140), new Vector3(120, 80) };
 
@@ -321,9 +329,7 @@ public static class Scenes
         var drag = map.map.AddComponent<Draggable>();
         drag.snapToCenter = false;
         map.map.AddComponent<Unsocketed>();
-        On(drag, UnityEngine.EventSystems.EventTriggerType.BeginDrag, drag.OnDragStarted);
-        On(drag, UnityEngine.EventSystems.EventTriggerType.Drag, drag.OnDrag);
-        On(drag, UnityEngine.EventSystems.EventTriggerType.EndDrag, drag.OnDragEnded);
+        Dragged(drag);
 
         var ui = Object.FindObjectOfType<MainUIHandler>();
         ui.dayButton = Button(ui, "dayButton", ui.DayButtonClicked);
@@ -649,9 +655,7 @@ public static class Scenes
             cable.currentSocket = experiment.cableSockets[i];
             cable.currentSocket.value = true;
             cable.transform.position = cable.currentSocket.transform.position;
-            On(cable, UnityEngine.EventSystems.EventTriggerType.BeginDrag, cable.OnDragStarted);
-            On(cable, UnityEngine.EventSystems.EventTriggerType.Drag, cable.OnDrag);
-            On(cable, UnityEngine.EventSystems.EventTriggerType.EndDrag, cable.OnDragEnded);
+            Dragged(cable);
         }
     }
 
