@@ -102,12 +102,14 @@ public class TreatmentTests
         int points = Data.GetCurrentResearchPoints();
 
         // At level 3 all groups but one are needed, the even ones found only while the socket they name is the free one: the cables move between sweeps.
+        // Each sweep changes one control a step (Gray code), the knobs least often, so that no gauge stays long at full scale.
         for (int combination = 0; combination < 192 && anna.experimentationLevel == level; combination++)
         {
             if (combination == 64 || combination == 128)
                 Game.Run("press cable" + combination / 64, "move cableSocket" + (combination == 64 ? 2 : 0), "release");
             Game.WaitFor(() => experiment.controls.interactable);
-            bool On(int control) => (combination >> control & 1) == 1;
+            int gray = combination % 64 ^ combination % 64 >> 1;
+            bool On(int control) => (gray >> new[] { 4, 3, 2, 5, 0, 1 }[control] & 1) == 1;
             if (On(0) != experiment.middleKnob.value > 0.5f)
                 Turn(experiment.middleKnob, On(0));
             experiment.slider.value = On(1) ? 1 : 0;
