@@ -141,7 +141,7 @@ public static class Program
 
     static bool Named(GameObject g, string name)
     {
-        return g.name == name || g.GetComponent<UIButton>() && g.GetComponentInChildren<UnityEngine.UI.Text>()?.text == name;
+        return g.name == name || g.GetComponent<UIButton>() && g.GetComponentsInChildren<UnityEngine.UI.Text>().Any(t => t.text == name);
     }
 
     public static void Call(string arg)
