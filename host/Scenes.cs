@@ -610,9 +610,9 @@ public static class Scenes
             deviceCard.coolDownOverlayAnimation = CardPart(card, "coolDownOverlayAnimation");
         }
 
-        selector.devices.Find(d => d is DeviceConsumable).gameObject.AddComponent<CanvasGroup>();
+        Device<DeviceConsumable>().gameObject.AddComponent<CanvasGroup>();
 
-        var counting = (TreatmentD_CountingDevice)selector.devices.Find(d => d is TreatmentD_CountingDevice);
+        var counting = Device<TreatmentD_CountingDevice>();
         counting.symbolContainers = new List<CountingDeviceSymbolParticle>();
         counting.staticNoiseStripes = new List<Image>();
         counting.choiceButtons = new List<UIButton>();
@@ -661,10 +661,9 @@ public static class Scenes
 
     static void BuildDevicesC()
     {
-        var devices = Object.FindObjectOfType<DeviceSelector>().devices;
         T Find<T>() where T : Device
         {
-            var device = (T)devices.Find(d => d is T);
+            var device = Device<T>();
             SlotFiller.FillObject(device);
             return device;
         }
@@ -719,8 +718,6 @@ public static class Scenes
 
     static void BuildDevicesA()
     {
-        var selector = Object.FindObjectOfType<DeviceSelector>();
-        T Device<T>() where T : Device => (T)selector.devices.Find(d => d is T);
         Sprite[] Sprites(string name, int count)
         {
             var sprites = new Sprite[count];
@@ -818,6 +815,12 @@ public static class Scenes
         };
     }
 
+    // The device of the type, among the scene's devices.
+    static T Device<T>() where T : Device
+    {
+        return (T)Object.FindObjectOfType<DeviceSelector>().devices.Find(d => d is T);
+    }
+
     static UIKnob Knob(Component parent, string name)
     {
         var knob = Child(parent, name);
@@ -832,7 +835,6 @@ public static class Scenes
         return part.AddComponent<Image>();
     }
 
-    // The card's pointer wiring in the scene: press, begin, drag and end of a drag go to the card.
     // A draggable that rests in no socket, so a drop that takes it nowhere leaves it where it is.
     class Unsocketed : MonoBehaviour
     {
@@ -842,6 +844,7 @@ public static class Scenes
         }
     }
 
+    // The card's pointer wiring in the scene: press, begin, drag and end of a drag go to the card.
     class CardPointer : MonoBehaviour
     {
         void Awake()
@@ -865,12 +868,6 @@ public static class Scenes
 
     static void BuildDevicesB()
     {
-        var selector = Object.FindObjectOfType<DeviceSelector>();
-        T Device<T>() where T : Device
-        {
-            return (T)selector.devices.Find(d => d is T);
-        }
-
         var blood = Device<DeviceH_Blood>();
         SlotFiller.FillObject(blood);
         blood.validValuesForCurve1 = new[] { 0, 1, 2, 3, 4, 5 };
