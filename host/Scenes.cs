@@ -184,7 +184,9 @@ public static class Scenes
         Root<RadiophonePanel>("RadiophonePanel");
         ui.coffeeMachine = Child(ui, "CoffeeMachine").AddComponent<CoffeeMachine>();
         Root<OutroHandler>("OutroHandler");
-        Root<AlarmHandler>("AlarmHandler");
+        var alarm = Root<AlarmHandler>("AlarmHandler");
+        alarm.lamp = Child(alarm, "lamp", false);
+        alarm.lamp.AddComponent<Image>().sprite = new Sprite { name = "lamp" };
 
         var events = Root<EventHandler>("EventHandler");
         events.showTutorial = true;
@@ -239,6 +241,10 @@ public static class Scenes
             map.markers.Add(marker);
         }
         map.homeMarker = map.markers[0];
+        // The TV starts on the home's background, the clinic's corridor, where the alarm rings.
+        tv.locationBackground = Child(tv, "locationBackground").AddComponent<Image>();
+        tv.locationBackground.sprite = alarm.corridor = map.homeMarker.location.background;
+        map.tweenCurve = AnimationCurve.EaseInOut(0, 0, 1, 1);
         Set(map.locationArrowPrefab.GetComponent<LocationArrow>(), "locationMarker", map.homeMarker);
         map.districts = new List<District>();
         foreach (string district in new[] { "Harbour", "OldTown" })
@@ -335,6 +341,13 @@ public static class Scenes
         ui.dayButton = Button(ui, "dayButton", ui.DayButtonClicked);
         ui.mapButton = Button(ui, "mapButton", ui.MapButtonClicked);
         ui.bookButton = Button(ui, "bookButton", ui.OnBookButtonClicked);
+        var money = Child(ui, "moneyDisplay").AddComponent<MoneyDisplay>();
+        var science = Child(ui, "scienceDisplay").AddComponent<ScienceDisplay>();
+        money.display = money.gameObject.AddComponent<Text>();
+        science.display = science.gameObject.AddComponent<Text>();
+        money.normalColor = science.normalColor = Load<ColorData>("Colors/White");
+        money.increasingColor = science.increasingColor = Load<ColorData>("Colors/Green");
+        money.decreasingColor = science.decreasingColor = Load<ColorData>("Colors/Red");
         var selector = Object.FindObjectOfType<DeviceSelector>();
         selector.mainButton = Button(selector, "mainButton", ui.ShowDevicesPanel);
         var overview = Object.FindObjectOfType<DayOverview>();

@@ -138,7 +138,7 @@ public class ExtrasTests
         Assert.InRange(Data.currentTime, time + 5, time + 10);
         var alarm = MainUIHandler.Instance.alarmHandler;
         Assert.True(Game.WaitFor(() => Shows("OK")));
-        Assert.True(Game.WaitFor(() => alarm.display.material == alarm.material, 3));
+        Assert.True(Game.WaitFor(() => alarm.lamp.activeSelf, 3));
         Game.Run("click bigButton", "wait 1");
         Show("Events/Extras/AlarmOff");
         Assert.True(Game.WaitFor(() => Shows("OK")));

@@ -56,6 +56,38 @@ public class FlowTests
         Assert.Equal(money + Data.state.treatmentReward, Data.GetCurrentMoney());
     }
 
+    // The money and science shown on the main UI, once counted to the game's.
+    static string Counters()
+    {
+        string shown() => Object.FindObjectOfType<MoneyDisplay>().display.text + " $ " + Object.FindObjectOfType<ScienceDisplay>().display.text;
+        WaitFor(() => shown() == Data.GetCurrentMoney() + " $ " + Data.GetCurrentResearchPoints(), 10);
+        return shown();
+    }
+
+    [Fact]
+    public void TheMoneyAndScienceShownCountACurePaidAPillBoughtAndTheDayEnded()
+    {
+        var anna = VisitToTreatment();
+        var counting = Choose<TreatmentD_CountingDevice>();
+        while (anna.hasSymptoms)
+            Count(counting);
+        Assert.StartsWith("20 $ ", Counters());
+        Click("bigButton");
+        int science = Data.GetCurrentResearchPoints();
+        Assert.Equal("30 $ " + science, Counters());
+        Click("bigButton");
+        Assert.True(WaitFor(() => UI.IsInputRegionsActive()));
+        Click("mainButton");
+        Run("wait 1", "click ShopCard(Clone)", "click researchButton", "click mainButton");
+        Assert.Equal("25 $ " + science, Counters());
+        Run("click clockButton", "wait 5");
+        science += (int)Data.currentTime / 20;
+        Run("click smallButton1");
+        Assert.Equal("25 $ " + science, Counters());
+        Click("bigButton");
+        Assert.Equal("20 $ " + science, Counters());
+    }
+
     [Fact]
     public void TwoPatientsTreatedInTurnAreEachCuredOfTheirOwnSymptomPoints()
     {

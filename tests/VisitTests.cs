@@ -23,6 +23,7 @@ public class VisitTests
         Game.Run("press map", "move 60 40", "release");
         Assert.Equal(new Vector3(120 + 60, 80 + 40), map.markers.Find(m => m.name == "Bakery").transform.position);
         Click("Bakery");
+        Assert.Equal(new Vector3(-120 - 40, -80 + 40), map.map.transform.position);
         Assert.Equal("Bruno", Data.currentPatient.data.name);
         int toBruno = Travel();
         Game.Run("click PatientCard(Clone)", "wait 1");
