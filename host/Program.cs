@@ -55,7 +55,7 @@ public static class Program
                 EventTrigger.Send(pressed, EventTriggerType.BeginDrag);
                 break;
             case "move":
-                string[] xy = arg.Split(' ');
+                string[] xy = (arg ?? "").Split(' ');
                 float x, y;
                 Vector3 from = Input.mousePosition - Centre, to = xy.Length == 2 && Number(xy[0], out x) && Number(xy[1], out y)
                     ? new Vector3(x, y) : Find(arg).transform.position;
@@ -74,7 +74,7 @@ public static class Program
                 PlayerLoop.Frame();
                 break;
             case "call":
-                Call(arg);
+                Call(arg ?? throw new ArgumentException("no method "));
                 PlayerLoop.Frame();
                 break;
             case "texts":
@@ -122,6 +122,8 @@ public static class Program
     // A name, a button's label, or either with #N for the Nth active one of several.
     static GameObject Find(string name)
     {
+        if (name == null)
+            throw new ArgumentException("no object named ");
         int hash = name.LastIndexOf('#'), place;
         if (hash > 0 && int.TryParse(name.Substring(hash + 1), out place))
         {

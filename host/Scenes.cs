@@ -49,12 +49,15 @@ public static class Scenes
         audio.defaultAudioSource = new List<AudioSource> { audio.gameObject.AddComponent<AudioSource>() };
     }
 
+    // The languages offered at the first launch and in the settings.
+    static readonly (string code, string name)[] languages = { ("en", "English"), ("da", "Dansk"), ("de", "Deutsch"), ("fr", "Français"), ("zh", "中文"), ("ru", "Русский"), ("pl", "Polski") };
+
     static void BuildLanguageSelection()
     {
         Audio();
         var selection = Root<PreGameLanguageSelection>("PreGameLanguageSelection");
         selection.selectionPanel = Child(selection, "selectionPanel", false);
-        foreach (var (code, name) in new[] { ("en", "English"), ("da", "Dansk"), ("de", "Deutsch"), ("fr", "Français"), ("zh", "中文"), ("ru", "Русский"), ("pl", "Polski") })
+        foreach (var (code, name) in languages)
             Button(selection.selectionPanel.transform, name, () => selection.SelectLanguage(code)).gameObject.AddComponent<Text>().text = name;
     }
 
@@ -474,14 +477,12 @@ public static class Scenes
         item.AddComponent<UIButton>();
         GameObject.CreateAsset("label").AddComponent<Text>().transform.SetParent(item.transform);
         language.languageItemPrefab = item;
-        language.languages = new List<LanguageDropdown.LanguageInfo>
-        {
-            new LanguageDropdown.LanguageInfo { displayName = "English", languageCode = "en" },
-            new LanguageDropdown.LanguageInfo { displayName = "Deutsch", languageCode = "de" }
-        };
+        language.languages = languages.Select(l => new LanguageDropdown.LanguageInfo { displayName = l.name, languageCode = l.code }).ToList();
         language.confirmLanguageChangeScreen = Shutter(language, "confirmLanguageChangeScreen");
         language.confirmLanguageChangeButton = Button(language.confirmLanguageChangeScreen, "confirmLanguageChangeButton");
         Button(language.confirmLanguageChangeScreen, "cancelLanguageChangeButton", language.CancelChangeLanguage);
+        // Apart from the menu's buttons: the list, open in the scene, closes itself while the pointer is off it and its button.
+        language.transform.localPosition = new Vector3(0, -60, 0);
 
         start.resumeButton = Button(root, "resumeButton", start.OnResumeButtonCLicked);
         start.buttons = new List<UIButton>
@@ -623,7 +624,7 @@ public static class Scenes
             counting.symbolContainers.Add(symbol);
             counting.staticNoiseStripes.Add(Child(counting, "stripe" + i).AddComponent<Image>());
             int value = i;
-            counting.choiceButtons.Add(Button(counting, "choice" + i, () => counting.SubmitChoice(value)));
+            counting.choiceButtons.Add(Control(counting, Button(counting, "choice" + i), () => counting.SubmitChoice(value)));
         }
         counting.symbolSprites = new List<Sprite> { new Sprite { name = "circle" }, new Sprite { name = "cross" }, new Sprite { name = "star" } };
         counting.searchButton = Button(counting, "searchButton");
@@ -657,6 +658,10 @@ public static class Scenes
             cable.transform.position = cable.currentSocket.transform.position;
             Dragged(cable);
         }
+        SlotFiller.FillObject(experiment);
+        foreach (var toggle in new[] { experiment.buttonToggle, experiment.leftFlip, experiment.rigthFlip })
+            Control(experiment, toggle);
+        experiment.middleKnob.canvasGroup = experiment.leftKnob.canvasGroup = experiment.controls;
     }
 
     static void BuildDevicesC()
@@ -667,14 +672,6 @@ public static class Scenes
             SlotFiller.FillObject(device);
             return device;
         }
-        // A button among the device's controls, wired in the scene.
-        UIButton Control(Device device, UIButton button, System.Action onClick)
-        {
-            button.canvasGroup = device.controls;
-            Wire(button, onClick);
-            return button;
-        }
-
         var heart = Find<StressDeviceA_Heart>();
         heart.order = new[] { 0, 1, 2, 3, 4, 3, 2, 1 };
         heart.correctIndex = 2;
@@ -741,11 +738,11 @@ public static class Scenes
         for (int i = 0; i < 3; i++)
         {
             int index = i;
-            var choice = Button(eye, "choiceEye" + (i + 1), () => eye.ChangeSymbolChoice(index));
+            var choice = Control(eye, Button(eye, "choiceEye" + (i + 1)), () => eye.ChangeSymbolChoice(index));
             eye.chosenPupilSymbolDisplays[i] = choice.gameObject.AddComponent<Image>();
             eye.chosenPupilSymbolEyeLids[i] = Child(choice, "eyeLid" + (i + 1)).AddComponent<Image>();
         }
-        Button(eye, "eyeSubmit", eye.SubmitChoice);
+        Control(eye, Button(eye, "eyeSubmit"), eye.SubmitChoice);
 
         var mouth = Device<DeviceB_Mouth>();
         mouth.knob = Knob(mouth, "mouthKnob");
@@ -758,8 +755,8 @@ public static class Scenes
         var letter = GameObject.CreateAsset("letter");
         letter.AddComponent<WordPuzzleLetter>().text = letter.AddComponent<Text>();
         words.letterPrefab = letter;
-        words.deletionButton = Button(words, "deleteWord", words.DeleteWord);
-        words.nextButton = Button(words, "nextWord", words.NextTask);
+        words.deletionButton = Control(words, Button(words, "deleteWord"), words.DeleteWord);
+        words.nextButton = Control(words, Button(words, "nextWord"), words.NextTask);
         SlotFiller.FillObject(words);
         words.slider1.onValueChanged.AddListener(_ => words.OnSearch());
         words.slider2.onValueChanged.AddListener(_ => words.OnSearch());
@@ -772,8 +769,8 @@ public static class Scenes
         ear.wildCurve = Animation(ear, "wildCurve");
         ear.inputs = new UIToggle[6];
         for (int i = 0; i < 6; i++)
-            ear.inputs[i] = Child(ear, "earInput" + (i + 1)).AddComponent<UIToggle>();
-        ear.submitButton = Button(ear, "earSubmit", ear.Submit);
+            ear.inputs[i] = Control(ear, Child(ear, "earInput" + (i + 1)).AddComponent<UIToggle>());
+        ear.submitButton = Control(ear, Button(ear, "earSubmit"), ear.Submit);
         ear.visualRythmCue = Child(ear, "visualRythmCue").AddComponent<Image>();
         ear.visualRythmCue.enabled = false;
 
@@ -789,9 +786,9 @@ public static class Scenes
         for (int i = 0; i < 3; i++)
         {
             var type = light.typeButtons[i] = Child(light, "lightType" + (i + 1)).AddComponent<UIToggle>();
-            Wire(type, () => light.OnTypeButtonClicked(type));
+            Control(light, type, () => light.OnTypeButtonClicked(type));
             var face = Child(light, "faceLight" + (i + 1)).AddComponent<UIToggle>();
-            Wire(face, () => light.OnFaceButtonClicked(face));
+            Control(light, face, () => light.OnFaceButtonClicked(face));
             light.faceButtons.Add(face);
         }
         light.rythmKnob = Knob(light, "rythmKnob");
@@ -813,6 +810,16 @@ public static class Scenes
             toggleOff = Load<TextData>("LightTasks/PowerOff"),
             toggleXTimes = Load<TextData>("LightTasks/PowerTimes")
         };
+    }
+
+    // A button among the device's controls, tied to their lock and wired in the scene.
+    static T Control<T>(Device device, T button, System.Action onClick = null) where T : UIButton
+    {
+        if (!device.controls)
+            device.controls = Child(device, "controls").AddComponent<CanvasGroup>();
+        button.canvasGroup = device.controls;
+        Wire(button, onClick);
+        return button;
     }
 
     // The device of the type, among the scene's devices.

@@ -11,12 +11,12 @@ public class ResearchButton : CostButton
     private int secondaryAmount;
 
     /// <summary>
-    /// Delegate combination runs onClicked first and then SubstractCost. A null onClicked leaves
-    /// only the cost.
+    /// Delegate combination runs SubstractCost first and then onClicked, so what onClicked shows is
+    /// judged on the money left. A null onClicked leaves only the cost.
     /// </summary>
     public void SetUp(string text, int moneyAmount, int timeAmount = 0, Action onClicked = null, bool hasEnoughResources=true)
     {
-        SetUp(CostType.Money, text, moneyAmount, false, onClicked + SubstractCost,hasEnoughResources);
+        SetUp(CostType.Money, text, moneyAmount, false, SubstractCost + onClicked,hasEnoughResources);
         secondaryAmount = timeAmount;
         secondaryAmountField.text = timeAmount.ToString();
         iconDisplay.color = Color.white;

@@ -53,6 +53,10 @@ public class ExtrasTests
         Assert.False(eye.equipped);
         Game.Run("press TreatmentCard(Clone)", "move -250 0", "release");
         Assert.True(eye.equipped);
+
+        // Two more pills leave 4 $, and Buy is refused the third.
+        Game.Run("click ShopCard(Clone)", "click researchButton", "click researchButton", "click researchButton");
+        Assert.Equal(4, Data.GetCurrentMoney());
     }
 
     [Fact]

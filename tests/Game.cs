@@ -151,12 +151,12 @@ static class Game
         return scan;
     }
 
-    // Counts the symbols that match the indicator, as the player does, and answers (or answers wrong).
-    public static void Count(TreatmentD_CountingDevice counting, bool right = true)
+    // Counts the symbols that match the indicator, as the player does, and answers (or answers wrong), clicking as often as asked.
+    public static void Count(TreatmentD_CountingDevice counting, bool right = true, int clicks = 1)
     {
         WaitFor(() => counting.controls.interactable);
         int n = counting.symbolContainers.Count(s => s.gameObject.activeSelf && s.symbolDisplay.sprite == counting.correctSpriteIndicator.sprite);
-        Run("click choice" + (right ? n : n % 9 + 1));
+        Run(Enumerable.Repeat("click choice" + (right ? n : n % 9 + 1), clicks).ToArray());
         WaitFor(() => !counting.isDoingExecutionFlow);
     }
 }

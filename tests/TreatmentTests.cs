@@ -29,6 +29,16 @@ public class TreatmentTests
     }
 
     [Fact]
+    public void QuickClicksOnOneCountingAnswerScoreOnce()
+    {
+        Game.ToTreatment();
+        var counting = Game.Choose<TreatmentD_CountingDevice>();
+        Count(counting, clicks: 3);
+        Game.Run("wait 1");
+        Assert.Equal(1, Data.GetDevice(counting.data).numberOfSuccesses);
+    }
+
+    [Fact]
     public void TreatmentGoesOnAfterARestartFromTheDaysSave()
     {
         Game.ToVisit();
