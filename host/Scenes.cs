@@ -219,8 +219,26 @@ public static class Scenes
             selector.devices.Add(device);
         }
 
-        foreach (var data in gameData.allPatients)
-            Child(tv, data.name, false).AddComponent<Patient>().data = data;
+        // The patients, then the characters that events show; one whose data is named for a class carries that class.
+        var characters = new[] { "Daughter", "MonaTheMole", "BorisTheRepairMan", "RasmussenNewsAnchor", "ZX_81", "PatientWithAlternative" };
+        foreach (var data in gameData.allPatients.Concat(characters.Select(name => Load<PatientData>("Patients/" + name))))
+        {
+            var patient = Child(tv, data.name, false).AddComponent<Patient>();
+            patient.data = data;
+            if (System.Type.GetType(data.name + ", Game") is System.Type own)
+                patient.gameObject.AddComponent(own);
+        }
+        // What of theirs must not be blank: Mona's masks told apart, the daughter's close-up drawn, Boris's and the anchor's own sound.
+        tv.GetComponentInChildren<MonaTheMole>(true).maskSprites = new[] { new Sprite { name = "MaskOn" }, new Sprite { name = "MaskOff" }, new Sprite { name = "NoMask" } };
+        var daughter = tv.GetComponentInChildren<Daughter>(true);
+        daughter.closeUp = Child(daughter, "closeUp");
+        daughter.closeUp.AddComponent<Image>();
+        var boris = tv.GetComponentInChildren<BorisTheRepairMan>(true);
+        boris.weldingSound = Child(boris, "weldingSound").AddComponent<AudioSource>();
+        var anchor = tv.GetComponentInChildren<RasmussenNewsAnchor>(true);
+        anchor.audioLoop = ScriptableObject.CreateInstance<AudioData>();
+        anchor.audioLoop.name = "audioLoop";
+        SlotFiller.FillObject(anchor.audioLoop);
 
         var map = Root<MapScreenNew>("MapScreenNew");
         var card = Prefab<PatientCard>("PatientCard");

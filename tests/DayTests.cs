@@ -94,6 +94,33 @@ public class DayTests
     }
 
     [Fact]
+    public void BeatrixMertensOnceMetIsDeletedFromTheMapAndTheBookAndSavedLocked()
+    {
+        Game.ToMapOfDayOne();
+        PlayMorning();
+        var beatrix = Patient("BeatrixMertens");
+        var deleted = Resources.Load<EventData>("Events/Characters/BeatrixDeleted");
+        Assert.False(deleted.AreRequirementsMet());
+        UI.ShowEvent(Resources.Load<EventData>("Events/Characters/BeatrixMertens"));
+        Assert.True(Game.WaitFor(() => Offered("bigButton")));
+        Game.Run("click bigButton", "wait 1", "click bookButton", "wait 1");
+        Assert.Contains(UI.mapScreen.patientCards, c => c.data == beatrix.data);
+        Assert.NotNull(UI.bookOfLunacy.FindPage<PatientPage>(p => p.data == beatrix.data));
+
+        Game.Run("click bookButton", "wait 1");
+        Assert.True(deleted.AreRequirementsMet());
+        UI.ShowEvent(deleted);
+        Assert.True(Game.WaitFor(() => Offered("bigButton")));
+        Game.Run("click bigButton", "wait 1");
+        Assert.DoesNotContain(UI.mapScreen.patientCards, c => c.data == beatrix.data);
+        Assert.Null(UI.bookOfLunacy.FindPage<PatientPage>(p => p.data == beatrix.data));
+        EndDayEarly();
+        Sleep();
+        var saved = PersistentDataManager.GetStateOfCurrentProfile(2).patientStats.Find(p => p.uniqueIdentifier == "patient-beatrix");
+        Assert.Equal((8, false, false, false), (saved.symptomPoints, saved.declaredSane, saved.declaredInsane, saved.unlocked));
+    }
+
+    [Fact]
     public void DayOverviewRewindsToAnEarlierDay()
     {
         Game.ToMapOfDayOne();

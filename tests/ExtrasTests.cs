@@ -172,6 +172,26 @@ public class ExtrasTests
         Assert.Empty(Data.state.questLocations);
     }
 
+    [Fact]
+    public void TheNewsShowsItsAnchorWithHisLoopThenMonasMaskFollowsHerEvents()
+    {
+        ToMapAfterMorningEvent();
+        var anchor = MainUIHandler.Instance.topRightTV.GetComponentInChildren<RasmussenNewsAnchor>(true);
+        var mona = MainUIHandler.Instance.topRightTV.GetComponentInChildren<MonaTheMole>(true);
+        Assert.NotSame(anchor.audioLoop, MusicHandler.Instance.CurrentTrack);
+        Show("Events/Characters/RasmussenNews");
+        Assert.True(Game.WaitFor(() => Shows("OK")));
+        Assert.True(anchor.isActiveAndEnabled);
+        Assert.Same(anchor.audioLoop, MusicHandler.Instance.CurrentTrack);
+
+        foreach (var sprite in mona.maskSprites)
+        {
+            Game.Run("click bigButton");
+            Assert.True(Game.WaitFor(() => mona.mask.sprite == sprite && Shows("OK")), sprite.name);
+        }
+        Assert.False(anchor.isActiveAndEnabled);
+    }
+
     static Requirement R(Requirement.Type type, IntRelation.Is relation = IntRelation.Is.Exactly, int value = 0, bool boolVal = true, int patient = 0, string eventRef = null)
     {
         return new Requirement
@@ -329,7 +349,7 @@ public class ExtrasTests
         Data.state.currentDay = 3;
         Assert.Same(Resources.Load<EventData>("Events/Extras/Fax"), handler.FindBestEvent(EventTiming.Timing.Evening));
         handler.eventPacks[1].requirements.Add(R(Requirement.Type.Money, IntRelation.Is.AtLeast, 100));
-        Assert.Null(handler.FindBestEvent(EventTiming.Timing.Evening));
+        Assert.Same(Resources.Load<EventData>("Events/Characters/RasmussenNews"), handler.FindBestEvent(EventTiming.Timing.Evening));
         handler.eventPacks[1].requirements.Clear();
     }
 }
