@@ -219,11 +219,12 @@ public static class Scenes
             selector.devices.Add(device);
         }
 
-        // The patients, then the characters that events show; one whose data is named for a class carries that class.
+        // The patients, then the characters that events show, in the container the TV shows and hides; one whose data is named for a class carries that class.
+        tv.patientContainer = Child(tv, "patientContainer");
         var characters = new[] { "Daughter", "MonaTheMole", "BorisTheRepairMan", "RasmussenNewsAnchor", "ZX_81", "PatientWithAlternative" };
         foreach (var data in gameData.allPatients.Concat(characters.Select(name => Load<PatientData>("Patients/" + name))))
         {
-            var patient = Child(tv, data.name, false).AddComponent<Patient>();
+            var patient = Child(tv.patientContainer.transform, data.name, false).AddComponent<Patient>();
             patient.data = data;
             if (System.Type.GetType(data.name + ", Game") is System.Type own)
                 patient.gameObject.AddComponent(own);
@@ -921,7 +922,7 @@ public static class Scenes
         var maze = Device<DeviceM_MindMaze>();
         maze.knob = Knob(maze, "knob");
         maze.mazes = new List<Rigidbody2D> { Child(maze, "maze").AddComponent<Rigidbody2D>() };
-        Object.FindObjectOfType<MainUIHandler>().patientContainer = Object.FindObjectOfType<TopRightTV>().transform;
+        Object.FindObjectOfType<MainUIHandler>().patientContainer = Object.FindObjectOfType<TopRightTV>().patientContainer.transform;
     }
 
     // The covers the nose's buttons pop out from: panel 0 hides them, panel 1 holds them; a click on a cover starts a round.

@@ -159,7 +159,7 @@ public class DevicesBTests
         Assert.NotEqual(0, maze.mazes[0].angularVelocity);
 
         Game.Choose<TreatmentD_CountingDevice>();
-        Assert.Same(MainUIHandler.Instance.topRightTV.transform, Patient.Get().transform.parent);
+        Assert.Same(MainUIHandler.Instance.topRightTV.patientContainer.transform, Patient.Get().transform.parent);
         Assert.False(maze.gameObject.activeSelf);
     }
 }
