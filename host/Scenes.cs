@@ -229,7 +229,10 @@ public static class Scenes
             if (System.Type.GetType(data.name + ", Game") is System.Type own)
                 patient.gameObject.AddComponent(own);
         }
-        // What of theirs must not be blank: Mona's masks told apart, the daughter's close-up drawn, Boris's and the anchor's own sound.
+        // What of theirs must not be blank: Beatrix's overlay hidden till she is deleted, Mona's masks told apart, the daughter's close-up drawn, Boris's and the anchor's own sound.
+        var beatrix = tv.GetComponentInChildren<BeatrixMertens>(true);
+        beatrix.missing = Child(beatrix, "missing").AddComponent<Image>();
+        beatrix.missing.enabled = false;
         tv.GetComponentInChildren<MonaTheMole>(true).maskSprites = new[] { new Sprite { name = "MaskOn" }, new Sprite { name = "MaskOff" }, new Sprite { name = "NoMask" } };
         var daughter = tv.GetComponentInChildren<Daughter>(true);
         daughter.closeUp = Child(daughter, "closeUp");
