@@ -222,8 +222,30 @@ public static class Scenes
             selector.devices.Add(device);
         }
 
-        foreach (var data in gameData.allPatients)
-            Child(tv, data.name, false).AddComponent<Patient>().data = data;
+        // The patients, then the characters that events show, in the container the TV shows and hides; one whose data is named for a class carries that class.
+        tv.patientContainer = Child(tv, "patientContainer");
+        var characters = new[] { "Daughter", "MonaTheMole", "BorisTheRepairMan", "RasmussenNewsAnchor", "ZX_81", "PatientWithAlternative" };
+        foreach (var data in gameData.allPatients.Concat(characters.Select(name => Load<PatientData>("Patients/" + name))))
+        {
+            var patient = Child(tv.patientContainer.transform, data.name, false).AddComponent<Patient>();
+            patient.data = data;
+            if (System.Type.GetType(data.name + ", Game") is System.Type own)
+                patient.gameObject.AddComponent(own);
+        }
+        // What of theirs must not be blank: Beatrix's overlay hidden till she is deleted, Mona's masks told apart, the daughter's close-up drawn, Boris's and the anchor's own sound.
+        var beatrix = tv.GetComponentInChildren<BeatrixMertens>(true);
+        beatrix.missing = Child(beatrix, "missing").AddComponent<Image>();
+        beatrix.missing.enabled = false;
+        tv.GetComponentInChildren<MonaTheMole>(true).maskSprites = new[] { new Sprite { name = "MaskOn" }, new Sprite { name = "MaskOff" }, new Sprite { name = "NoMask" } };
+        var daughter = tv.GetComponentInChildren<Daughter>(true);
+        daughter.closeUp = Child(daughter, "closeUp");
+        daughter.closeUp.AddComponent<Image>();
+        var boris = tv.GetComponentInChildren<BorisTheRepairMan>(true);
+        boris.weldingSound = Child(boris, "weldingSound").AddComponent<AudioSource>();
+        var anchor = tv.GetComponentInChildren<RasmussenNewsAnchor>(true);
+        anchor.audioLoop = ScriptableObject.CreateInstance<AudioData>();
+        anchor.audioLoop.name = "audioLoop";
+        SlotFiller.FillObject(anchor.audioLoop);
 
         var map = Root<MapScreenNew>("MapScreenNew");
         var card = Prefab<PatientCard>("PatientCard");
@@ -910,7 +932,7 @@ public static class Scenes
         var maze = Device<DeviceM_MindMaze>();
         maze.knob = Knob(maze, "knob");
         maze.mazes = new List<Rigidbody2D> { Child(maze, "maze").AddComponent<Rigidbody2D>() };
-        Object.FindObjectOfType<MainUIHandler>().patientContainer = Object.FindObjectOfType<TopRightTV>().transform;
+        Object.FindObjectOfType<MainUIHandler>().patientContainer = Object.FindObjectOfType<TopRightTV>().patientContainer.transform;
     }
 
     // The covers the nose's buttons pop out from: panel 0 hides them, panel 1 holds them; a click on a cover starts a round.
