@@ -49,12 +49,15 @@ public static class Scenes
         audio.defaultAudioSource = new List<AudioSource> { audio.gameObject.AddComponent<AudioSource>() };
     }
 
+    // The languages offered at the first launch and in the settings.
+    static readonly (string code, string name)[] languages = { ("en", "English"), ("da", "Dansk"), ("de", "Deutsch"), ("fr", "Français"), ("zh", "中文"), ("ru", "Русский"), ("pl", "Polski") };
+
     static void BuildLanguageSelection()
     {
         Audio();
         var selection = Root<PreGameLanguageSelection>("PreGameLanguageSelection");
         selection.selectionPanel = Child(selection, "selectionPanel", false);
-        foreach (var (code, name) in new[] { ("en", "English"), ("da", "Dansk"), ("de", "Deutsch"), ("fr", "Français"), ("zh", "中文"), ("ru", "Русский"), ("pl", "Polski") })
+        foreach (var (code, name) in languages)
             Button(selection.selectionPanel.transform, name, () => selection.SelectLanguage(code)).gameObject.AddComponent<Text>().text = name;
     }
 
@@ -221,8 +224,30 @@ public static class Scenes
             selector.devices.Add(device);
         }
 
-        foreach (var data in gameData.allPatients)
-            Child(tv, data.name, false).AddComponent<Patient>().data = data;
+        // The patients, then the characters that events show, in the container the TV shows and hides; one whose data is named for a class carries that class.
+        tv.patientContainer = Child(tv, "patientContainer");
+        var characters = new[] { "Daughter", "MonaTheMole", "BorisTheRepairMan", "RasmussenNewsAnchor", "ZX_81", "PatientWithAlternative" };
+        foreach (var data in gameData.allPatients.Concat(characters.Select(name => Load<PatientData>("Patients/" + name))))
+        {
+            var patient = Child(tv.patientContainer.transform, data.name, false).AddComponent<Patient>();
+            patient.data = data;
+            if (System.Type.GetType(data.name + ", Game") is System.Type own)
+                patient.gameObject.AddComponent(own);
+        }
+        // What of theirs must not be blank: Beatrix's overlay hidden till she is deleted, Mona's masks told apart, the daughter's close-up drawn, Boris's and the anchor's own sound.
+        var beatrix = tv.GetComponentInChildren<BeatrixMertens>(true);
+        beatrix.missing = Child(beatrix, "missing").AddComponent<Image>();
+        beatrix.missing.enabled = false;
+        tv.GetComponentInChildren<MonaTheMole>(true).maskSprites = new[] { new Sprite { name = "MaskOn" }, new Sprite { name = "MaskOff" }, new Sprite { name = "NoMask" } };
+        var daughter = tv.GetComponentInChildren<Daughter>(true);
+        daughter.closeUp = Child(daughter, "closeUp");
+        daughter.closeUp.AddComponent<Image>();
+        var boris = tv.GetComponentInChildren<BorisTheRepairMan>(true);
+        boris.weldingSound = Child(boris, "weldingSound").AddComponent<AudioSource>();
+        var anchor = tv.GetComponentInChildren<RasmussenNewsAnchor>(true);
+        anchor.audioLoop = ScriptableObject.CreateInstance<AudioData>();
+        anchor.audioLoop.name = "audioLoop";
+        SlotFiller.FillObject(anchor.audioLoop);
 
         var map = Root<MapScreenNew>("MapScreenNew");
         var card = Prefab<PatientCard>("PatientCard");
@@ -395,6 +420,11 @@ public static class Scenes
         {
             patient.face = Child(patient, "face").AddComponent<Face>();
             patient.face.patient = patient;
+            // The mouth that speaks is the face's own.
+            var mouth = Child(patient.face, "mouth");
+            mouth.AddComponent<AudioSource>();
+            mouth.AddComponent<Image>();
+            patient.mouth = patient.face.mouth = mouth.AddComponent<Mouth>();
             var mount = Child(patient, "mindScanMount").AddComponent<MindScanMount>();
             mount.device = scanData;
             mount.effectObject = Child(mount, "effect");
@@ -487,14 +517,12 @@ public static class Scenes
         item.AddComponent<UIButton>();
         GameObject.CreateAsset("label").AddComponent<Text>().transform.SetParent(item.transform);
         language.languageItemPrefab = item;
-        language.languages = new List<LanguageDropdown.LanguageInfo>
-        {
-            new LanguageDropdown.LanguageInfo { displayName = "English", languageCode = "en" },
-            new LanguageDropdown.LanguageInfo { displayName = "Deutsch", languageCode = "de" }
-        };
+        language.languages = languages.Select(l => new LanguageDropdown.LanguageInfo { displayName = l.name, languageCode = l.code }).ToList();
         language.confirmLanguageChangeScreen = Shutter(language, "confirmLanguageChangeScreen");
         language.confirmLanguageChangeButton = Button(language.confirmLanguageChangeScreen, "confirmLanguageChangeButton");
         Button(language.confirmLanguageChangeScreen, "cancelLanguageChangeButton", language.CancelChangeLanguage);
+        // Apart from the menu's buttons: the list, open in the scene, closes itself while the pointer is off it and its button.
+        language.transform.localPosition = new Vector3(0, -60, 0);
 
         start.resumeButton = Button(root, "resumeButton", start.OnResumeButtonCLicked);
         start.buttons = new List<UIButton>
@@ -636,7 +664,7 @@ public static class Scenes
             counting.symbolContainers.Add(symbol);
             counting.staticNoiseStripes.Add(Child(counting, "stripe" + i).AddComponent<Image>());
             int value = i;
-            counting.choiceButtons.Add(Button(counting, "choice" + i, () => counting.SubmitChoice(value)));
+            counting.choiceButtons.Add(Control(counting, Button(counting, "choice" + i), () => counting.SubmitChoice(value)));
         }
         counting.symbolSprites = new List<Sprite> { new Sprite { name = "circle" }, new Sprite { name = "cross" }, new Sprite { name = "star" } };
         counting.searchButton = Button(counting, "searchButton");
@@ -670,6 +698,10 @@ public static class Scenes
             cable.transform.position = cable.currentSocket.transform.position;
             Dragged(cable);
         }
+        SlotFiller.FillObject(experiment);
+        foreach (var toggle in new[] { experiment.buttonToggle, experiment.leftFlip, experiment.rigthFlip })
+            Control(experiment, toggle);
+        experiment.middleKnob.canvasGroup = experiment.leftKnob.canvasGroup = experiment.controls;
     }
 
     static void BuildDevicesC()
@@ -680,14 +712,6 @@ public static class Scenes
             SlotFiller.FillObject(device);
             return device;
         }
-        // A button among the device's controls, wired in the scene.
-        UIButton Control(Device device, UIButton button, System.Action onClick)
-        {
-            button.canvasGroup = device.controls;
-            Wire(button, onClick);
-            return button;
-        }
-
         var heart = Find<StressDeviceA_Heart>();
         heart.order = new[] { 0, 1, 2, 3, 4, 3, 2, 1 };
         heart.correctIndex = 2;
@@ -754,11 +778,11 @@ public static class Scenes
         for (int i = 0; i < 3; i++)
         {
             int index = i;
-            var choice = Button(eye, "choiceEye" + (i + 1), () => eye.ChangeSymbolChoice(index));
+            var choice = Control(eye, Button(eye, "choiceEye" + (i + 1)), () => eye.ChangeSymbolChoice(index));
             eye.chosenPupilSymbolDisplays[i] = choice.gameObject.AddComponent<Image>();
             eye.chosenPupilSymbolEyeLids[i] = Child(choice, "eyeLid" + (i + 1)).AddComponent<Image>();
         }
-        Button(eye, "eyeSubmit", eye.SubmitChoice);
+        Control(eye, Button(eye, "eyeSubmit"), eye.SubmitChoice);
 
         var mouth = Device<DeviceB_Mouth>();
         mouth.knob = Knob(mouth, "mouthKnob");
@@ -771,8 +795,8 @@ public static class Scenes
         var letter = GameObject.CreateAsset("letter");
         letter.AddComponent<WordPuzzleLetter>().text = letter.AddComponent<Text>();
         words.letterPrefab = letter;
-        words.deletionButton = Button(words, "deleteWord", words.DeleteWord);
-        words.nextButton = Button(words, "nextWord", words.NextTask);
+        words.deletionButton = Control(words, Button(words, "deleteWord"), words.DeleteWord);
+        words.nextButton = Control(words, Button(words, "nextWord"), words.NextTask);
         SlotFiller.FillObject(words);
         words.slider1.onValueChanged.AddListener(_ => words.OnSearch());
         words.slider2.onValueChanged.AddListener(_ => words.OnSearch());
@@ -785,8 +809,8 @@ public static class Scenes
         ear.wildCurve = Animation(ear, "wildCurve");
         ear.inputs = new UIToggle[6];
         for (int i = 0; i < 6; i++)
-            ear.inputs[i] = Child(ear, "earInput" + (i + 1)).AddComponent<UIToggle>();
-        ear.submitButton = Button(ear, "earSubmit", ear.Submit);
+            ear.inputs[i] = Control(ear, Child(ear, "earInput" + (i + 1)).AddComponent<UIToggle>());
+        ear.submitButton = Control(ear, Button(ear, "earSubmit"), ear.Submit);
         ear.visualRythmCue = Child(ear, "visualRythmCue").AddComponent<Image>();
         ear.visualRythmCue.enabled = false;
 
@@ -802,9 +826,9 @@ public static class Scenes
         for (int i = 0; i < 3; i++)
         {
             var type = light.typeButtons[i] = Child(light, "lightType" + (i + 1)).AddComponent<UIToggle>();
-            Wire(type, () => light.OnTypeButtonClicked(type));
+            Control(light, type, () => light.OnTypeButtonClicked(type));
             var face = Child(light, "faceLight" + (i + 1)).AddComponent<UIToggle>();
-            Wire(face, () => light.OnFaceButtonClicked(face));
+            Control(light, face, () => light.OnFaceButtonClicked(face));
             light.faceButtons.Add(face);
         }
         light.rythmKnob = Knob(light, "rythmKnob");
@@ -826,6 +850,16 @@ public static class Scenes
             toggleOff = Load<TextData>("LightTasks/PowerOff"),
             toggleXTimes = Load<TextData>("LightTasks/PowerTimes")
         };
+    }
+
+    // A button among the device's controls, tied to their lock and wired in the scene.
+    static T Control<T>(Device device, T button, System.Action onClick = null) where T : UIButton
+    {
+        if (!device.controls)
+            device.controls = Child(device, "controls").AddComponent<CanvasGroup>();
+        button.canvasGroup = device.controls;
+        Wire(button, onClick);
+        return button;
     }
 
     // The device of the type, among the scene's devices.
@@ -916,7 +950,7 @@ public static class Scenes
         var maze = Device<DeviceM_MindMaze>();
         maze.knob = Knob(maze, "knob");
         maze.mazes = new List<Rigidbody2D> { Child(maze, "maze").AddComponent<Rigidbody2D>() };
-        Object.FindObjectOfType<MainUIHandler>().patientContainer = Object.FindObjectOfType<TopRightTV>().transform;
+        Object.FindObjectOfType<MainUIHandler>().patientContainer = Object.FindObjectOfType<TopRightTV>().patientContainer.transform;
     }
 
     // The covers the nose's buttons pop out from: panel 0 hides them, panel 1 holds them; a click on a cover starts a round.
