@@ -266,10 +266,10 @@ public static class Scenes
             map.markers.Add(marker);
         }
         map.homeMarker = map.markers[0];
+        map.tweenCurve = AnimationCurve.EaseInOut(0, 0, 1, 1);
         // The TV starts on the home's background, the clinic's corridor, where the alarm rings.
         tv.locationBackground = Child(tv, "locationBackground").AddComponent<Image>();
         tv.locationBackground.sprite = alarm.corridor = map.homeMarker.location.background;
-        map.tweenCurve = AnimationCurve.EaseInOut(0, 0, 1, 1);
         Set(map.locationArrowPrefab.GetComponent<LocationArrow>(), "locationMarker", map.homeMarker);
         map.districts = new List<District>();
         foreach (string district in new[] { "Harbour", "OldTown" })
