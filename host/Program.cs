@@ -82,8 +82,8 @@ public static class Program
                     Console.WriteLine(text.name + ": " + text.text);
                 break;
             case "images":
-                foreach (var image in Active<UnityEngine.UI.Image>().Where(i => i.enabled && i.sprite != null))
-                    Console.WriteLine(image.name + ": " + image.sprite.name + " at " + image.transform.position.x + " " + image.transform.position.y);
+                foreach (var image in Active<UnityEngine.UI.Image>().Where(i => i.enabled))
+                    Console.WriteLine(image.name + ": " + Shown(image));
                 break;
             case "buttons":
                 foreach (var button in Active<UIButton>().Where(b => b.interactable))
@@ -107,6 +107,34 @@ public static class Program
     static bool Number(string text, out float value)
     {
         return float.TryParse(text, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out value);
+    }
+
+    // What an image shows: its sprite, where, and what differs from the plain default.
+    static string Shown(UnityEngine.UI.Image image)
+    {
+        Transform at = image.transform;
+        string shown = (image.sprite != null ? "sprite " + image.sprite.name + " " : "") + "at " + N(at.position.x) + " " + N(at.position.y);
+        if (at.eulerAngles.z != 0)
+            shown += " angle " + N(at.eulerAngles.z);
+        if (at.lossyScale.x != 1 || at.lossyScale.y != 1)
+            shown += " scale " + N(at.lossyScale.x) + " " + N(at.lossyScale.y);
+        if (image.color.a != 1)
+            shown += " alpha " + N(image.color.a);
+        if (image.fillAmount != 1)
+            shown += " fill " + N(image.fillAmount);
+        if (image.material != UnityEngine.UI.Graphic.defaultGraphicMaterial)
+        {
+            shown += " material " + image.material.name;
+            foreach (string property in image.material.GetPropertyNames(MaterialPropertyType.Float))
+                shown += " " + property + " " + N(image.material.GetFloat(property));
+        }
+        var toggle = image.GetComponent<UIToggle>();
+        return toggle ? shown + (toggle.IsOn ? " on" : " off") : shown;
+    }
+
+    static string N(float value)
+    {
+        return Math.Round(value, 2).ToString(System.Globalization.CultureInfo.InvariantCulture);
     }
 
     static void MoveMouse(Vector3 scenePoint)

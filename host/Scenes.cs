@@ -671,7 +671,8 @@ public static class Scenes
         {
             experiment.cableSockets[i] = Child(experiment, "cableSocket" + i).AddComponent<Bool>();
             experiment.cableSockets[i].transform.localPosition = new Vector3(40 * i - 40, -60, 0);
-            experiment.needles.Add(Child(experiment, "needle" + i).AddComponent<NeedleMeter>());
+            experiment.needles.Add(Drawn<NeedleMeter>(experiment, "needle" + i));
+            experiment.needles[i].indicatorNeedle = experiment.needles[i].gameObject;
         }
         // Two cables for the three sockets, plugged into the first two.
         for (int i = 0; i < 2; i++)
@@ -705,9 +706,19 @@ public static class Scenes
         for (int i = 0; i < 5; i++)
         {
             heart.lamps.Add(Child(heart, "lamp" + i).AddComponent<Image>());
+            heart.lamps[i].transform.localPosition = new Vector3(20 * i - 40, 40, 0);
             heart.lamps[i].enabled = false;
         }
+        Child(heart, "target").AddComponent<Image>().transform.localPosition = heart.lamps[heart.correctIndex].transform.localPosition;
         Control(heart, Child(heart, "heartButton").AddComponent<UIButton>(), heart.Submit);
+
+        var pendulum = Device<DeviceT_Pendulum>();
+        pendulum.mount = Drawn<Mount>(pendulum, "mount");
+        // The crystal's overlay plays its pulse each time the game resumes the crystal's animation.
+        pendulum.crystalAnimation = Animation(pendulum, "crystalPulsateOverlay");
+        pendulum.crystalAnimation.sprites = new List<Sprite>(Sprites("crystalPulse", 2));
+        pendulum.crystalAnimation.loop = false;
+        pendulum.crystalPulsateOverlay = pendulum.crystalAnimation.displayImage;
 
         var search = Find<PersonalityA_SymbolSearch>();
         for (int i = 0; i < 5; i++)
@@ -742,21 +753,6 @@ public static class Scenes
 
     static void BuildDevicesA()
     {
-        Sprite[] Sprites(string name, int count)
-        {
-            var sprites = new Sprite[count];
-            for (int i = 0; i < count; i++)
-                sprites[i] = new Sprite { name = name + i };
-            return sprites;
-        }
-        SimpleSpriteAnimation Animation(Component parent, string name)
-        {
-            var animation = Child(parent, name).AddComponent<SimpleSpriteAnimation>();
-            animation.displayImage = animation.gameObject.AddComponent<Image>();
-            animation.sprites = new List<Sprite>(Sprites(name, 1));
-            return animation;
-        }
-
         var eye = Device<DeviceA_Eye>();
         eye.useRythm = eye.useSymbols = true;
         eye.allPupilSymbols = Sprites("pupilSymbol", 4);
@@ -796,7 +792,7 @@ public static class Scenes
         ear.wildCurve = Animation(ear, "wildCurve");
         ear.inputs = new UIToggle[6];
         for (int i = 0; i < 6; i++)
-            ear.inputs[i] = Control(ear, Child(ear, "earInput" + (i + 1)).AddComponent<UIToggle>());
+            ear.inputs[i] = Control(ear, Drawn<UIToggle>(ear, "earInput" + (i + 1)));
         ear.submitButton = Control(ear, Button(ear, "earSubmit"), ear.Submit);
         ear.visualRythmCue = Child(ear, "visualRythmCue").AddComponent<Image>();
         ear.visualRythmCue.enabled = false;
@@ -812,9 +808,9 @@ public static class Scenes
         light.faceButtons = new List<UIToggle>();
         for (int i = 0; i < 3; i++)
         {
-            var type = light.typeButtons[i] = Child(light, "lightType" + (i + 1)).AddComponent<UIToggle>();
+            var type = light.typeButtons[i] = Drawn<UIToggle>(light, "lightType" + (i + 1));
             Control(light, type, () => light.OnTypeButtonClicked(type));
-            var face = Child(light, "faceLight" + (i + 1)).AddComponent<UIToggle>();
+            var face = Drawn<UIToggle>(light, "faceLight" + (i + 1));
             Control(light, face, () => light.OnFaceButtonClicked(face));
             light.faceButtons.Add(face);
         }
@@ -855,11 +851,33 @@ public static class Scenes
         return (T)Object.FindObjectOfType<DeviceSelector>().devices.Find(d => d is T);
     }
 
+    static Sprite[] Sprites(string name, int count)
+    {
+        var sprites = new Sprite[count];
+        for (int i = 0; i < count; i++)
+            sprites[i] = new Sprite { name = name + i };
+        return sprites;
+    }
+
+    static SimpleSpriteAnimation Animation(Component parent, string name)
+    {
+        var animation = Drawn<SimpleSpriteAnimation>(parent, name);
+        animation.displayImage = animation.GetComponent<Image>();
+        animation.sprites = new List<Sprite>(Sprites(name, 1));
+        return animation;
+    }
+
+    // A part the scene draws with an image of its own.
+    static T Drawn<T>(Component parent, string name) where T : Component
+    {
+        var part = Child(parent, name);
+        part.AddComponent<Image>();
+        return part.AddComponent<T>();
+    }
+
     static UIKnob Knob(Component parent, string name)
     {
-        var knob = Child(parent, name);
-        knob.AddComponent<UnityEngine.EventSystems.EventTrigger>();
-        return knob.AddComponent<UIKnob>();
+        return Drawn<UIKnob>(parent, name);
     }
 
     static Image CardPart(GameObject card, string name)
@@ -909,6 +927,8 @@ public static class Scenes
         blood.slider1.maxValue = blood.slider2.maxValue = 5;
         blood.bloodFlowInTube.customFrameRates = blood.bloodFlowOutTube.customFrameRates = new[] { 0.1f };
         Button(blood, "bloodSubmit", blood.Submit).canvasGroup = blood.controls;
+        foreach (var curve in new[] { blood.taskCurve, blood.curve1, blood.curve2, blood.curveCombined })
+            Child(blood, curve.name).AddComponent<Image>().material = curve;
 
         var nose = Device<DeviceN_Nose>();
         SlotFiller.FillObject(nose);
@@ -930,13 +950,17 @@ public static class Scenes
             cupKnob.knob.steps = 12;
             cupKnob.cup = Child(cupKnob, "cup" + i).AddComponent<Cup>();
             cupKnob.cup.controlKnob = cupKnob.knob;
+            // The skin shows the knob's step as its frame, and flaps through its material.
+            cupKnob.cup.skinAnimation = Animation(cupKnob.cup, "skinAnimation" + i);
+            cupKnob.cup.skinAnimation.sprites = new List<Sprite>(Sprites("skin", 12));
+            cupKnob.cup.skinAnimation.displayImage.material = new Material { name = "flap" };
             cups.cupKnobs.Add(cupKnob);
         }
         cups.confirmButton = Button(cups, "confirmButton", cups.OnConfirmButtonClicked);
 
         var maze = Device<DeviceM_MindMaze>();
         maze.knob = Knob(maze, "knob");
-        maze.mazes = new List<Rigidbody2D> { Child(maze, "maze").AddComponent<Rigidbody2D>() };
+        maze.mazes = new List<Rigidbody2D> { Drawn<Rigidbody2D>(maze, "maze") };
         Object.FindObjectOfType<MainUIHandler>().patientContainer = Object.FindObjectOfType<TopRightTV>().patientContainer.transform;
     }
 
@@ -959,5 +983,18 @@ public static class Scenes
         foreach (var patient in Object.FindObjectOfType<TopRightTV>().GetComponentsInChildren<Patient>(true))
             patient.speechBox = ui.bottomRightTV;
         Set(Object.FindObjectOfType<ResultScreen>(), "textMonitor", ui.bottomRightTV);
+
+        var alarm = Object.FindObjectOfType<AlarmHandler>();
+        alarm.lamp = Child(alarm, "lamp", false);
+        alarm.lamp.AddComponent<Image>();
+        // Each bar's fill is the bar's own image; its shadow lies behind.
+        var monitor = Object.FindObjectOfType<PatientMonitor>();
+        monitor.healthBar = Drawn<HealthBar>(monitor, "healthBar");
+        monitor.personalityBar = Drawn<HealthBar>(monitor, "personalityBar");
+        foreach (var bar in new[] { monitor.healthBar, monitor.personalityBar })
+        {
+            bar.fill = bar.GetComponent<Image>();
+            bar.shadow = Child(bar, "shadow").AddComponent<Image>();
+        }
     }
 }

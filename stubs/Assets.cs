@@ -61,5 +61,16 @@ namespace UnityEngine
         {
             return colors.TryGetValue(name, out Color value) ? value : Color.white;
         }
+
+        // The float properties the game has set, standing in for the shader's.
+        public string[] GetPropertyNames(MaterialPropertyType type)
+        {
+            return new List<string>(floats.Keys).ToArray();
+        }
+    }
+
+    public enum MaterialPropertyType
+    {
+        Float
     }
 }

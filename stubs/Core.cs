@@ -452,6 +452,16 @@ namespace UnityEngine
             set { scale = value; }
         }
 
+        public Vector3 lossyScale
+        {
+            get
+            {
+                if (parentTr is null) return scale;
+                Vector3 parent = parentTr.lossyScale;
+                return new Vector3(parent.x * scale.x, parent.y * scale.y, parent.z * scale.z);
+            }
+        }
+
         public Vector3 localEulerAngles
         {
             get { return localEuler; }

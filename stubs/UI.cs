@@ -6,8 +6,17 @@ namespace UnityEngine.UI
 {
     public abstract class Graphic : UIBehaviour
     {
-        private static Material defaultGraphicMaterial;
+        private static Material defaultUIMaterial;
         private Material graphicMaterial;
+
+        public static Material defaultGraphicMaterial
+        {
+            get
+            {
+                if (defaultUIMaterial == null) defaultUIMaterial = new Material { name = "Default UI Material" };
+                return defaultUIMaterial;
+            }
+        }
 
         public Color color { get; set; } = Color.white;
         public bool raycastTarget { get; set; } = true;
@@ -15,12 +24,7 @@ namespace UnityEngine.UI
 
         public virtual Material material
         {
-            get
-            {
-                if (graphicMaterial != null) return graphicMaterial;
-                if (defaultGraphicMaterial == null) defaultGraphicMaterial = new Material { name = "Default UI Material" };
-                return defaultGraphicMaterial;
-            }
+            get { return graphicMaterial != null ? graphicMaterial : defaultGraphicMaterial; }
             set { graphicMaterial = value; }
         }
 
