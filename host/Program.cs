@@ -134,7 +134,8 @@ public static class Program
 
     static string N(float value)
     {
-        return Math.Round(value, 2).ToString(System.Globalization.CultureInfo.InvariantCulture);
+        float rounded = (float)Math.Round(value, 2);
+        return (rounded == 0 ? 0 : rounded).ToString(System.Globalization.CultureInfo.InvariantCulture);
     }
 
     static void MoveMouse(Vector3 scenePoint)

@@ -735,6 +735,7 @@ public static class Scenes
         var harvester = Find<KnowledgeHarvesterDevice>();
         harvester.neck.gameObject.AddComponent<Image>();
         harvester.rod.gameObject.AddComponent<Image>();
+        harvester.wrinkleCurve = AnimationCurve.EaseInOut(0, 0, 1, 1);
         Control(harvester, harvester.rodButton, harvester.OnRodFired);
         for (int i = 0; i < 6; i++)
         {
@@ -987,7 +988,7 @@ public static class Scenes
         var alarm = Object.FindObjectOfType<AlarmHandler>();
         alarm.lamp = Child(alarm, "lamp", false);
         alarm.lamp.AddComponent<Image>();
-        // Each bar's fill is the bar's own image; its shadow lies behind.
+        // Each bar's fill is the bar's own image, easing to its value; its shadow lies behind.
         var monitor = Object.FindObjectOfType<PatientMonitor>();
         monitor.healthBar = Drawn<HealthBar>(monitor, "healthBar");
         monitor.personalityBar = Drawn<HealthBar>(monitor, "personalityBar");
@@ -995,6 +996,7 @@ public static class Scenes
         {
             bar.fill = bar.GetComponent<Image>();
             bar.shadow = Child(bar, "shadow").AddComponent<Image>();
+            bar.barEffectSpeed = 4;
         }
     }
 }
