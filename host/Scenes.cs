@@ -998,9 +998,6 @@ public static class Scenes
             patient.speechBox = ui.bottomRightTV;
         Set(Object.FindObjectOfType<ResultScreen>(), "textMonitor", ui.bottomRightTV);
 
-        var alarm = Object.FindObjectOfType<AlarmHandler>();
-        alarm.lamp = Child(alarm, "lamp", false);
-        alarm.lamp.AddComponent<Image>();
         // Each bar's fill is the bar's own image, easing to its value; its shadow lies behind.
         var monitor = Object.FindObjectOfType<PatientMonitor>();
         monitor.healthBar = Drawn<HealthBar>(monitor, "healthBar");
