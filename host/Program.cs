@@ -132,6 +132,7 @@ public static class Program
         return toggle ? shown + (toggle.IsOn ? " on" : " off") : shown;
     }
 
+    // A number rounded to hundredths, zero without a sign.
     static string N(float value)
     {
         float rounded = (float)Math.Round(value, 2);
