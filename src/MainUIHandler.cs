@@ -563,7 +563,7 @@ public class MainUIHandler : MonoBehaviour
                     yield return eventHandler.DoActivateEvent(
                         GameDataManager.Instance.currentPatient.data.gotStressed, LeavePatient);
                 }
-                else if (GameDataManager.Instance.currentTime <= 0 && !resultScreen.open)
+                else if (GameDataManager.Instance.currentTime <= 0 && !resultScreen.open && !resultScreen.endDayFlowRunning)
                 {
                     yield return new WaitForSeconds(1.5f);
 

@@ -91,6 +91,7 @@ public class DayTests
         Assert.Equal(6, Patient("Bruno").healthPoints);
         Assert.True(UI.IsInputRegionsActive());
         Assert.True(UI.mapShutter.isOpen || UI.mapShutter.isResting);
+        Assert.False(UI.resultScreen.open);
     }
 
     [Fact]
