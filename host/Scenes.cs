@@ -421,10 +421,8 @@ public static class Scenes
             patient.face = Child(patient, "face").AddComponent<Face>();
             patient.face.patient = patient;
             // The mouth that speaks is the face's own.
-            var mouth = Child(patient.face, "mouth");
-            mouth.AddComponent<AudioSource>();
-            mouth.AddComponent<Image>();
-            patient.mouth = patient.face.mouth = mouth.AddComponent<Mouth>();
+            patient.mouth = patient.face.mouth = Drawn<Mouth>(patient.face, "mouth");
+            patient.mouth.gameObject.AddComponent<AudioSource>();
             var mount = Child(patient, "mindScanMount").AddComponent<MindScanMount>();
             mount.device = scanData;
             mount.effectObject = Child(mount, "effect");
