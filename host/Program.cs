@@ -42,12 +42,19 @@ public static class Program
                 break;
             case "click":
                 var target = Find(arg);
+                if (!CatchesPointer(target))
+                    break;
                 MoveMouse(target.transform.position);
                 EventTrigger.Click(target);
                 PlayerLoop.Frame();
                 break;
             case "press":
                 pressed = Find(arg);
+                if (!CatchesPointer(pressed))
+                {
+                    pressed = null;
+                    break;
+                }
                 MoveMouse(pressed.transform.position);
                 PlayerLoop.Frame();
                 Input.PressKey(KeyCode.Mouse0, true);
@@ -137,6 +144,16 @@ public static class Program
     {
         float rounded = (float)Math.Round(value, 2);
         return (rounded == 0 ? 0 : rounded).ToString(System.Globalization.CultureInfo.InvariantCulture);
+    }
+
+    // As the engine's raycaster, the pointer passes by an image that catches no raycasts; the host says so.
+    static bool CatchesPointer(GameObject target)
+    {
+        var graphic = target.GetComponent<UnityEngine.UI.Graphic>();
+        if (graphic == null || graphic.raycastTarget)
+            return true;
+        Console.WriteLine(target.name + " does not catch the pointer");
+        return false;
     }
 
     static void MoveMouse(Vector3 scenePoint)

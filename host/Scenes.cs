@@ -22,6 +22,8 @@ public static class Scenes
         SlotFiller.companions[typeof(CostButton)] = new[] { typeof(UIButton) };
         SlotFiller.companions[typeof(ResearchButton)] = new[] { typeof(UIButton) };
         SlotFiller.companions[typeof(ImageSequencer)] = new[] { typeof(Image) };
+        // A colour the scene leaves blank draws its part untinted.
+        SlotFiller.assets[typeof(ColorData)] = Resources.Load<ColorData>("Colors/White");
     }
 
     public static void Start()
@@ -76,7 +78,35 @@ public static class Scenes
     {
         var prefab = GameObject.CreateAsset(name);
         prefab.AddComponent<Image>();
-        return prefab.AddComponent<T>();
+        var part = prefab.AddComponent<T>();
+        Colour(part);
+        return part;
+    }
+
+    // The scene's colours: a slot that names its colour, and slots that tell two states apart.
+    static readonly (System.Type type, string field, string color)[] colours =
+    {
+        (typeof(MainUIHandler), "black", "Black"), (typeof(IntroHandler), "gameBlack", "Black"),
+        (typeof(ResearchButton), "red", "Red"), (typeof(ResearchButton), "blue", "Blue"),
+        (typeof(Clock), "warningColor", "Red"), (typeof(Clock), "blinkColor", "Yellow"),
+        (typeof(CupKnob), "normalLampColor", "Green"), (typeof(CupKnob), "offLampColor", "Grey"),
+        (typeof(CupKnob), "blinkOnLampColor", "Green"), (typeof(CupKnob), "blinkOffLampColor", "Grey"),
+        (typeof(PatientCard), "colorOfActiveSymbols", "White"), (typeof(PatientCard), "colorOfInactiveSymbols", "Grey"),
+        (typeof(DeviceCard), "unlockedDeviceCardSymbol", "White"), (typeof(DeviceCard), "lockedDeviceCardSymbol", "Grey"),
+        (typeof(SymptomPoint), "iconColor", "Black"), (typeof(SymptomPoint), "normalColor", "White"),
+        (typeof(SymptomPoint), "disabledColor", "Grey"), (typeof(SymptomPoint), "normalBorderColor", "White"),
+        (typeof(SymptomPoint), "disabledBorderColor", "Grey"), (typeof(SymptomPoint), "iceCubeColor", "Blue"),
+        (typeof(SymptomPoint), "electricColor", "Yellow"), (typeof(SymptomPoint), "bombColor1", "Red"),
+        (typeof(SymptomPoint), "bombColor2", "Yellow")
+    };
+
+    static void Colour(Component part)
+    {
+        foreach (var (type, field, color) in colours)
+        {
+            if (type.IsInstanceOfType(part))
+                Set(part, field, Load<ColorData>("Colors/" + color));
+        }
     }
 
     // A click wired in the scene, as the engine keeps it with the button.
@@ -234,7 +264,7 @@ public static class Scenes
             if (System.Type.GetType(data.name + ", Game") is System.Type own)
                 patient.gameObject.AddComponent(own);
         }
-        // What of theirs must not be blank: Beatrix's overlay hidden till she is deleted, Mona's masks told apart, the daughter's close-up drawn, Boris's and the anchor's own sound.
+        // What of theirs must not be blank: Beatrix's overlay hidden till she is deleted, Mona's masks told apart, the daughter's close-up, ZX-81's box and the stranger's other look drawn, Boris's and the anchor's own sound.
         var beatrix = tv.GetComponentInChildren<BeatrixMertens>(true);
         beatrix.missing = Child(beatrix, "missing").AddComponent<Image>();
         beatrix.missing.enabled = false;
@@ -244,6 +274,11 @@ public static class Scenes
         daughter.closeUp.AddComponent<Image>();
         var boris = tv.GetComponentInChildren<BorisTheRepairMan>(true);
         boris.weldingSound = Child(boris, "weldingSound").AddComponent<AudioSource>();
+        var zx = tv.GetComponentInChildren<ZX_81>(true);
+        zx.box = Child(zx, "box").AddComponent<Image>().transform;
+        var stranger = tv.GetComponentInChildren<PatientWithAlternative>(true);
+        stranger.alternative = Child(stranger, "alternative");
+        stranger.alternative.AddComponent<Image>();
         var anchor = tv.GetComponentInChildren<RasmussenNewsAnchor>(true);
         anchor.audioLoop = ScriptableObject.CreateInstance<AudioData>();
         anchor.audioLoop.name = "audioLoop";
@@ -267,9 +302,10 @@ public static class Scenes
         }
         map.homeMarker = map.markers[0];
         map.tweenCurve = AnimationCurve.EaseInOut(0, 0, 1, 1);
-        // The TV starts on the home's background, the clinic's corridor, where the alarm rings.
-        tv.locationBackground = Child(tv, "locationBackground").AddComponent<Image>();
-        tv.locationBackground.sprite = alarm.corridor = map.homeMarker.location.background;
+        // The TV's background takes the current place's when first shown; the alarm rings in the clinic's corridor, the home's background.
+        tv.locationBackground = Child(tv, "locationBackground", false).AddComponent<Image>();
+        tv.locationBackground.gameObject.AddComponent<SetLocationBackground>();
+        alarm.corridor = map.homeMarker.location.background;
         Set(map.locationArrowPrefab.GetComponent<LocationArrow>(), "locationMarker", map.homeMarker);
         map.districts = new List<District>();
         foreach (string district in new[] { "Harbour", "OldTown" })
@@ -288,6 +324,8 @@ public static class Scenes
         BuildFlow();
         BuildDevicesA();
         BuildLocalization();
+        foreach (var part in GameObject.AllLive().SelectMany(g => g.GetComponents<MonoBehaviour>()))
+            Colour(part);
     }
 
     // The scene's own texts and language variants, with the localization components the scene gives them.

@@ -24,6 +24,9 @@ namespace UnityEngine
             { typeof(MaskableGraphic), typeof(Image) }
         };
 
+        // The asset an empty slot of a type takes, where the host names one.
+        public static readonly Dictionary<Type, ScriptableObject> assets = new Dictionary<Type, ScriptableObject>();
+
         private class Fill
         {
             public List<GameObject> roots = new List<GameObject>();
@@ -156,6 +159,7 @@ namespace UnityEngine
                 type = Concrete(type);
                 if (type.IsAbstract) return null;
                 ScriptableObject so;
+                if (assets.TryGetValue(type, out so)) return so;
                 if (!fill.blanks.TryGetValue(type, out so))
                 {
                     so = ScriptableObject.CreateInstance(type);

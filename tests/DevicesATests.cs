@@ -133,7 +133,9 @@ public class DevicesATests
             if (notes[i])
                 Game.Run("click earInput" + (i + 1));
         }
-        Game.Run("click earSubmit");
+        // While the ear scores, its locked toggles catch no click.
+        Game.Run("click earSubmit", "wait 0.5", "click earInput1");
+        Assert.Equal(notes[0], ear.inputs[0].IsOn);
         Assert.True(Game.WaitFor(() => info.numberOfSuccesses == 1));
         Game.WaitFor(() => ear.controls.interactable);
         Game.Run("click earSubmit");

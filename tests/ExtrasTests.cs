@@ -47,6 +47,7 @@ public class ExtrasTests
         Assert.Equal(time - 20, Data.currentTime, 0);
         Assert.Contains(MainUIHandler.Instance.deviceSelector.GetComponentsInChildren<DeviceCard>(), c => c.data == eye.data);
         Assert.Equal(eye.data, BookController.Instance.FindPage<DevicePage>(p => p.gameObject.activeSelf).data);
+        Game.Run("click bookButton", "wait 1");
 
         // Dragged off the loadout, the eye is unequipped; dragged from its research card onto the loadout, equipped again.
         Game.Run("press " + Game.NameOf(MainUIHandler.Instance.deviceSelector.GetComponentsInChildren<DeviceCard>().First(c => c.data == eye.data)), "move 0 -50", "release");
@@ -156,6 +157,22 @@ public class ExtrasTests
         Assert.True(dreamText.gameObject.activeSelf);
         Game.Run("key Space", "wait 2");
         Assert.False(dreamText.gameObject.activeSelf);
+    }
+
+    [Fact]
+    public void AfterARestartAwayFromTheClinicTheTvShowsThatPlaceAndTheAlarmLampStaysDark()
+    {
+        Game.TravelToAnna();
+        Game.Run("call GameDataManager.AdvanceCurrentDay");
+        Game.Start(keepSaves: true);
+        Game.Click("resumeButton");
+        Assert.True(Game.WaitFor(() => Shows("OK")));
+        Game.Run("click bigButton", "wait 2");
+        Show("Events/Extras/Alarm");
+        var background = MainUIHandler.Instance.topRightTV.locationBackground;
+        Assert.True(Game.WaitFor(() => Shows("OK") && background.gameObject.activeInHierarchy));
+        Assert.Equal("LighthouseBackground", background.sprite.name);
+        Assert.False(Game.WaitFor(() => MainUIHandler.Instance.alarmHandler.lamp.activeSelf, 3));
     }
 
     [Fact]

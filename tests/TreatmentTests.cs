@@ -77,7 +77,7 @@ public class TreatmentTests
             for (int i = 0; i < 4; i++)
             {
                 Game.Choose<DeviceConsumable>();
-                Game.WaitFor(() => Selector.currentDevice == null && !Selector.GetComponentsInChildren<DeviceCard>().Any(c => c.coolDownOverlayAnimation.enabled));
+                Game.WaitFor(() => Selector.currentDevice == null && Selector.GetComponentsInChildren<DeviceCard>().All(c => c.button.interactable));
             }
             Assert.True(Patient.Get().OverDosed);
         }
