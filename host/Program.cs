@@ -125,6 +125,8 @@ public static class Program
             shown += " angle " + N(at.eulerAngles.z);
         if (at.lossyScale.x != 1 || at.lossyScale.y != 1)
             shown += " scale " + N(at.lossyScale.x) + " " + N(at.lossyScale.y);
+        if (image.color.r != 1 || image.color.g != 1 || image.color.b != 1)
+            shown += " colour " + N(image.color.r) + " " + N(image.color.g) + " " + N(image.color.b);
         if (image.color.a != 1)
             shown += " alpha " + N(image.color.a);
         if (image.fillAmount != 1)

@@ -287,6 +287,9 @@ public static class Scenes
         var map = Root<MapScreenNew>("MapScreenNew");
         var card = Prefab<PatientCard>("PatientCard");
         card.button = WireOwn(card, c => c.OnClicked);
+        card.symptomIcons = new List<Image>();
+        for (int i = 1; i <= 4; i++)
+            card.symptomIcons.Add(CardPart(card.gameObject, "symptomIcon" + i));
         map.patientCardPrefab = card.gameObject;
         map.locationArrowPrefab = Prefab<LocationArrow>("LocationArrow").gameObject;
         map.map = Child(map, "map");
