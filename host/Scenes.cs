@@ -83,7 +83,7 @@ public static class Scenes
         return part;
     }
 
-    // The scene's colours: a slot that names its colour, and slots that tell two states apart.
+    // The scene's colours: a slot that names its colour, and the second of two states (the first stays white, as a blank).
     static readonly (System.Type type, string field, string color)[] colours =
     {
         (typeof(MainUIHandler), "black", "Black"), (typeof(IntroHandler), "gameBlack", "Black"),
@@ -91,10 +91,8 @@ public static class Scenes
         (typeof(Clock), "warningColor", "Red"), (typeof(Clock), "blinkColor", "Yellow"),
         (typeof(CupKnob), "normalLampColor", "Green"), (typeof(CupKnob), "offLampColor", "Grey"),
         (typeof(CupKnob), "blinkOnLampColor", "Green"), (typeof(CupKnob), "blinkOffLampColor", "Grey"),
-        (typeof(PatientCard), "colorOfActiveSymbols", "White"), (typeof(PatientCard), "colorOfInactiveSymbols", "Grey"),
-        (typeof(DeviceCard), "unlockedDeviceCardSymbol", "White"), (typeof(DeviceCard), "lockedDeviceCardSymbol", "Grey"),
-        (typeof(SymptomPoint), "iconColor", "Black"), (typeof(SymptomPoint), "normalColor", "White"),
-        (typeof(SymptomPoint), "disabledColor", "Grey"), (typeof(SymptomPoint), "normalBorderColor", "White"),
+        (typeof(PatientCard), "colorOfInactiveSymbols", "Grey"), (typeof(DeviceCard), "lockedDeviceCardSymbol", "Grey"),
+        (typeof(SymptomPoint), "iconColor", "Black"), (typeof(SymptomPoint), "disabledColor", "Grey"),
         (typeof(SymptomPoint), "disabledBorderColor", "Grey"), (typeof(SymptomPoint), "iceCubeColor", "Blue"),
         (typeof(SymptomPoint), "electricColor", "Yellow"), (typeof(SymptomPoint), "bombColor1", "Red"),
         (typeof(SymptomPoint), "bombColor2", "Yellow")
