@@ -286,8 +286,11 @@ public static class Scenes
         var card = Prefab<PatientCard>("PatientCard");
         card.button = WireOwn(card, c => c.OnClicked);
         card.symptomIcons = new List<Image>();
+        card.perkIcons = new List<UIButton>();
         for (int i = 1; i <= 4; i++)
             card.symptomIcons.Add(CardPart(card.gameObject, "symptomIcon" + i));
+        for (int i = 1; i <= 2; i++)
+            card.perkIcons.Add(CardPart(card.gameObject, "perkIcon" + i).gameObject.AddComponent<UIButton>());
         map.patientCardPrefab = card.gameObject;
         map.locationArrowPrefab = Prefab<LocationArrow>("LocationArrow").gameObject;
         map.map = Child(map, "map");
@@ -307,6 +310,11 @@ public static class Scenes
         tv.locationBackground = Child(tv, "locationBackground", false).AddComponent<Image>();
         tv.locationBackground.gameObject.AddComponent<SetLocationBackground>();
         alarm.corridor = map.homeMarker.location.background;
+        // The city's parts that slide past the TV on a trip.
+        tv.travelAnimationHolder = Child(tv, "travelAnimationHolder", false);
+        tv.cityParts = new List<Image>();
+        for (int i = 1; i <= 3; i++)
+            tv.cityParts.Add(Child(tv.travelAnimationHolder.transform, "cityPart" + i).AddComponent<Image>());
         Set(map.locationArrowPrefab.GetComponent<LocationArrow>(), "locationMarker", map.homeMarker);
         map.districts = new List<District>();
         foreach (string district in new[] { "Harbour", "OldTown" })
@@ -635,7 +643,11 @@ public static class Scenes
         var patients = Child(book, "PatientPages").AddComponent<PatientPagesHandler>();
         patients.controller = book;
         patients.patientListPages = new List<BookListPage> { ListPage(book, "PatientList") };
-        patients.patientPagePrefab = Prefab<PatientPage>("PatientPage").gameObject;
+        var patientPage = Prefab<PatientPage>("PatientPage");
+        patientPage.symptomPointTypes = new List<Image>();
+        for (int i = 1; i <= 4; i++)
+            patientPage.symptomPointTypes.Add(CardPart(patientPage.gameObject, "symptomPointType" + i));
+        patients.patientPagePrefab = patientPage.gameObject;
         patients.patientPagePrefab.SetActive(false);
         patients.patientListInfoBoxPrefab = MenuItem<PatientInfoBox>("PatientInfoBox");
         patients.pagesParent = book.transform;

@@ -80,6 +80,7 @@ public class VisitTests
         var page = MainUIHandler.Instance.bookOfLunacy.FindPage<PatientPage>(p => p.data == patient.data);
         Assert.True(Game.WaitFor(() => page.insane.activeSelf && page.currentStatus.text != ""));
         Assert.False(page.sane.activeSelf);
+        Assert.Equal(patient.PossibleSymptomParts.Select(p => p.icon36x36), page.symptomPointTypes.Where(i => i.enabled).Select(i => i.sprite));
         Game.Run("click bookButton");
         Assert.True(Game.WaitFor(() => Shown("bigButton") != null));
         Assert.False(MainUIHandler.Instance.bookOfLunacy.gameObject.activeSelf);
