@@ -980,6 +980,13 @@ public static class Scenes
         Button(blood, "bloodSubmit", blood.Submit).canvasGroup = blood.controls;
         foreach (var curve in new[] { blood.taskCurve, blood.curve1, blood.curve2, blood.curveCombined })
             Child(blood, curve.name).AddComponent<Image>().material = curve;
+        // The drops that fly in with the task blood and out on submit.
+        blood.bloodDrops = new Image[5];
+        for (int i = 0; i < blood.bloodDrops.Length; i++)
+        {
+            blood.bloodDrops[i] = Child(blood, "bloodDrop" + (i + 1)).AddComponent<Image>();
+            blood.bloodDrops[i].sprite = new Sprite { name = "bloodDrop" };
+        }
 
         var nose = Device<DeviceN_Nose>();
         SlotFiller.FillObject(nose);
@@ -991,14 +998,41 @@ public static class Scenes
         Wire(nose.wrongRightButton, nose.OnRightFailButton);
         for (int i = 1; i <= 6; i++)
             nose.pointLamps.Add(Child(nose, "lamp" + i).AddComponent<Image>());
+        // The juice that runs up each tube a part at a time after a hit, dark till then.
+        foreach (var tube in new[] { nose.leftTube, nose.rightTube })
+        {
+            tube.images = new Image[4];
+            for (int i = 0; i < tube.images.Length; i++)
+            {
+                tube.images[i] = Child(tube, tube.name + "Juice" + (i + 1)).AddComponent<Image>();
+                tube.images[i].sprite = new Sprite { name = "juice" };
+                tube.images[i].enabled = false;
+                tube.images[i].transform.localPosition = new Vector3(0, 10 * i);
+            }
+        }
 
         var cups = Device<Device_Cups2>();
         cups.cupKnobs = new List<CupKnob>();
+        cups.skinPieces = new List<Image>();
         for (int i = 1; i <= 3; i++)
         {
             var cupKnob = Child(cups, "cupKnob" + i).AddComponent<CupKnob>();
             cupKnob.knob = Knob(cupKnob, "knob" + i);
             cupKnob.knob.steps = 12;
+            // One lamp a knob step, round the knob where its pointer stands at that step.
+            cupKnob.lamps = new List<Image>();
+            for (int step = 0; step < cupKnob.knob.steps; step++)
+            {
+                var lamp = Child(cupKnob, "knob" + i + "Lamp" + step).AddComponent<Image>();
+                lamp.sprite = new Sprite { name = "lamp" };
+                float angle = (90f - 360f * step / cupKnob.knob.steps) * Mathf.PI / 180f;
+                lamp.transform.localPosition = new Vector3(Mathf.Cos(angle), Mathf.Sin(angle)) * 20;
+                cupKnob.lamps.Add(lamp);
+            }
+            // The patient's skin the cup comes down on.
+            var skinPiece = Child(cupKnob, "skinPiece" + i).AddComponent<Image>();
+            skinPiece.sprite = new Sprite { name = "skinPiece" };
+            cups.skinPieces.Add(skinPiece);
             cupKnob.cup = Child(cupKnob, "cup" + i).AddComponent<Cup>();
             cupKnob.cup.controlKnob = cupKnob.knob;
             // The skin shows the knob's step as its frame, and flaps through its material.

@@ -40,6 +40,7 @@ public class DevicesBTests
         var blood = Game.Choose<DeviceH_Blood>();
 
         MatchCurve(blood);
+        Assert.All(blood.bloodDrops, d => Assert.True(d.transform.localPosition.x > 80));
         Assert.Equal(1, Stats(blood).numberOfSuccesses);
         Assert.True(Game.WaitFor(() => anna.symptomPoints == 1, 3));
 
@@ -56,8 +57,10 @@ public class DevicesBTests
         bool Shown(UIButton b) => b.gameObject.activeInHierarchy && b.interactable
             && (nose.leftButtonFlipper.currentPanel == b.transform.parent.gameObject || nose.rightButtonFlipper.currentPanel == b.transform.parent.gameObject);
         Assert.True(Game.WaitFor(() => nose.controls.interactable && buttons.Any(Shown), 20));
-        Game.Run("click " + buttons.First(Shown).name);
-        Game.Run("wait 1");
+        Game.Run("click " + buttons.First(Shown).name, "wait 0.1");
+        // The press runs juice up its tube, one part lit at a time.
+        Assert.Single(nose.leftTube.images.Concat(nose.rightTube.images), i => i.enabled);
+        Game.Run("wait 0.9");
     }
 
     [Fact]
@@ -139,6 +142,7 @@ public class DevicesBTests
                 speeds[step] = cupKnob.cup.flapSpeed;
             }
             Turn(cupKnob.knob, System.Array.IndexOf(speeds, speeds.Max()));
+            Assert.Equal(cupKnob.knob.currentStep + 1, cupKnob.lamps.Count(l => l.color == cupKnob.normalLampColor));
         }
         Game.Run("click confirmButton");
         Assert.True(Game.WaitFor(() => Stats(cups).numberOfSuccesses == 1, 3));
