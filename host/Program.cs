@@ -86,7 +86,7 @@ public static class Program
                 break;
             case "texts":
                 foreach (var text in Active<UnityEngine.UI.Text>().Where(t => t.enabled))
-                    Console.WriteLine(text.name + ": " + text.text);
+                    Console.WriteLine(text.name + ": " + text.text + Tint(text.color));
                 break;
             case "images":
                 foreach (var image in Active<UnityEngine.UI.Image>().Where(i => i.enabled))
@@ -125,10 +125,7 @@ public static class Program
             shown += " angle " + N(at.eulerAngles.z);
         if (at.lossyScale.x != 1 || at.lossyScale.y != 1)
             shown += " scale " + N(at.lossyScale.x) + " " + N(at.lossyScale.y);
-        if (image.color.r != 1 || image.color.g != 1 || image.color.b != 1)
-            shown += " colour " + N(image.color.r) + " " + N(image.color.g) + " " + N(image.color.b);
-        if (image.color.a != 1)
-            shown += " alpha " + N(image.color.a);
+        shown += Tint(image.color);
         if (image.fillAmount != 1)
             shown += " fill " + N(image.fillAmount);
         if (image.material != UnityEngine.UI.Graphic.defaultGraphicMaterial)
@@ -139,6 +136,17 @@ public static class Program
         }
         var toggle = image.GetComponent<UIToggle>();
         return toggle ? shown + (toggle.IsOn ? " on" : " off") : shown;
+    }
+
+    // A colour where it is not plain white: its red, green and blue, and its alpha where not 1.
+    static string Tint(Color color)
+    {
+        string shown = "";
+        if (color.r != 1 || color.g != 1 || color.b != 1)
+            shown += " colour " + N(color.r) + " " + N(color.g) + " " + N(color.b);
+        if (color.a != 1)
+            shown += " alpha " + N(color.a);
+        return shown;
     }
 
     // A number rounded to hundredths, zero without a sign.

@@ -821,11 +821,24 @@ public static class Scenes
         var mouth = Device<DeviceB_Mouth>();
         mouth.knob = Knob(mouth, "mouthKnob");
         mouth.mouthSprites = Sprites("mouth", 5);
+        // The row of lights that light up as the knob turns, red after a loss.
+        mouth.lights = new Image[5];
+        for (int i = 0; i < 5; i++)
+        {
+            mouth.lights[i] = Child(mouth, "mouthLight" + (i + 1)).AddComponent<Image>();
+            mouth.lights[i].transform.localPosition = new Vector3(-40 + 20 * i, 60, 0);
+        }
+        mouth.on = Load<ColorData>("Colors/Green");
+        mouth.off = Load<ColorData>("Colors/Grey");
+        mouth.warning = Load<ColorData>("Colors/Red");
 
         var words = Device<DeviceC_Words>();
         words.display = Child(words, "display").AddComponent<Image>();
         words.display.rectTransform.sizeDelta = new Vector2(120, 96);
         words.scaleFactor = 10;
+        // The letters' colours: the filler ends on the dark one, the hidden word on the bright one.
+        words.color1 = Load<ColorData>("Colors/Grey");
+        words.color2 = Load<ColorData>("Colors/Green");
         var letter = GameObject.CreateAsset("letter");
         letter.AddComponent<WordPuzzleLetter>().text = letter.AddComponent<Text>();
         words.letterPrefab = letter;

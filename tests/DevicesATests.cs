@@ -77,6 +77,7 @@ public class DevicesATests
         Game.Run("press mouthKnob", Point(mouth.knob, zero, 3));
 
         Assert.Equal(1, info.numberOfFails);
+        Assert.Equal(mouth.warning, mouth.lights[0].color);
         Assert.Equal(5, anna.healthPoints);
     }
 
@@ -93,6 +94,9 @@ public class DevicesATests
         var info = Data.GetDevice(words.data);
 
         Assert.Equal("DOOM", Word(words));
+        // (1.5 × 0.47)² is the first target, 0.5: the word shows in the bright colour, the rest in the dark.
+        Game.Run("call slider1.set_value 0.4714", "wait 0.1");
+        Assert.All(words.display.GetComponentsInChildren<WordPuzzleLetter>(), l => Assert.True(l.text.color == (l.correct ? words.color2 : words.color1)));
         Game.Run("click deleteWord");
         Assert.True(Game.WaitFor(() => info.numberOfSuccesses == 1));
         Game.WaitFor(() => words.controls.interactable && words.deletionButton.interactable);
