@@ -1002,6 +1002,7 @@ public static class Scenes
         blood.validValuesForCurve2 = new[] { 0, 2, 4, 6, 8, 10 };
         blood.slider1.maxValue = blood.slider2.maxValue = 5;
         blood.bloodFlowInTube.customFrameRates = blood.bloodFlowOutTube.customFrameRates = new[] { 0.1f };
+        blood.bloodIn = blood.footIn = AnimationCurve.EaseInOut(0, 0, 1, 1);
         Button(blood, "bloodSubmit", blood.Submit).canvasGroup = blood.controls;
         foreach (var curve in new[] { blood.taskCurve, blood.curve1, blood.curve2, blood.curveCombined })
             Child(blood, curve.name).AddComponent<Image>().material = curve;

@@ -40,7 +40,7 @@ public class DevicesBTests
         var blood = Game.Choose<DeviceH_Blood>();
 
         MatchCurve(blood);
-        Assert.All(blood.bloodDrops, d => Assert.True(d.transform.localPosition.x > 80));
+        Assert.All(blood.bloodDrops, d => Assert.True(d.transform.localPosition.x > 50));
         Assert.Equal(1, Stats(blood).numberOfSuccesses);
         Assert.True(Game.WaitFor(() => anna.symptomPoints == 1, 3));
 
