@@ -669,13 +669,22 @@ public static class Scenes
     static void BuildTreatmentDevices()
     {
         var selector = Object.FindObjectOfType<DeviceSelector>();
-        foreach (var patient in Object.FindObjectOfType<TopRightTV>().GetComponentsInChildren<Patient>(true))
+        var tv = Object.FindObjectOfType<TopRightTV>();
+        // The devices' mounts: on each patient for a device that looks its mount up there, with its effect; over the patient for the others but the ear, light and pendulum, whose blocks make theirs.
+        foreach (var device in selector.devices)
         {
-            foreach (var device in selector.devices)
+            if (device.GetType().GetMethod("FindMountForCurrentPatient").DeclaringType == typeof(Device))
             {
-                var mount = Child(patient, device.name + "Mount", false).AddComponent(device is DeviceE_Ear ? typeof(MultipartMount) : typeof(Mount));
-                ((Mount)mount).device = device.data;
+                foreach (var patient in tv.GetComponentsInChildren<Patient>(true))
+                {
+                    var mount = DrawnMount<Mount>(patient, device.name + "Mount");
+                    mount.device = device.data;
+                    mount.effectObject = Child(mount, device.name + "Effect", false);
+                    mount.effectObject.AddComponent<Image>();
+                }
             }
+            else if (!(device is DeviceE_Ear || device is DeviceG_Light || device is DeviceT_Pendulum))
+                device.mount = DrawnMount<Mount>(tv.patientContainer.transform, device.name + "Mount");
         }
         foreach (var card in new[] { selector.deviceCardPrefab, selector.consumableCardPrefab })
         {
@@ -702,6 +711,13 @@ public static class Scenes
             counting.staticNoiseStripes.Add(Child(counting, "stripe" + i).AddComponent<Image>());
             int value = i;
             counting.choiceButtons.Add(Control(counting, Button(counting, "choice" + i), () => counting.SubmitChoice(value)));
+        }
+        counting.dynamicNoiseStribes = new List<Image>();
+        counting.dynamicBackgroundStribes = new List<Image>();
+        for (int i = 1; i <= 3; i++)
+        {
+            counting.dynamicNoiseStribes.Add(Child(counting, "noiseStripe" + i).AddComponent<Image>());
+            counting.dynamicBackgroundStribes.Add(Child(counting, "backgroundStripe" + i).AddComponent<Image>());
         }
         counting.symbolSprites = new List<Sprite> { new Sprite { name = "circle" }, new Sprite { name = "cross" }, new Sprite { name = "star" } };
         counting.searchButton = Button(counting, "searchButton");
@@ -740,6 +756,16 @@ public static class Scenes
         foreach (var toggle in new[] { experiment.buttonToggle, experiment.leftFlip, experiment.rigthFlip })
             Control(experiment, toggle);
         experiment.middleKnob.canvasGroup = experiment.leftKnob.canvasGroup = experiment.controls;
+    }
+
+    // A mount the scene draws, hidden till its device mounts it; it slides in and out.
+    static T DrawnMount<T>(Component parent, string name) where T : Mount
+    {
+        var part = Child(parent, name, false);
+        part.AddComponent<Image>().sprite = new Sprite { name = name };
+        var mount = part.AddComponent<T>();
+        mount.introAnimation = mount.outroAnimation = AnimationCurve.EaseInOut(0, 0, 1, 1);
+        return mount;
     }
 
     static void BuildDevicesC()
@@ -836,7 +862,9 @@ public static class Scenes
         words.slider2.onValueChanged.AddListener(_ => words.OnSearch());
 
         var ear = Device<DeviceE_Ear>();
-        ear.mount = Child(ear, "earMount").AddComponent<MultipartMount>();
+        var earMount = Child(ear, "earMount").AddComponent<MultipartMount>();
+        earMount.parts = new List<Mount> { DrawnMount<Mount>(earMount, "earMount1"), DrawnMount<Mount>(earMount, "earMount2"), DrawnMount<Mount>(earMount, "earMount3") };
+        ear.mount = earMount;
         ear.phone = Child(ear, "phone").AddComponent<EarPhone>();
         ear.phone.foldOutAnimation = Animation(ear.phone, "foldOutAnimation");
         ear.flatCurve = Animation(ear, "flatCurve");
@@ -865,6 +893,14 @@ public static class Scenes
             Control(light, face, () => light.OnFaceButtonClicked(face));
             light.faceButtons.Add(face);
         }
+        // The lamps over the patient light its face in the type's colour (the type buttons as a binary number), to the rhythm.
+        var lamps = DrawnMount<LightDeviceMount>(Object.FindObjectOfType<TopRightTV>().patientContainer.transform, "lightMount");
+        lamps.lightDevice = light;
+        lamps.faceLights = new Image[3];
+        for (int i = 0; i < 3; i++)
+            lamps.faceLights[i] = Child(lamps, "faceLamp" + (i + 1)).AddComponent<Image>();
+        lamps.colors = new[] { "Grey", "Red", "Green", "Yellow", "Blue", "Magenta", "Cyan", "White" }.Select(c => Load<ColorData>("Colors/" + c)).ToArray();
+        light.mount = lamps;
         light.rythmKnob = Knob(light, "rythmKnob");
         light.rythmKnob.steps = 4;
         SlotFiller.FillObject(light.rythmKnob);
