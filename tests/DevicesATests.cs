@@ -205,11 +205,12 @@ public class DevicesATests
 
         // The lamps over the patient light a lit face button's part in the colour the type buttons make as a binary number (first and second: 3), dark with the power off.
         var lamps = (LightDeviceMount)light.mount;
+        Game.Run("call powerSwitch.set_value 1");
         light.faceButtons[1].SetToggle(true);
         for (int i = 0; i < 3; i++)
             light.typeButtons[i].SetToggle(i < 2);
         Assert.True(Game.WaitFor(() => lamps.faceLights[1].enabled && lamps.faceLights[1].color == lamps.colors[3]));
-        Game.Run("call powerSwitch.set_value 0");
+        Game.Run("call powerSwitch.set_value 0", "wait 0.5");
         Assert.False(Game.WaitFor(() => lamps.faceLights.Any(l => l.enabled), 3));
     }
 }
