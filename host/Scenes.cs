@@ -284,7 +284,10 @@ public static class Scenes
 
         var map = Root<MapScreenNew>("MapScreenNew");
         var card = Prefab<PatientCard>("PatientCard");
+        // A card prefab made in the editor holds a patient; SetUp replaces it on every card.
+        card.data = gameData.allPatients[0];
         card.button = WireOwn(card, c => c.OnClicked);
+        card.portraitDisplay = CardPart(card.gameObject, "portraitDisplay");
         card.symptomIcons = new List<Image>();
         card.perkIcons = new List<UIButton>();
         for (int i = 1; i <= 4; i++)

@@ -26,6 +26,7 @@ public class VisitTests
         Assert.Equal(new Vector3(-120 - 40, -80 + 40), map.map.transform.position);
         Assert.Equal("Bruno", Data.currentPatient.data.name);
         int toBruno = Travel();
+        Assert.Equal("AnnaPhoto", map.GetComponentInChildren<PatientCard>().portraitDisplay.sprite.name);
         Game.Run("click PatientCard(Clone)", "wait 1");
         Assert.Equal("Anna", Data.currentPatient.data.name);
         Assert.Equal("anna lind", MainUIHandler.Instance.topRightLabel.text);
