@@ -104,6 +104,7 @@ public class Draggable : MonoBehaviour
             {
                 PlugIn(s);
                 plugged = true;
+                break;
             }
         }
 

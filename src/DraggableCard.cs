@@ -81,9 +81,12 @@ public class DraggableCard : Draggable
 
     public override void OnDragEnded()
     {
-        // While the research screen tweens, the drop is ignored and the drag state is kept.
+        // While the research screen tweens, the drop is ignored, but the drag still ends.
         if (MainUIHandler.Instance.researchScreen.currentTween != null)
+        {
+            isDragging = null;
             return;
+        }
         _lastPointerData = null;
         // With no drag in progress, this was a plain click.
         if (!isDragging)

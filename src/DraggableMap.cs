@@ -93,6 +93,7 @@ public class DraggableMap : MonoBehaviour
                 PlugIn(socket);
 
                 shouldSnapIn = true;
+                break;
             }
         }
 
@@ -213,6 +214,8 @@ public class DraggableMap : MonoBehaviour
         currentSocket.value = true;
 
         transform.position = currentSocket.transform.position;
+        // The drag and smooth mode's easing then hold the map in its socket, not at the last mouse target.
+        targetPosition = currentFloatyPosition = transform.position;
 
         AdjustRelativePosition();
     }

@@ -56,8 +56,8 @@ public class Knob : MonoBehaviour {
 
     void Update()
     {
-        // Fires on every left-button release anywhere, whether or not the knob was pressed.
-        if (Input.GetKeyUp(KeyCode.Mouse0))
+        // A left-button release anywhere ends a turn of the knob.
+        if (inUse && Input.GetKeyUp(KeyCode.Mouse0))
         {
             inUse = false;
             OnMouseUp();

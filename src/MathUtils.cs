@@ -5,7 +5,7 @@ public static class MathUtils {
     public static T RandomEnumValue<T>()
     {
         var v = Enum.GetValues(typeof(T));
-        return (T)v.GetValue(((int)(UnityEngine.Random.value * v.Length)));
+        return (T)v.GetValue(UnityEngine.Random.Range(0, v.Length));
     }
 
     /// <summary>

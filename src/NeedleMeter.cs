@@ -28,7 +28,7 @@ public class NeedleMeter : MonoBehaviour {
     // Update is called once per frame
     void Update() {
         // Moves 5% of the gap each frame, so speed depends on frame rate.
-        currentValue = Mathf.LerpAngle(currentValue, targetValue, .05f);
+        currentValue = Mathf.Lerp(currentValue, targetValue, .05f);
         // Lerp clamps progress, so the needle stops at the end angles: progress 0.25 gives 45
         // degrees.
         var angle = Mathf.Lerp(minAngle, maxAngle, Progress());

@@ -10,8 +10,9 @@ public class SimpleSpriteAnimationWithAudio : SimpleSpriteAnimation
     public override void UpdateCurrentFrame()
     {
         base.UpdateCurrentFrame();
-        // The base update may have stopped the animation, in which case no sound plays.
-        if(running == false)
+        // The base update may have stopped the animation, in which case no sound plays, unless it
+        // stopped to stay on its last frame.
+        if(running == false && !(stopOnLastFrame && currentFrame == sprites.Count - 1))
         {
             return;
         }

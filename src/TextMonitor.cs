@@ -29,9 +29,11 @@ public class TextMonitor : MonoBehaviour
    {
         if (addWritingAudio)
         {
-            this.ResumeAudio();
             this.pitchChange = UnityEngine.Random.Range(-.2f, .2f);
-            return Write(text, priority, false, lifeTIme, OnLetterWritten, OnPause + this.PauseAudio, OnResumeFromPause + this.ResumeAudio, OnComplete + this.PauseAudio, onSkippedMessage, textAlignment);
+            var writing = Write(text, priority, false, lifeTIme, OnLetterWritten, OnPause + this.PauseAudio, OnResumeFromPause + this.ResumeAudio, OnComplete + this.PauseAudio, onSkippedMessage, textAlignment);
+            // After Write, whose start runs an interrupted message's completion and so its PauseAudio.
+            this.ResumeAudio();
+            return writing;
 
         }
         else
@@ -49,9 +51,9 @@ public class TextMonitor : MonoBehaviour
         writingAudio.volume = 0.15f;
     }
 
-    public void DisplayInstantly(string text, Priority priority = Priority.Low, float lifeTIme = 10000f, Action<int> onComplete = null, TextAnchor textAllignment = TextAnchor.UpperLeft)
+    public void DisplayInstantly(string text, Priority priority = Priority.Low, float lifeTIme = 10000f, Action onComplete = null, TextAnchor textAllignment = TextAnchor.UpperLeft)
     {
-        Write(text, priority, true, lifeTIme, null, null, null, null, null, textAllignment);
+        Write(text, priority, true, lifeTIme, null, null, null, onComplete, null, textAllignment);
     }
 
     public void DisplayInstantlyDebugOnly(string text)

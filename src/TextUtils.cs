@@ -92,7 +92,7 @@ public class TextUtils
 							if(onSkippedMessage!=null)
                                 onSkippedMessage(skippedText);
 							// After removal charCount points at the character following the
-							// marker, which is written in this same step.
+							// marker, which the next pass reads, so a marker right after is resolved too.
 							message = message.Remove(charCount, (endSkipInd-charCount )+ 1 );
                         }
                         
@@ -102,6 +102,8 @@ public class TextUtils
                             onSkippedMessage(skippedText);
 						message = message.Remove(charCount, (endSkipInd-charCount )+ 1 );
                     }
+                    if (charCount < message.Length)
+                        continue;
                 }
             }
 
@@ -121,7 +123,7 @@ public class TextUtils
 			
 			if (OnLetterWritten != null) OnLetterWritten(charCount);
 			
-			// c is still '[' after a marker, so a marker never triggers a medium or long pause.
+			// c is still '[' after a marker at the very end, so it never triggers a medium or long pause.
 			if (!ignorePauses && mediumPauseSymbols.Contains(c))
 			{
 				if (OnPause != null) OnPause();

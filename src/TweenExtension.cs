@@ -168,7 +168,7 @@ public static class TweenExtension
         // The final frame usually falls short of duration, so this call makes sure the end value
         // is actually applied.
         if (playbackMode == PlaybackMode.Reversed)
-            onProgress(curve.Evaluate(0f));
+            onProgress(1f - curve.Evaluate(1f));
         else
             onProgress(curve.Evaluate(1f));
 
@@ -219,7 +219,8 @@ public static class TweenExtension
         if (delayOneFrame)
             yield return null;
 
-        yield return new WaitForSeconds(delay);
+        if (delay != 0)
+            yield return new WaitForSeconds(delay);
         action?.Invoke();
     }
 

@@ -352,8 +352,8 @@ public class UIButton : MonoBehaviour
         {
             pressed = false;
         }
-        // With keepPressOnMouseExit the click sound plays on release, even when released outside.
-        if (keepPressOnMouseExit)
+        // With keepPressOnMouseExit the click sound plays on a release outside; over the button the click plays it.
+        if (keepPressOnMouseExit && !hover)
         {
             clickedAudio?.Play(1);
         }

@@ -48,27 +48,27 @@ public class UIFlipSwitch : UIToggle
             if (flipDistanceY)
             {
                 // The start point tracks the furthest point reached, so distance is measured from
-                // there. For example, when off, dragging up to 100 then down to 40 keeps the start
-                // at 100, a delta of 60.
-                float yPoint = on ? Mathf.Min(startMousePosition.y, mousePosition.y) : Mathf.Max(startMousePosition.y, mousePosition.y);
+                // there. For example, when off with a positive distance, dragging up to 100 then down
+                // to 40 keeps the start at 100, a delta of 60; a negative distance swaps the extremes.
+                float yPoint = on != flipDistanceY < 0 ? Mathf.Min(startMousePosition.y, mousePosition.y) : Mathf.Max(startMousePosition.y, mousePosition.y);
                 startMousePosition = new Vector2(startMousePosition.x, yPoint);
                 float deltaMouseY = Mathf.Abs(mousePosition.y - startMousePosition.y);
                 float turningSpeedY = lastMousePosition.y - mousePosition.y;
                 // The pointer must move this frame in the direction given by the sign of
                 // flipDistanceY, reversed while on.
                 bool movingInTheRightDirectionY = turningSpeedY != 0 && Mathf.Sign(turningSpeedY) == Mathf.Sign((float)flipDistanceY) * (on ? -1 : 1);
-                flippedY = deltaMouseY > flipDistanceY && movingInTheRightDirectionY;
+                flippedY = deltaMouseY > Mathf.Abs(flipDistanceY) && movingInTheRightDirectionY;
             }
 
             bool flippedX = false;
             if (flipDistanceX)
             {
-                float xPoint = on ? Mathf.Max(startMousePosition.x, mousePosition.x) : Mathf.Min(startMousePosition.x, mousePosition.x);
+                float xPoint = on != flipDistanceX < 0 ? Mathf.Max(startMousePosition.x, mousePosition.x) : Mathf.Min(startMousePosition.x, mousePosition.x);
                 startMousePosition = new Vector2(xPoint, startMousePosition.y);
                 float deltaMouseX = Mathf.Abs(mousePosition.x - startMousePosition.x);
                 float turningSpeedX = mousePosition.x - lastMousePosition.x;
                 bool movingInTheRightDirectionX = turningSpeedX != 0 && Mathf.Sign(turningSpeedX) == Mathf.Sign((float)flipDistanceX) * (on ? -1 : 1);
-                flippedX = deltaMouseX > flipDistanceX && movingInTheRightDirectionX;
+                flippedX = deltaMouseX > Mathf.Abs(flipDistanceX) && movingInTheRightDirectionX;
             }
 
             if (flippedY || flippedX)

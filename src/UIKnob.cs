@@ -185,7 +185,7 @@ public class UIKnob : MonoBehaviour {
             // The rotation is drawn from the snapped step, so the knob moves in discrete jumps.
             // Negative values turn it clockwise. For example, step 2 of 10 over 360 degrees gives
             // -72.
-            float knobNewRot = (float)(currentStep * -maxRotation) / totalSteps + zeroRefKnobAngle + addRotation;
+            float knobNewRot = (float)(currentStep * -maxRotation) / totalSteps + zeroRefKnobAngle;
             transform.eulerAngles = new Vector3(transform.eulerAngles.x, transform.eulerAngles.y, knobNewRot);
         }
     }
