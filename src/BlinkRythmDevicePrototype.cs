@@ -69,7 +69,7 @@ public class BlinkRythmDevicePrototype : MonoBehaviour
         GenerateCorrectRythm();
         StartCoroutine(AnimateEye());
 
-        Debug.Log("rythm: " + correctRythm);
+        Debug.Log("rythm: " + string.Join(", ", correctRythm));
         GetComponent<CanvasGroup>().interactable = true;
     }
 

@@ -77,7 +77,7 @@ public class Device_Cups2 : Device
         {
             // Each cup's tween has its own completion callback, so OnCupsTweenedIn runs once per
             // cup.
-            this.Tween(p =>  knob.cup.transform.SetLocalYPossition((1-p)*200), 0.4f, 0.05f, null, TweenExtension.PlaybackMode.Forward, null, null,OnCupsTweenedIn);
+            this.Tween(p =>  knob.cup.transform.SetLocalYPossition((p-1)*200), 0.4f, 0.05f, null, TweenExtension.PlaybackMode.Forward, null, null,OnCupsTweenedIn);
         }
     }
     void OnCupsTweenedIn()

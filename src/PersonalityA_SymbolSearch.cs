@@ -305,8 +305,6 @@ public class PersonalityA_SymbolSearch : Device
         }
         taskSprites.ShuffleInPlace();
 
-        controls.interactable = true;
-
         int numberOfRolls = 8;
 
         for (int i = 0; i < numberOfRolls; i++)
@@ -327,6 +325,7 @@ public class PersonalityA_SymbolSearch : Device
             taskSprites[i].index = i;
             buttonSymbolDisplays[i].sprite = taskSprites[i].small;
         }      
+        controls.interactable = true;
         foreach (var symbolPoint in currentlyUsedSymbolPoints)
         {
             // The points appear only after the buttons have settled.

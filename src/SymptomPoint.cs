@@ -200,9 +200,10 @@ public class SymptomPoint : MonoBehaviour
             }
         }
         this.SetOverlay(null);
-        // Refilled for the next ice cube, since SetOverlay only toggles the overlay and never
-        // resets its fill.
+        // Both refilled for the next ice cube, since SetOverlay only toggles the overlay and
+        // never resets its fill.
         this.overlay.fillAmount = 1f;
+        this.iceCubeGraphics.fillAmount = 1f;
         this.iceCubeGraphics.gameObject.SetActive(false);
         this.isIceCube = false;
         this.toolTipArea.gameObject.SetActive(false);

@@ -14,7 +14,7 @@ public class TargetMiniGame : MonoBehaviour
 
 
     /// <summary>
-    /// Must have at least lamps.Length entries, each a valid lamp index.
+    /// Each entry must be a valid lamp index.
     /// </summary>
     public int[] pattern = new int[] { 0, 1, 2, 3, 4, 5, 6, 7, 8, 9, 10 };
 
@@ -55,12 +55,11 @@ public class TargetMiniGame : MonoBehaviour
         {
             if (i == pattern[counter])
             {
-                // With the identity pattern this lights only the lamp at pattern[counter].
-                lamps[pattern[i]].sprite = pointSprite;
+                lamps[i].sprite = pointSprite;
             }
             else
             {
-                lamps[pattern[i]].sprite = noPointSprite;
+                lamps[i].sprite = noPointSprite;
             }
         }
     }
@@ -85,9 +84,10 @@ public class TargetMiniGame : MonoBehaviour
 
     public void ResumeGame()
     {
-        // Starting a coroutine on an inactive object throws. Each call adds a loop and stops none.
+        // Starting a coroutine on an inactive object throws. Each call replaces the running loop.
         if (gameObject.activeInHierarchy)
         {
+            StopAllCoroutines();
             StartCoroutine(RunGame());
         }
     }

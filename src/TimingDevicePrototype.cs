@@ -31,7 +31,9 @@ public class TimingDevicePrototype : Device
     }
 
     public void Submit() {
-        StartCoroutine(DoSubmitionFlow());
+        if (running != null) {
+            StartCoroutine(DoSubmitionFlow());
+        }
     }
 
     /// <summary>
@@ -41,6 +43,7 @@ public class TimingDevicePrototype : Device
     IEnumerator DoSubmitionFlow() {
         if (running != null) {
             StopCoroutine(running);
+            running = null;
         }
 
         if (CurrentIndex() == correctIndex)

@@ -43,6 +43,7 @@ public class TreatmentD_CountingDevice : Device
     {
         mount.StopFlicker();
         StopAllCoroutines();
+        searchButton.normalMaterial = null;
         controls.interactable = false;
         searchButton.Deselect();
         isSearching = false;
@@ -56,6 +57,7 @@ public class TreatmentD_CountingDevice : Device
         searchButton.overrideSprite = null;
         screenNoise.Stop();
         StopAllCoroutines();
+        searchButton.normalMaterial = null;
         base.Decouple();
 
         // Wires slide from wherever they are to −60 over 0.3 s; OnEnable slides them back to 0.

@@ -33,7 +33,7 @@ public class TurnUpTheHeatDevice : MonoBehaviour
         secretKnob.transform.eulerAngles = new Vector3(0, 0, secretRotation);
 
 
-        float diff = Mathf.Abs(Mathf.Abs(secretRotation - correctRotation) - 360f) % 360f;
+        float diff = Mathf.Abs(Mathf.DeltaAngle(secretRotation, correctRotation));
 
         float swingIntensity = 0f;
 
