@@ -115,6 +115,7 @@ public class Clock : MonoBehaviour
 
     public void OnNewDay()
     {
+        timesUp = false;
         // Only ever disables the button here, never re-enables it.
         if (button.interactable && !CanBeInterActable())
         {
@@ -173,7 +174,7 @@ public class Clock : MonoBehaviour
                 button.overrideColor = null;
             }
         }
-        // Fires once. timesUp is never reset in this class.
+        // Fires once a day. OnNewDay resets timesUp.
         if (currentTime.currentTime <= 0 && !timesUp)
         {
             timesUp = true;

@@ -70,6 +70,12 @@ public class DayTests
         PlayMorning();
         Assert.True(UI.IsInputRegionsActive());
         Assert.Equal("2", UI.clock.dayDisplays[0].text);
+
+        // Day 2's time, running as in a treatment, runs out: the clock pauses it at zero, as on day 1.
+        Data.SetTimePaused(false);
+        Data.PassTime(240);
+        Game.Run("wait 0.1");
+        Assert.True(Data.IsTimePaused());
     }
 
     [Fact]
