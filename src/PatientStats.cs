@@ -142,7 +142,7 @@ public class PatientStats : SavableStats, IComparable
     {
         if (possibleSymptomPartIndices == null || possibleSymptomPartIndices.Count == 0)
         {
-
+            possibleSymptomPartIndices ??= new List<int>();
             List<int> allParts = new List<int>() { 0, 1, 2, 3, 4, 5, 6, 7 };
             allParts.ShuffleInPlace();
             List<int> parts = new List<int>();
@@ -202,17 +202,16 @@ public class PatientStats : SavableStats, IComparable
                     deviceListCopy.ShuffleInPlace();
                 }
                 
-                // A part is added before the limit is checked, so even with forceKnownParts at 0
-                // one device's part is forced if any device exists.
+                // The limit is checked before a part is added, so forceKnownParts at 0 forces none.
                 foreach (var device in deviceListCopy)
                 {
-                    parts.Add(GameDataManager.Instance.allSymptomParts.list.IndexOf(device.data.worksWith[0]));
-                    UnityEngine.Debug.Log("Added prioritized symptom point: " + device.data.worksWith[0] + " removable by device " + device.data.title);
-
                     if (parts.Count >= forceKnownParts)
                     {
                         break;
                     }
+
+                    parts.Add(GameDataManager.Instance.allSymptomParts.list.IndexOf(device.data.worksWith[0]));
+                    UnityEngine.Debug.Log("Added prioritized symptom point: " + device.data.worksWith[0] + " removable by device " + device.data.title);
                 }
             }
 
