@@ -83,12 +83,12 @@ public static class PersistentDataManager {
         // identifiers; they are restored from GameDataManager lists right after.
         foreach (var patientStats in state.patientStats)
         {
-            patientStats.uniqueIdentifier = patientStats.data.uniqueIdentifier;
+            patientStats.uniqueIdentifier = patientStats.data?.uniqueIdentifier ?? patientStats.uniqueIdentifier;
             patientStats.data = null;
         }
         foreach (var device in state.devices)
         {
-            device.uniqueIdentifier = device.data.uniqueIdentifier;
+            device.uniqueIdentifier = device.data?.uniqueIdentifier ?? device.uniqueIdentifier;
             device.data = null;
         }
         WriteObjectToFile(GetSavePath(saveSlot, day), state);

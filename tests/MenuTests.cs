@@ -165,6 +165,20 @@ public class MenuTests
     }
 
     [Fact]
+    public void ADaySavedWithADeviceNoLongerInTheGameLoadsAndSavesTheNextDay()
+    {
+        Game.ToMapOfDayOne();
+        Game.Run("call GameDataManager.AdvanceCurrentDay");
+        string saved = JsonUtility.ToJson(PersistentDataManager.GetStateOfCurrentProfile(2));
+        File.WriteAllText(PersistentDataManager.GetSavePath(0, 2), saved.Replace("device-blood", "device-gone"));
+
+        StartAgain();
+        Assert.All(GameDataManager.Instance.state.patientStats, p => Assert.NotNull(p.data));
+        Game.Run("call GameDataManager.AdvanceCurrentDay");
+        Assert.Equal(3, PersistentDataManager.GetStateOfCurrentProfile(3).currentDay);
+    }
+
+    [Fact]
     public void AnUnreadableDayFileIsPassedOverForTheDayBefore()
     {
         Game.ToMapOfDayOne();
