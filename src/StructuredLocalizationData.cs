@@ -275,7 +275,7 @@ public class StructuredLocalizationData
             //try to find old row based on system id
             else
             {
-                realHard_C_Upon_Thy_Mental_Health = toAddRow.id;
+                realHard_C_Upon_Thy_Mental_Health = LocalizedDictionary.NormalizeKey(toAddRow.id);
 
                 if (systemIDLookup.ContainsKey(realHard_C_Upon_Thy_Mental_Health))
                 {

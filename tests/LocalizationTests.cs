@@ -22,6 +22,20 @@ public class LocalizationTests
         Assert.Equal("OK", "OK".Translation());
     }
 
+    [Fact]
+    public void MergingKeepsTheTranslationOfARowWhoseEnglishChangedByItsId()
+    {
+        var old = new StructuredLocalizationData();
+        var row = new StructuredLocalizationData.Row("menu\r\nok", "button", "OK");
+        row.translations[2] = "Okay";
+        old.rows.Add(row);
+        var current = new StructuredLocalizationData();
+        current.rows.Add(new StructuredLocalizationData.Row("menu\r\nok", "button", "OK!"));
+
+        var merged = StructuredLocalizationData.MergeSheets(current, old, new StructuredLocalizationData());
+        Assert.Equal("Okay", merged.rows[1].translations[2]);
+    }
+
     static string Shown(params string[] names) =>
         string.Join(",", GameObject.AllLive().Where(g => names.Contains(g.name) && g.activeInHierarchy).Select(g => g.name));
 
