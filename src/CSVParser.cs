@@ -29,8 +29,9 @@ public class CSVParser
         for (int i = 0; i < csv.Length; i++)
         {
             
-            // A run of n quotes adds n / 2 literal quotes and toggles quoting when n is odd. For
-            // example, "a""b" reads as a"b.
+            // A run of n quotes adds n / 2 literal quotes inside quoting, and (n - 1) / 2 outside,
+            // where the first opens it. Quoting toggles when n is odd. For example, "a""b" reads as
+            // a"b and "" as empty.
             if (csv[i] == QUOTE)
             {
                 int nrOfQuotes = 1;
@@ -38,7 +39,7 @@ public class CSVParser
                 {
                     nrOfQuotes += 1;
                     i += 1;
-                    if (nrOfQuotes % 2 == 0)
+                    if (nrOfQuotes % 2 == (insideQuotes ? 0 : 1))
                         cellValue += "\"";
                 }
                 if (nrOfQuotes % 2 == 1)

@@ -125,7 +125,7 @@ public class GameState
 
         public bool IsEventSeen(EventData eventData, out int day)
         {
-            return eventDayLookup.TryGetValue(eventData.uniqueIdentifier,out day);
+            return eventDayLookup.TryGetValue(eventData.uniqueIdentifier ?? "", out day);
         }
 
         public bool IsAnyEventsSeen()

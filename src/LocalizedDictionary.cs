@@ -72,8 +72,6 @@ public class LocalizedDictionary : MonoBehaviour
     /// <param name="localizationData">The localization data to use instead of using the loaded localization table</param>
     public static void SetUpLanguage(StructuredLocalizationData localizationData, string currentLanguageID)
     {
-        currentDictionary = new Dictionary<string, string>();
-
         // Row 0 is the header row holding the language IDs, so the column index for the language
         // is found there.
         int languageColumnNumber = new List<string>(localizationData.rows[0].translations).IndexOf(currentLanguageID);
@@ -83,6 +81,8 @@ public class LocalizedDictionary : MonoBehaviour
             Debug.Log("FAILED TO FIND LANGUAGE: " + currentLanguageID + ". Abort language change!");
             return;
         }
+
+        currentDictionary = new Dictionary<string, string>();
 
         // Set language variable
         LocalizedDictionary.currentLanguageID = currentLanguageID;

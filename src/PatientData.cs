@@ -171,6 +171,7 @@ public class InlinePatientEventOption
             eventData.speaker = new EventSpeaker();
             eventData.speaker.type = EventSpeaker.Type.Character;
             eventData.speaker.patient = GameDataManager.Instance.currentPatient.data;
+            eventHasBeenGeneratedFromSpeech = true;
         }
         return eventData;
     }
