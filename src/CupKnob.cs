@@ -218,6 +218,7 @@ public class CupKnob : MonoBehaviour {
                 // time ran out!
                 onCompletedCallBack?.Invoke(false);
                 AbortTarget();
+                yield break;
             }
 
             // The blink interval shrinks from 0.5 s to 0.05 s, and shorter limits start further

@@ -133,7 +133,7 @@ public class DeviceM_MindMaze : Device {
     }
 
     void AnimateRotationBackToZero(float progress) {
-        mount.transform.eulerAngles = Vector3.Lerp(mount.transform.eulerAngles, Vector3.zero, progress);
+        mount.transform.SetGlobalEulerZAngle(Mathf.LerpAngle(mount.transform.eulerAngles.z, 0f, progress));
     }
 
 }

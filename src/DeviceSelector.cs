@@ -436,12 +436,13 @@ public class DeviceSelector : MonoBehaviour
     }
 
     /// <summary>
-    /// Clears isInTreatment first, so ChooseDevice rejects further changes from this point on.
+    /// Clears isInTreatment first, so ChooseDevice rejects further changes from this point on. A
+    /// change flow already running is let finish, so the device it attaches is removed after it.
     /// </summary>
     public IEnumerator OnTreatmentEnded(float removementDelay = 0)
     {
         isInTreatment = false;
-        yield return new WaitWhile(()=> currentDevice != null && currentDevice.isDoingExecutionFlow);
+        yield return new WaitWhile(()=> currentlyChangingFlow != null || currentDevice != null && currentDevice.isDoingExecutionFlow);
         AudioHandler.Instance.SetGlobalPitchNormal();
         
         if (currentDevice)

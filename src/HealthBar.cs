@@ -144,9 +144,9 @@ public class HealthBar : MonoBehaviour
 
         if (regenPersonality)
         {
-            // The shadow starts at the displayed fill, so the old level stays visible while the
-            // fill animates away.
-            shadow.fillAmount = fill.fillAmount;
+            // The regen shadow starts at the displayed fill and grows past it; once full it grants a
+            // personality point.
+            regenRoutine = StartCoroutine(DoRegen());
         }
         else
         {

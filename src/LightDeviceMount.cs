@@ -10,9 +10,10 @@ public class LightDeviceMount : MultipartMount
 
 	public override void MountToPatient(float duration = 1, System.Action onComplete = null)
 	{
-		// Run is passed as the completion callback, so blinking starts only after mounting
+		// Run is added to the completion callback, so blinking starts only after mounting
 		// finishes.
-		base.MountToPatient(duration, Run);
+		onComplete += Run;
+		base.MountToPatient(duration, onComplete);
 		faceLights.Map(l => l.enabled = false);
 	}
 

@@ -30,10 +30,12 @@ public class Mount : MonoBehaviour {
         // Deactivating itself when a parent is disabled keeps the mount hidden until
         // MountToPatient runs again.
         gameObject.SetActive(false);
+        flickerRoutine = null;
     }
 
     public virtual void MountToPatient(float duration = 0.5f, Action onComplete = null) {
         StopAllCoroutines();
+        flickerRoutine = null;
         gameObject.SetActive(true);
 
         // Patient is not active
@@ -56,6 +58,7 @@ public class Mount : MonoBehaviour {
 
     public virtual void DismountFromPatient() {
         StopAllCoroutines();
+        flickerRoutine = null;
         if (effectObject) {
             effectObject.SetActive(false);
         }
@@ -87,7 +90,8 @@ public class Mount : MonoBehaviour {
     }
 
     public void StartFlicker(float minFlickerTime, float changeChangce) {
-        // Only one flicker runs at a time. Further calls are ignored until StopFlicker.
+        // Only one flicker runs at a time. Further calls are ignored until StopFlicker, or until a
+        // mount, dismount or disable stops it.
         if (flickerRoutine == null) {
             flickerRoutine = StartCoroutine(DoFlicker(minFlickerTime, changeChangce));
         }

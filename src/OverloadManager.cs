@@ -23,10 +23,15 @@ public class OverloadManager : MonoBehaviour
     void Update()
     {
         superCharged = superCharge.isOn;
-        // Switches to the empty icon whenever the current patient has zero personality points.
+        // Switches to the empty icon whenever the current patient has zero personality points, and
+        // back to the normal icon otherwise.
         if(GameDataManager.Instance.currentPatient.personalityPoints == 0)
         {
             personality.sprite = noPersonalityIcon;
+        }
+        else
+        {
+            personality.sprite = personalityIcon;
         }
     }
 }

@@ -284,7 +284,7 @@ public class Patient : MonoBehaviour
     {
         yield return new WaitForSeconds(delay);
         stats.personalityPoints += amount;
-        AudioHandler.Instance.personalityPointLost.Play();
+        (amount > 0 ? AudioHandler.Instance.gainPersonality : AudioHandler.Instance.personalityPointLost).Play();
     }
 
     /// <summary>

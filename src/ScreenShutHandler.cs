@@ -85,6 +85,7 @@ public class ScreenShutHandler : MonoBehaviour
         if (open)
         {
             StopAllCoroutines();
+            cachedWaitForClosed = cachedWaitForOpened = null;
 
             currentState = State.IdleOpen;
             desiredState = State.IdleOpen;

@@ -41,6 +41,8 @@ public class SymptomPointsBar : MonoBehaviour
         }
 
         this.visiblePoints = new List<SymptomPoint>();
+        // Disabling stopped the warning blink; the movement's HandleWarning starts it anew.
+        this.warning = null;
         this.totalPointsLeft = GameDataManager.Instance.currentPatient.symptomPoints;
         StartCoroutine(this.HandlePointsMovement(0f));
     }

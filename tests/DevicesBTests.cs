@@ -162,7 +162,13 @@ public class DevicesBTests
         Turn(maze.knob, 2);
         Assert.NotEqual(0, maze.mazes[0].angularVelocity);
 
-        Game.Choose<TreatmentD_CountingDevice>();
+        // Tipped 20 degrees back (as physics turns it), the maze and the patient turn the short way back to upright as it is taken off.
+        maze.mazes.ForEach(m => m.transform.eulerAngles = new Vector3(0, 0, -20));
+        Game.Run("wait 0.1", "press " + Game.NameOf(Selector.GetComponentsInChildren<DeviceCard>().First(c => c.device is TreatmentD_CountingDevice)));
+        Assert.True(Game.WaitFor(() => !maze.gameObject.activeSelf || Mathf.Abs(Mathf.DeltaAngle(0, maze.mount.transform.eulerAngles.z)) > 20.01f));
+        Assert.False(maze.gameObject.activeSelf);
+        Game.Run("move 0 0", "release");
+        Assert.True(Game.WaitFor(() => Selector.currentDevice is TreatmentD_CountingDevice));
         Assert.Same(MainUIHandler.Instance.topRightTV.patientContainer.transform, Patient.Get().transform.parent);
         Assert.False(maze.gameObject.activeSelf);
     }

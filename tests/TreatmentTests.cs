@@ -94,6 +94,18 @@ public class TreatmentTests
         Assert.Equal(0, Data.state.goodness);
     }
 
+    // Time running out just as a card is dropped while no device is on: the device its flow attaches is taken off again.
+    [Fact]
+    public void TreatmentEndingAsACardIsDroppedLeavesNoDeviceOn()
+    {
+        Game.ToTreatment(typeof(DeviceM_MindMaze));
+        Game.Choose<TreatmentD_CountingDevice>();
+        var maze = Selector.devices.Find(d => d is DeviceM_MindMaze);
+        Game.Run("press " + Game.NameOf(Selector.GetComponentsInChildren<DeviceCard>().First(c => c.device == maze)), "move 0 0", "release", "call GameDataManager.PassTime 240", "wait 5");
+        Assert.Null(Selector.currentDevice);
+        Assert.False(maze.gameObject.activeSelf);
+    }
+
     // Turns a knob as the player does: press on it, move the cursor round to the step, release.
     static void Turn(UIKnob knob, bool full)
     {
