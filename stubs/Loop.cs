@@ -88,7 +88,8 @@ namespace UnityEngine
             Resources.ClearCache();
         }
 
-        // At Application.Quit the engine runs no more frames, tells the live behaviours, and disables the live objects.
+        // At Application.Quit the engine runs no more frames, tells the live behaviours, and tears the scene down:
+        // the live objects are disabled one by one in hierarchy order, those not reached yet still active.
         internal static void Quit()
         {
             hasQuit = true;
@@ -96,9 +97,11 @@ namespace UnityEngine
             {
                 if (Runs(b)) Send(b, "OnApplicationQuit");
             }
-            foreach (GameObject g in liveObjects.ToArray())
+            foreach (GameObject g in liveObjects.Where(r => r.tr.parentTr is null).SelectMany(r => r.Tree()).ToList())
             {
-                if (!g.destroyed && g.tr.parentTr is null) g.SetActive(false);
+                if (g.destroyed || !g.hierActive || !CanRun(g)) continue;
+                g.hierActive = false;
+                foreach (Component c in g.components.ToArray()) Deactivate(c, true);
             }
         }
 
