@@ -53,9 +53,9 @@ public class PatientPagesHandler : MonoBehaviour
                 continue;
 
             // Add if more pages necessary
-            int patientIndex = (patientPages.Count + 1);
-            // Six entries per column and two columns per list page. A patientIndex of 13 gives
-            // column 2, which is list page 1, column 0.
+            int patientIndex = patientPages.Count;
+            // Six entries per column and two columns per list page. A patientIndex of 12 (the
+            // thirteenth patient) gives column 2, which is list page 1, column 0.
             int listPageIndex = patientIndex / 6;
             if (listPageIndex / 2 >= patientListPages.Count)
             {
