@@ -40,10 +40,10 @@ public class PatientPagesHandler : MonoBehaviour
         patientsInOrder.Sort();
 
         // New patient pages go after the last list page and the patient pages already in the book.
-        int index = controller.pages.IndexOf(patientListPages[patientListPages.Count - 1].gameObject);
+        int lastListPageIndex = controller.pages.IndexOf(patientListPages[patientListPages.Count - 1].gameObject);
         int numberOfPatientPages = controller.pages.Count(p => p.GetComponent<PatientPage>());
 
-        int pageIndex = index + numberOfPatientPages + 1;
+        int pageIndex = lastListPageIndex + numberOfPatientPages + 1;
 
         foreach (var stats in patientsInOrder)
         {
@@ -56,29 +56,29 @@ public class PatientPagesHandler : MonoBehaviour
             int patientIndex = patientPages.Count;
             // Six entries per column and two columns per list page. A patientIndex of 12 (the
             // thirteenth patient) gives column 2, which is list page 1, column 0.
-            int listPageIndex = patientIndex / 6;
-            if (listPageIndex / 2 >= patientListPages.Count)
+            int columnIndex = patientIndex / 6;
+            if (columnIndex / 2 >= patientListPages.Count)
             {
-                var list = Instantiate(patientListPrefab, pagesParent);
-                patientListPages.Add(list.GetComponent<BookListPage>());
-                int i = controller.pages.IndexOf(patientListPages[0].gameObject);
-                controller.pages.Insert(listPageIndex / 2 + i, list);
+                var listPage = Instantiate(patientListPrefab, pagesParent);
+                patientListPages.Add(listPage.GetComponent<BookListPage>());
+                int firstListPageIndex = controller.pages.IndexOf(patientListPages[0].gameObject);
+                controller.pages.Insert(columnIndex / 2 + firstListPageIndex, listPage);
                 // The new list page is inserted before the patient pages, so the insert point
                 // moves by one.
                 pageIndex++;
             }
 
             var page = Instantiate(patientPagePrefab, pagesParent);
-            var pagemp = page.GetComponent<PatientPage>();
-            patientPages.Add(pagemp);
-            pagemp.data = stats.data;
-            pagemp.handler = this;
-            pagemp.SetUp();
+            var patientPage = page.GetComponent<PatientPage>();
+            patientPages.Add(patientPage);
+            patientPage.data = stats.data;
+            patientPage.handler = this;
+            patientPage.SetUp();
             controller.pages.Insert(pageIndex, page);
             controller.OnPageInserted();
             pageIndex++;
             
-            var patientInfoBox = Instantiate(patientListInfoBoxPrefab, patientListPages[listPageIndex / 2].columns[listPageIndex % 2]).GetComponent<PatientInfoBox>();
+            var patientInfoBox = Instantiate(patientListInfoBoxPrefab, patientListPages[columnIndex / 2].columns[columnIndex % 2]).GetComponent<PatientInfoBox>();
             patientInfoBox.Init(stats, page);
             patientInfoBox.transform.SetAsLastSibling();
         }
