@@ -23,7 +23,6 @@ public class MapFrame : MonoBehaviour {
     private float GetDistBetweenLeftAndRigthMainPanels() {
         // The gap between the two shutter pivots minus a fixed 160 margin, e.g. shutters at x 100
         // and 900 give 640.
-        var dist = MainUIHandler.Instance.mainPanelShutterRight.transform.position.x - MainUIHandler.Instance.mainPanelShutterLeft.transform.position.x - 160f;
-        return dist;
+        return MainUIHandler.Instance.mainPanelShutterRight.transform.position.x - MainUIHandler.Instance.mainPanelShutterLeft.transform.position.x - 160f;
     }
 }

@@ -256,15 +256,15 @@ public class MapScreenBase : MonoBehaviour {
             }
 
             if (availableLocations.Count > 0) {
-                LocationData changeThis = null;
+                LocationData chosenLocation = null;
                 // If the bias beats a uniform pick (1/n), walk the list and take each entry with
                 // that chance, wrapping round. Earlier entries win more often. With 4 spots and
                 // bias 0.5, the first pass takes them with 50%, 25%, 12.5% and 6.25%.
                 if (patient.data.whereaboutsInfo.priorityBias > 1f / availableLocations.Count) {
                     int i = 0;
-                    while (changeThis == null) {
+                    while (chosenLocation == null) {
                         if (MathUtils.Chance(patient.data.whereaboutsInfo.priorityBias)) {
-                            changeThis = availableLocations[i];
+                            chosenLocation = availableLocations[i];
                             break;
                         }
                         i++;
@@ -272,11 +272,10 @@ public class MapScreenBase : MonoBehaviour {
                     }
                 }
                 else {
-                    changeThis = availableLocations.RandomElement();
+                    chosenLocation = availableLocations.RandomElement();
                 }
 
-                var selected = changeThis.uniqueIdentifier;
-                patient.currentLocationID = selected;
+                patient.currentLocationID = chosenLocation.uniqueIdentifier;
             }
             else if (locations.Count > 0) {
                 Debug.Log("Giving a non-optimal location to: " + patient.data.patientName.Translation());

@@ -80,23 +80,23 @@ public class MapScreenNew : MapScreenBase {
         FokusOnLocation(marker);
 
         marker.GetComponent<UIButton>().Select();
-        var p = patientToShow ?? marker.FindPatientOnThisLocation;
-        if (p != null && p.AvailableForVisit) {
-            foreach (var patient in patientCards) {
-                patient.SetSelected(false);
+        var shownPatient = patientToShow ?? marker.FindPatientOnThisLocation;
+        if (shownPatient != null && shownPatient.AvailableForVisit) {
+            foreach (var card in patientCards) {
+                card.SetSelected(false);
                 // Every card is greyed out first. Then cards whose patient is at this marker are
                 // selected and un-greyed.
-                patient.button.normalMaterial = ((p.AvailableForVisit) ? patient.button.disabledMaterial: null);
-                if (GameDataManager.Instance.GetPatient(patient.data).currentLocationID == marker.location.uniqueIdentifier) {
-                    patient.SetSelected(true);
-                    patient.button.normalMaterial = null;
+                card.button.normalMaterial = ((shownPatient.AvailableForVisit) ? card.button.disabledMaterial: null);
+                if (GameDataManager.Instance.GetPatient(card.data).currentLocationID == marker.location.uniqueIdentifier) {
+                    card.SetSelected(true);
+                    card.button.normalMaterial = null;
                 }
             }
         }
         else {
-            foreach (var patient in patientCards) {
-                patient.SetSelected(false);
-                patient.button.normalMaterial = null;
+            foreach (var card in patientCards) {
+                card.SetSelected(false);
+                card.button.normalMaterial = null;
             }
         }
 
