@@ -87,8 +87,6 @@ public class LocalizedDictionary : MonoBehaviour
         // Set language variable
         LocalizedDictionary.currentLanguageID = currentLanguageID;
 
-        int i = 0;
-
         foreach (var line in localizationData.rows)
         {
 
@@ -98,7 +96,6 @@ public class LocalizedDictionary : MonoBehaviour
 
             if (!currentDictionary.ContainsKey(compatableKey))
                 currentDictionary.Add(compatableKey, line.translations[languageColumnNumber]);
-            i++;
         }
     }
 

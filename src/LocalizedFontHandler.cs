@@ -70,7 +70,7 @@ public class LocalizedFontHandler
     /// </summary>
     public static bool IsHighRessLanguageKey(string key)
     {
-        return key == "zh";
+        return key == simplifiedChineseID;
     }
     
 
@@ -92,11 +92,11 @@ public class LocalizedFontHandler
         if (!IsHighRessLanguage)
             return;
         //setup all text in this scene
-        Text[] messed = parrent.GetComponentsInChildren<Text>(true);
+        Text[] texts = parrent.GetComponentsInChildren<Text>(true);
 
         // Includes inactive children. The font check keeps each text from being handled twice.
         // That matters because the y offsets are added to the current position and would pile up.
-        foreach (var t in messed)
+        foreach (var t in texts)
         {
             // If the font is still the normal font, we know it hasn't been handled yet
             if (t.font == MainUIHandler.Instance.normalTextFont)

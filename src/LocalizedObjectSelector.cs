@@ -10,7 +10,7 @@ public class LocalizedObjectSelector : MonoBehaviour {
     /// </summary>
     void Start()
     {
-        var useOriginal = LocalizedDictionary.currentLanguageID == "en";
+        var useOriginal = LocalizedDictionary.currentLanguageID == LocalizedDictionary.originalLanguageID;
 
         original.SetActive(useOriginal);
         alternative.SetActive(!useOriginal);
