@@ -246,9 +246,9 @@ public class GameDataManager : MonoBehaviour
 
     public void Start()
     {
-        var progress = PersistentDataManager.GetMasterSave();
-        MainUIHandler.Instance.startScreenHandlerHandler.settingsScreen.SetAudioSlider(progress.audioVolumeSlider);
-        MainUIHandler.Instance.startScreenHandlerHandler.settingsScreen.SetMusicSlider(progress.musicVolumeSlider);
+        var masterSave = PersistentDataManager.GetMasterSave();
+        MainUIHandler.Instance.startScreenHandlerHandler.settingsScreen.SetAudioSlider(masterSave.audioVolumeSlider);
+        MainUIHandler.Instance.startScreenHandlerHandler.settingsScreen.SetMusicSlider(masterSave.musicVolumeSlider);
     }
 
     public void FixedUpdate()

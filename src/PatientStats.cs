@@ -147,11 +147,11 @@ public class PatientStats : SavableStats, IComparable
             allParts.ShuffleInPlace();
             List<int> parts = new List<int>();
             // The number of patients declared insane drives the progress-based choices below.
-            var count = GameDataManager.Instance.PatientStats.Count(p => p.declaredInsane);
+            var insaneCount = GameDataManager.Instance.PatientStats.Count(p => p.declaredInsane);
             var forceKnownPartsWhenPossible = true;
-            // Three symptoms when maintenance can be paid and count % 4 is not 2, or when money is
+            // Three symptoms when maintenance can be paid and insaneCount % 4 is not 2, or when money is
             // above 30. Otherwise two.
-            var maximumPossibleSymptoms = ((count % 4 != 2 && GameDataManager.Instance.CanPayMaintenance()) || GameDataManager.Instance.GetCurrentMoney() > 30) ? 3 : 2;
+            var maximumPossibleSymptoms = ((insaneCount % 4 != 2 && GameDataManager.Instance.CanPayMaintenance()) || GameDataManager.Instance.GetCurrentMoney() > 30) ? 3 : 2;
             var forceKnownParts = maximumPossibleSymptoms;
 
             // Built treatment devices with a power level other than 1.
@@ -181,16 +181,16 @@ public class PatientStats : SavableStats, IComparable
 
             if (forceKnownPartsWhenPossible)
             {
-                UnityEngine.Debug.Log("Force known symptoms: " + forceKnownParts);
+                Debug.Log("Force known symptoms: " + forceKnownParts);
 
-                // Shuffled when count % 10 is 0, 3, 6 or 9. Otherwise sorted so the least-used
+                // Shuffled when insaneCount % 10 is 0, 3, 6 or 9. Otherwise sorted so the least-used
                 // devices come first.
-                if(count % 10 % 3 != 0)
+                if(insaneCount % 10 % 3 != 0)
                 {
                     deviceListCopy.Sort((x, y) => x.NumberOfUses.CompareTo(y.NumberOfUses));
 
                     // Together the swaps rotate A,B,C into B,C,A.
-                    if(deviceListCopy.Count >= 3 && count % 2 == 0)
+                    if(deviceListCopy.Count >= 3 && insaneCount % 2 == 0)
                     {
                         //swap 2nd to 3rd oldest in case the oldest is fitting for last symptom
                         (deviceListCopy[0], deviceListCopy[1]) = (deviceListCopy[1], deviceListCopy[0]);
@@ -211,13 +211,13 @@ public class PatientStats : SavableStats, IComparable
                     }
 
                     parts.Add(GameDataManager.Instance.allSymptomParts.list.IndexOf(device.data.worksWith[0]));
-                    UnityEngine.Debug.Log("Added prioritized symptom point: " + device.data.worksWith[0] + " removable by device " + device.data.title);
+                    Debug.Log("Added prioritized symptom point: " + device.data.worksWith[0] + " removable by device " + device.data.title);
                 }
             }
 
             // After more than five insane patients, one part matching an unbuilt device is added
             // when over two such devices remain.
-            if (count > 5)
+            if (insaneCount > 5)
             {
                 var notYetBuiltDevices = GameDataManager.Instance.state.devices.Where(d => !d.unlocked && d.data.powerLevel != 1 && d.data.type == DeviceData.DeviceType.Treatment).ToList();
 
@@ -266,11 +266,11 @@ public class PatientStats : SavableStats, IComparable
                     return;
                 }
 
-                // Example: count 15 passes the first check (15 % 3 ≠ 0) but fails count % 5 ≠ 0,
+                // Example: insaneCount 10 passes the first check (10 % 3 ≠ 0) but fails insaneCount % 5 ≠ 0,
                 // so only the money-based type below can apply.
-                if (count % 3 != 0 || GameDataManager.Instance.GetCurrentDay() > 30)
+                if (insaneCount % 3 != 0 || GameDataManager.Instance.GetCurrentDay() > 30)
                 {
-                    if (count % 5 != 0)
+                    if (insaneCount % 5 != 0)
                     {
                         if(!specialSymptomTypesInfo.hasAutoStress || GameDataManager.Instance.GetCurrentDay() > 35)
                         {
