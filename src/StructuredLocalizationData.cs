@@ -261,25 +261,25 @@ public class StructuredLocalizationData
         {
             // The loop starts at 1, so this data's header row is never changed.
             Row toAddRow = rows[i];
-            string realHard_C_Upon_Thy_Mental_Health;
+            string lookupKey;
 
             //attempt to find relevant row based on english idenifier
-            realHard_C_Upon_Thy_Mental_Health = LocalizedDictionary.NormalizeKey(toAddRow.translations[0]);
+            lookupKey = LocalizedDictionary.NormalizeKey(toAddRow.translations[0]);
 
             // A row found by English text also brings its date and version. A row found by id
             // brings only translations and the comment.
-            if (englishTranslationLookup.ContainsKey(realHard_C_Upon_Thy_Mental_Health))
+            if (englishTranslationLookup.ContainsKey(lookupKey))
             {
-                MergeRowsFromTranslatedToSystem(englishTranslationLookup[realHard_C_Upon_Thy_Mental_Health], toAddRow, true);
+                MergeRowsFromTranslatedToSystem(englishTranslationLookup[lookupKey], toAddRow, true);
             }
             //try to find old row based on system id
             else
             {
-                realHard_C_Upon_Thy_Mental_Health = LocalizedDictionary.NormalizeKey(toAddRow.id);
+                lookupKey = LocalizedDictionary.NormalizeKey(toAddRow.id);
 
-                if (systemIDLookup.ContainsKey(realHard_C_Upon_Thy_Mental_Health))
+                if (systemIDLookup.ContainsKey(lookupKey))
                 {
-                    MergeRowsFromTranslatedToSystem(systemIDLookup[realHard_C_Upon_Thy_Mental_Health], toAddRow, false);
+                    MergeRowsFromTranslatedToSystem(systemIDLookup[lookupKey], toAddRow, false);
                 }
 
             }
