@@ -149,7 +149,7 @@ public class Requirement
                 return GameDataManager.Instance.state.lastPatientWasTreatedWell == boolVal;
             case Type.DevicesDeveloped:
                 // Counts unlocked devices whose quantity converts to false.
-                return intRelation.Evaluate(GameDataManager.Instance.DeviceInfo.Count(device => device.unlocked == true && !(bool)(OptionalValue<int>)device.quantity));
+                return intRelation.Evaluate(GameDataManager.Instance.DeviceInfo.Count(device => device.unlocked == true && !device.quantity));
             case Type.IsRequirementsFilled:
                 // The seen state of the referenced event is ignored; only its own requirements
                 // decide.
@@ -165,11 +165,11 @@ public class Requirement
                 return boolVal == (GameDataManager.Instance.state.evilness < GameDataManager.Instance.state.goodness);
             // A patient also counts as done when locked again after at least one visit.
             case Type.IsDone:
-                PatientStats currentPatient = GameDataManager.Instance.GetPatient(patient);
-                return boolVal == (currentPatient.symptomPoints == 0 ||
-                                   currentPatient.alive == false ||
-                                   currentPatient.declaredSane == true ||
-                                   (currentPatient.unlocked == false && currentPatient.numberOfVisits > 0));
+                PatientStats patientStats = GameDataManager.Instance.GetPatient(patient);
+                return boolVal == (patientStats.symptomPoints == 0 ||
+                                   patientStats.alive == false ||
+                                   patientStats.declaredSane == true ||
+                                   (patientStats.unlocked == false && patientStats.numberOfVisits > 0));
             case Type.DaysSinceMindScan:
                 return intRelation.Evaluate(GameDataManager.Instance.GetCurrentDay() -
                                                  GameDataManager.Instance.GetPatient(patient)
