@@ -117,12 +117,12 @@ public static class PersistentDataManager {
         }
     }
 
-    static void WriteObjectToFile(string path, object obj, bool encrypt = true)
+    static void WriteObjectToFile(string path, object data, bool encrypt = true)
     {
         try
         {
             // Pretty-printed only when written unencoded, as for the master file.
-            var serializedObject = JsonUtility.ToJson(obj, !encrypt);
+            var serializedObject = JsonUtility.ToJson(data, !encrypt);
             // An empty result is treated as a failure and handled by the catch below.
             if (string.IsNullOrEmpty(serializedObject)) throw new NullReferenceException();
             File.WriteAllText(path, encrypt ? EncryptDecrypt(serializedObject) : serializedObject);
@@ -202,14 +202,12 @@ public static class PersistentDataManager {
 
     public static GameState GetState(int saveSlot, int day)
     {
-        var state = ReadObjectFromFile<GameState>(GetSavePath(saveSlot, day));
-        return state;
+        return ReadObjectFromFile<GameState>(GetSavePath(saveSlot, day));
     }
 
     public static GameState GetStateOfCurrentProfile(int day)
     {
-        var state = ReadObjectFromFile<GameState>(GetSavePath(GetMasterSave().chosenProfile, day));
-        return state;
+        return ReadObjectFromFile<GameState>(GetSavePath(GetMasterSave().chosenProfile, day));
     }
 
     /// <summary>
