@@ -64,7 +64,7 @@ public class Clock : MonoBehaviour
         button.AddOnClickEvent(() => { StartCoroutine(OnButtonClicked()); });
     }
 
-    System.Collections.IEnumerator OnButtonClicked()
+    IEnumerator OnButtonClicked()
     {
         // A selected button means the question is already showing, so repeated clicks are ignored.
         if (button.selected)
@@ -154,8 +154,6 @@ public class Clock : MonoBehaviour
             }
         }
 
-        var currentTime = GameDataManager.Instance;
-
         if (displayTime != null)
         {
             // Only one counting coroutine runs at a time.
@@ -175,7 +173,7 @@ public class Clock : MonoBehaviour
             }
         }
         // Fires once a day. OnNewDay resets timesUp.
-        if (currentTime.currentTime <= 0 && !timesUp)
+        if (GameDataManager.Instance.currentTime <= 0 && !timesUp)
         {
             timesUp = true;
             TimesUp();
