@@ -151,7 +151,7 @@ public class DayOverview : MonoBehaviour
     public void OnRewindButtonPressed()
     {
         daysBlocker.SetActive(true);
-        DayCard selectedDayCard = cards.Find(c => (Sprite)c.button.overrideSprite == c.selectedCardSprite);
+        DayCard selectedDayCard = cards.Find(c => c.button.overrideSprite == c.selectedCardSprite);
         int index = cards.IndexOf(selectedDayCard);
         warning.enabled = !(index == cards.Count - 1);
 
@@ -188,7 +188,7 @@ public class DayOverview : MonoBehaviour
     {
         confirmRewindButton.SetNewOnClickEvent(() => ConfirmRewind(card));
 
-        DayCard selectedDayCard = cards.Find(c => (Sprite)c.button.overrideSprite == c.selectedCardSprite);
+        DayCard selectedDayCard = cards.Find(c => c.button.overrideSprite == c.selectedCardSprite);
         int selectedCardIndex = cards.IndexOf(selectedDayCard);
 
         for (int i = selectedCardIndex; i + 1 < cards.Count; i++)
