@@ -73,8 +73,7 @@ public class BookController : MonoBehaviour
     public IEnumerator DoWaitForBookClose()
     {
         // Waits until TweenOut's callback deactivates the book at the end of its slide.
-        var wait = new WaitWhile(() => gameObject.activeInHierarchy);
-        yield return wait;
+        yield return new WaitWhile(() => gameObject.activeInHierarchy);
     }
 
     YieldInstruction TweenIn()

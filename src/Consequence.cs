@@ -454,16 +454,12 @@ public class Consequence
 
     static string GetConsequenceText(Consequence consequence)
     {
-        string result = "";
-
         // Any type other than Money or Science is labelled as time. The only callers pass these
         // three types.
         string resourceNameString = consequence.type == Type.Money ? (LocalizedFontHandler.IsHighRessLanguage ? "₭" : "$") : (consequence.type == Type.Science ? Texts.Original.science.Translation() : Texts.Original.time.Translation());
 
         // Each entry starts on a new line. The sign chooses the plus or minus text, the magnitude
         // is printed, and zero counts as plus.
-        result = ("\n" + (consequence.intValue >= 0 ? Texts.Original.plus_X_Resource : Texts.Original.minus_X_Resource).Translation()).ReplaceXParameter(Mathf.Abs(consequence.intValue).ToString()).ReplaceParameter("[U]", resourceNameString);
-
-        return result;
+        return ("\n" + (consequence.intValue >= 0 ? Texts.Original.plus_X_Resource : Texts.Original.minus_X_Resource).Translation()).ReplaceXParameter(Mathf.Abs(consequence.intValue).ToString()).ReplaceParameter("[U]", resourceNameString);
     }
 }
