@@ -68,12 +68,12 @@ public abstract class Device : MonoBehaviour
 	{
 		// The search includes inactive mounts. It returns the first match, or null, which Decouple
 		// tolerates.
-		Mount[] componentsInChildren = Patient.Get().transform.GetComponentsInChildren<Mount>(true);
-		for (int i = 0; i < componentsInChildren.Length; i++)
+		Mount[] mounts = Patient.Get().transform.GetComponentsInChildren<Mount>(true);
+		for (int i = 0; i < mounts.Length; i++)
 		{
-			if (componentsInChildren[i].device == this.data)
+			if (mounts[i].device == this.data)
 			{
-				return componentsInChildren[i];
+				return mounts[i];
 			}
 		}
 		return null;
