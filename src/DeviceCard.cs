@@ -329,9 +329,9 @@ public class DeviceCard : MonoBehaviour
     {
         DeviceInfo info = GetInfo();
 
-        // Despite the name, holds the candidate slots: all six when swapping, otherwise only the
+        // Holds the candidate slots: all six when swapping, otherwise only the
         // free ones. With no candidates nothing changes.
-        List<int> occupiedSlots = new List<int>();
+        List<int> candidateSlots = new List<int>();
 
         for (int i = 0; i < 6; i++)
         {
@@ -349,18 +349,18 @@ public class DeviceCard : MonoBehaviour
             }
             if (!isOccupied)
             {
-                occupiedSlots.Add(i);
+                candidateSlots.Add(i);
             }
         }
 
-        if (occupiedSlots.Count > 0)
+        if (candidateSlots.Count > 0)
         {
             // Only candidates closer than 1000 replace the default, so if none is, the first
             // candidate is used.
             float distanceHolder = 1000f;
-            int bestSlot = occupiedSlots[0];
+            int bestSlot = candidateSlots[0];
 
-            foreach (int slot in occupiedSlots)
+            foreach (int slot in candidateSlots)
             {
                 Vector3 pos = MainUIHandler.Instance.deviceSelector.SlotPosition(slot, true);
                 float newDist = (pos - transform.position).magnitude;
@@ -372,16 +372,16 @@ public class DeviceCard : MonoBehaviour
                 }
             }
 
-            DeviceInfo info2 = GameDataManager.Instance.DeviceInfo.Find(d => d.equipped && d.slot == bestSlot);
+            DeviceInfo otherInfo = GameDataManager.Instance.DeviceInfo.Find(d => d.equipped && d.slot == bestSlot);
 
             // The other device takes this card's old slot and equipped flag, so swapping in an
             // unequipped card unequips it.
-            if (info2 != null)
+            if (otherInfo != null)
             {
-                int otherSlot = info2.slot;
-                info2.slot = info.slot;
+                int otherSlot = otherInfo.slot;
+                otherInfo.slot = info.slot;
                 info.slot = otherSlot;
-                info2.equipped = info.equipped;
+                otherInfo.equipped = info.equipped;
             }
             else
             {
