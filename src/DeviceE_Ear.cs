@@ -80,8 +80,8 @@ public class DeviceE_Ear : Device {
 
         // The first ever use always has exactly 2 long notes. Later uses have 1 to 4, because the
         // integer Range excludes 5. The shuffle then scatters them.
-        float numberOfGaps = NumberOfUses() == 0 ? 2 : UnityEngine.Random.Range(1, 5);
-        for (int i = 0; i < numberOfGaps; i++)
+        int numberOfLongNotes = NumberOfUses() == 0 ? 2 : UnityEngine.Random.Range(1, 5);
+        for (int i = 0; i < numberOfLongNotes; i++)
             currentCorrectRythm[i] = true;
         currentCorrectRythm.ShuffleInPlace();
 
