@@ -112,14 +112,13 @@ public class DeviceA_Eye : Device
         {
             // Positions are drawn independently, so repeats are allowed. Only the first two are
             // forced apart below.
-            int randomItem = Random.Range(0, NUMBER_OF_POSSIBLE_SYMBOLS);
-            correctPupilSymbols[i] = randomItem;
+            correctPupilSymbols[i] = Random.Range(0, NUMBER_OF_POSSIBLE_SYMBOLS);
         }
         // Adding 1 or 2 modulo 3 always gives a different index. For example, 2 + 1 = 3 becomes 0.
         if (correctPupilSymbols[0] == correctPupilSymbols[1])
         {
-            correctPupilSymbols[1] += Random.Range(1, 3);
-            correctPupilSymbols[1] %= 3;
+            correctPupilSymbols[1] += Random.Range(1, NUMBER_OF_POSSIBLE_SYMBOLS);
+            correctPupilSymbols[1] %= NUMBER_OF_POSSIBLE_SYMBOLS;
         }
     }
     /// <summary>
@@ -134,15 +133,15 @@ public class DeviceA_Eye : Device
             correctRythm[i] = Random.value < 0.5f;
         }
 
-        int openLidCount = 0;
-        foreach (var lid in correctRythm)
+        int longBlinkCount = 0;
+        foreach (var isLong in correctRythm)
         {
-            if (lid)
-                openLidCount++;
+            if (isLong)
+                longBlinkCount++;
         }
-        if (openLidCount == 4 || openLidCount == 0)
+        if (longBlinkCount == NUMBER_OF_BLINKS || longBlinkCount == 0)
         {
-            int elementToSwitch = Random.Range(0, 4);
+            int elementToSwitch = Random.Range(0, NUMBER_OF_BLINKS);
             correctRythm[elementToSwitch] = !correctRythm[elementToSwitch];
         }
 
