@@ -116,19 +116,19 @@ public class DeviceB_Mouth : Device
         // Lerps in degrees so the shortest arc is taken, then converts back to a turn fraction.
         tailValue = Mathf.LerpAngle(tailValue * 360, knob.value * 360, lerpSpeed) / 360;
         bool newAnimationFrame = false;
-        float num = 0;
+        float frameRate = 0;
 
         bool lastFrame = false;
 
         bool close = false;
         bool gulp = false;
 
-        // Keeps the divisor at 5 or more below the limit. With freeAngle 80: ad 40 gives num 1.33,
-        // a frame every 0.3s, and ad 75 gives num 6, a frame every 0.067s.
+        // Keeps the divisor at 5 or more below the limit. With freeAngle 80: ad 40 gives frameRate
+        // 1.33, a frame every 0.3s, and ad 75 gives frameRate 6, a frame every 0.067s.
         float gulpStart = freeAngle + 5;
 
-        // Here, and at or beyond freeAngle, num stays 0, so 0.4 / num is infinite and the timer
-        // never fires.
+        // Here, and at or beyond freeAngle, frameRate stays 0, so 0.4 / frameRate is infinite and
+        // the timer never fires.
         if (ad < 5)
         {
             gulp = true;
@@ -136,19 +136,19 @@ public class DeviceB_Mouth : Device
         else if (ad < freeAngle * 2 / 3 && knob.value < 0.5f)
         {
             close = true;
-            num = 1 / (gulpStart - ad) * 60;
+            frameRate = 1 / (gulpStart - ad) * 60;
         }
         else if (ad < freeAngle * 2 / 3)
         {
-            num = 1 / (gulpStart - ad) * 60;
+            frameRate = 1 / (gulpStart - ad) * 60;
         }
         else if (ad < freeAngle)
         {
-            num = 1 / (gulpStart - ad) * 60;
+            frameRate = 1 / (gulpStart - ad) * 60;
             lastFrame = true;
         }
 
-        if ((Time.time - timeOfLastSpriteChange) > 0.4f / num)
+        if ((Time.time - timeOfLastSpriteChange) > 0.4f / frameRate)
         {
             animationIndex = (animationIndex + 1) % 2;
             timeOfLastSpriteChange = Time.time;
@@ -244,9 +244,9 @@ public class DeviceB_Mouth : Device
         {
             // Thresholds are (i+1)/(n+0.1). With 5 lights, light 0 turns on above 0.196 and light
             // 4 above 0.98.
-            bool active = (knob.value > (i + 1) / ((float)lights.Length + 0.1f));
+            bool active = (knob.value > (i + 1) / (lights.Length + 0.1f));
             float hiddenBias = Mathf.Clamp01(80f / freeAngle * 0);
-            bool activeSecret = (tailValue * hiddenBias + knob.value * (1 - hiddenBias)) > (i + 1) / ((float)lights.Length + 0.1f);
+            bool activeSecret = (tailValue * hiddenBias + knob.value * (1 - hiddenBias)) > (i + 1) / (lights.Length + 0.1f);
             // After a loss every lit light turns to the warning color.
             if (lost && (activeSecret || active))
             {
