@@ -270,7 +270,7 @@ public class DeviceC_Words : Device
         
         controls.interactable = true;
         
-        TweenExtension.Invoke(this, () => deletionButton.interactable = true, 0.5f);
+        this.Invoke(() => deletionButton.interactable = true, 0.5f);
         
         var copy = new List<GameObject>(letters);
 
@@ -300,9 +300,9 @@ public class DeviceC_Words : Device
         foreach(var letter in letters)
         {
             letter.GetComponent<Text>().text = GetRandomLetter().ToString().ToUpper();
-            var comp = letter.GetComponent<WordPuzzleLetter>();
-            comp.correct = false;
-            comp.colors = wrongColors[UnityEngine.Random.Range(0, wrongColors.Count)];
+            var puzzleLetter = letter.GetComponent<WordPuzzleLetter>();
+            puzzleLetter.correct = false;
+            puzzleLetter.colors = wrongColors[UnityEngine.Random.Range(0, wrongColors.Count)];
         }
         
         // With 0 prior successes the word must always be removed; with 1 the answer alternates
@@ -337,27 +337,27 @@ public class DeviceC_Words : Device
         startValue1 = slider1.value;
         startValue2 = slider2.value;
         
-        string text = "";
+        string word = "";
         
         if(currentWordShouldBeRemoved)
         {
-            text = Texts.Original.wordsThatShouldBeRemovedWithWordDevice.RandomElement().Translation();
+            word = Texts.Original.wordsThatShouldBeRemovedWithWordDevice.RandomElement().Translation();
         }
         else
         {
-            text = Texts.Original.wordsThatShouldNotBeRemovedWithWordDevice.RandomElement().Translation();
+            word = Texts.Original.wordsThatShouldNotBeRemovedWithWordDevice.RandomElement().Translation();
         }
 
         // Words longer than 8 always go horizontally. startWidth ranges over 0..numPerRow-length,
         // so the word fits in its row.
-        if(UnityEngine.Random.value < 0.25f || text.Length > 8)
+        if(UnityEngine.Random.value < 0.25f || word.Length > 8)
         {
             int startHeight = UnityEngine.Random.Range(0, numPerCol - 3);
-            int startWidth  = UnityEngine.Random.Range(0, numPerRow - text.Length + 1);
+            int startWidth  = UnityEngine.Random.Range(0, numPerRow - word.Length + 1);
             
-            for(int i = 0; i < text.Length; i++)
+            for(int i = 0; i < word.Length; i++)
             {
-                letters[i + startHeight * numPerRow + startWidth].GetComponent<Text>().text = text[i].ToString();
+                letters[i + startHeight * numPerRow + startWidth].GetComponent<Text>().text = word[i].ToString();
                 letters[i + startHeight * numPerRow + startWidth].GetComponent<WordPuzzleLetter>().correct = true;
                 letters[i + startHeight * numPerRow + startWidth].GetComponent<WordPuzzleLetter>().colors = correctColors[UnityEngine.Random.Range(0, correctColors.Count)];
             }
@@ -369,12 +369,12 @@ public class DeviceC_Words : Device
             // and a 5-letter word allow start rows 0..7 at an edge and 0..4 elsewhere.
             int startHeight = UnityEngine.Random.Range(
                 0, 
-                numPerCol - text.Length 
+                numPerCol - word.Length 
                     - ((startWidth <= 3 || startWidth >= numPerRow - 3) ? -1 : 2)
                 );
-            for(int i = 0; i < text.Length; i++)
+            for(int i = 0; i < word.Length; i++)
             {
-                letters[(i + startHeight) * numPerRow + startWidth].GetComponent<Text>().text = text[i].ToString();
+                letters[(i + startHeight) * numPerRow + startWidth].GetComponent<Text>().text = word[i].ToString();
                 letters[(i + startHeight) * numPerRow + startWidth].GetComponent<WordPuzzleLetter>().correct = true;
                 letters[(i + startHeight) * numPerRow + startWidth].GetComponent<WordPuzzleLetter>().colors = correctColors[UnityEngine.Random.Range(0, correctColors.Count)];
             }
@@ -420,9 +420,9 @@ public class DeviceC_Words : Device
 
         if(LocalizedDictionary.currentLanguageID == "ru")
         {
-            var res = _random.Next(0, 32);
-            // res ranges 0..31, giving codes 0x0430 to 0x044F.
-            return (char)(0x0430  + res);
+            var offset = _random.Next(0, 32);
+            // offset ranges 0..31, giving codes 0x0430 to 0x044F.
+            return (char)(0x0430  + offset);
         }
         
         int index = _random.Next(0, 26);
@@ -479,15 +479,15 @@ public class DeviceC_Words : Device
     {
         foreach(var letter in letters)
         {
-            var comp = letter.GetComponent<WordPuzzleLetter>();
+            var puzzleLetter = letter.GetComponent<WordPuzzleLetter>();
             // At distance 0 the value is just the flicker, so the letter sits at its end colour.
             // The period (1 to 4) makes letters at the same distance differ.
-            float value = Mathf.Abs(comp.secretLocation - slider);
+            float value = Mathf.Abs(puzzleLetter.secretLocation - slider);
             // Correct letters flicker a quarter as much as wrong ones.
-            float flicker = UnityEngine.Random.Range(-flickerAmount, flickerAmount) * (comp.correct ? 0.5f : 2f);
-            value = Sin2(value * comp.period) + flicker;
+            float flicker = UnityEngine.Random.Range(-flickerAmount, flickerAmount) * (puzzleLetter.correct ? 0.5f : 2f);
+            value = Sin2(value * puzzleLetter.period) + flicker;
             value *= (1f - colorCorrectionForce);
-            letter.GetComponent<Text>().color = Color.Lerp(comp.colors.end, comp.colors.start, value);
+            letter.GetComponent<Text>().color = Color.Lerp(puzzleLetter.colors.end, puzzleLetter.colors.start, value);
         }
     }
 
