@@ -117,8 +117,8 @@ public class BasisDevicePrototype : Device
             // Example: count 4 with money ≥ 30 gives 6 placements, capped at 13 or 18. Random
             // indices can repeat, so there may be fewer distinct mines.
             int amountOfMines = GameDataManager.Instance.GetCurrentMoney() >= 30 ? count + count / 2 : count;
-            int c = GameDataManager.Instance.GetCurrentMoney() > 35 ? 18 : 13;
-            for (int i = 0; i < amountOfMines && i < c; i++)
+            int maxMines = GameDataManager.Instance.GetCurrentMoney() > 35 ? 18 : 13;
+            for (int i = 0; i < amountOfMines && i < maxMines; i++)
             {
                 int index = UnityEngine.Random.Range(0, mineConfiguration.Length);
                 mineConfiguration[index] = true;

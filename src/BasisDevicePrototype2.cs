@@ -142,11 +142,11 @@ public class BasisDevicePrototype2 : Device
     {
         mineConfiguration = new bool[20];
 
-        int numSymptoms = GameDataManager.Instance.PatientStats.Count(patient => !patient.hasSymptoms);
+        int patientsWithoutSymptoms = GameDataManager.Instance.PatientStats.Count(patient => !patient.hasSymptoms);
 
         int counter = mineConfiguration.Length - 1;
         int numMines = 0;
-        while (numMines < numSymptoms * 2 && numMines < 4)
+        while (numMines < patientsWithoutSymptoms * 2 && numMines < 4)
         {
             while (mineConfiguration[counter])
             {
