@@ -476,17 +476,17 @@ public class BasisDevicePrototype : Device
     {
         data.worksWith.Clear();
         data.worksWith.Add(symptoms[index]);
-        foreach (var item in symptomSprites)
+        foreach (var symptomSprite in symptomSprites)
         {
-            if (item.symptom == symptoms[index])
+            if (symptomSprite.symptom == symptoms[index])
             {
-                symbolFill.sprite = item.spriteLight;
-                symbolDark.sprite = item.spriteDark;
-                item.knobIconDisplay.enabled = true;
+                symbolFill.sprite = symptomSprite.spriteLight;
+                symbolDark.sprite = symptomSprite.spriteDark;
+                symptomSprite.knobIconDisplay.enabled = true;
             }
             else
             {
-                item.knobIconDisplay.enabled = false;
+                symptomSprite.knobIconDisplay.enabled = false;
             }
         }
 
