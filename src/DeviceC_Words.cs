@@ -164,18 +164,18 @@ public class DeviceC_Words : Device
         {
             for(int j = 0; j < numPerRow; j++)
             {
-                GameObject item = Instantiate(letterPrefab, display.transform);
+                GameObject letter = Instantiate(letterPrefab, display.transform);
 
                 if (LocalizedFontHandler.IsHighRessLanguage)
                 {
-                    var itemT = item.GetComponent<Text>();
-                    itemT.font = MainUIHandler.Instance.highRessTextFont;
-                    itemT.fontSize = 11;
+                    var letterText = letter.GetComponent<Text>();
+                    letterText.font = MainUIHandler.Instance.highRessTextFont;
+                    letterText.fontSize = 11;
                 }
-                item.transform.localPosition = new Vector2(scaleFactor * j, scaleFactor * extraScaleY * -i);
+                letter.transform.localPosition = new Vector2(scaleFactor * j, scaleFactor * extraScaleY * -i);
                 if(LocalizedFontHandler.IsHighRessLanguage)
-                    item.transform.localPosition += new Vector3(2, 0, 0);
-                letters.Add(item);
+                    letter.transform.localPosition += new Vector3(2, 0, 0);
+                letters.Add(letter);
             }
         }
 
