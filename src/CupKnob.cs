@@ -148,8 +148,8 @@ public class CupKnob : MonoBehaviour {
 
     private void OnCorrectTarget() {
         Debug.Log("Correct");
-        correctSounds.Map((a) => {
-            a.Play(pitchMultiplier: currentCorrectPitchMultiplier);
+        correctSounds.Map((sound) => {
+            sound.Play(pitchMultiplier: currentCorrectPitchMultiplier);
         });
         onCompletedCallBack?.Invoke(true);
         AbortTarget();
