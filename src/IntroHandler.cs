@@ -167,11 +167,11 @@ public class IntroHandler : MonoBehaviour
 
         // Scroller and moon share the 18 s duration and curve so they move together. The logo
         // appears 14.6 s in.
-        var speed = 18f;
+        var duration = 18f;
         scroller.TweenLocalPosition(
             new Vector3(0f, -180f, 0f),
             new Vector3(0f, -1260f, 0f),
-            speed,
+            duration,
             0f,
             relativePosition: true,
             curve: scrollerCurve,
@@ -180,7 +180,7 @@ public class IntroHandler : MonoBehaviour
         moon.TweenLocalPosition(
             new Vector3(-1f, -100f, 0f),
             new Vector3(-1f, 31f, 0f),
-            speed,
+            duration,
             0f,
             relativePosition: true,
             curve: scrollerCurve,

@@ -64,9 +64,9 @@ public class Knob : MonoBehaviour {
         }
         if (inUse)
         {
-            Vector2 Direction = Input.mousePosition - new Vector3(320, 180, 0) - transform.position;
+            Vector2 direction = Input.mousePosition - new Vector3(320, 180, 0) - transform.position;
 
-            transform.up = Direction;
+            transform.up = direction;
             int oldValue = knobValue;
             // Value rises clockwise, e.g. steps 10 and z 72° give 10 - 2 = 8; z 0 gives 10,
             // wrapped to 0 by the modulo.
