@@ -23,7 +23,7 @@ public class LogoIntroHandler : MonoBehaviour
 
         Cursor.visible = false;
         Cursor.lockState = CursorLockMode.Locked;
-        CoroutineUtils.StartThrowingCoroutine(this, ShowVideoIntroAndLoadGame(), HandleVideoException);
+        this.StartThrowingCoroutine(ShowVideoIntroAndLoadGame(), HandleVideoException);
     }
 
     bool escPressed;
