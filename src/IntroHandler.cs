@@ -253,15 +253,15 @@ public class IntroHandler : MonoBehaviour
 
         MusicHandler.Instance.PlayTrack(MusicHandler.Instance.intro);
 
-        // Follows each letter's first choice until one has no choices or leads to something that
-        // isn't an EventData. The field ends up null.
+        // Follows each letter's first choice until one has no choices or leads to no event. The
+        // field ends up null.
         while (introLetterData != null)
         {
             yield return new WaitForSeconds(1f);
             
             yield return storyIntroObject.GetComponent<FaxHandler>().StartCoroutine(DoLetterFlowWithFade(introLetterHandler));
 
-            introLetterData = introLetterData.choices.Count > 0 ? introLetterData.choices.First().eventData as EventData : null;
+            introLetterData = introLetterData.choices.Count > 0 ? introLetterData.choices.First().eventData : null;
         }
 
         yield return new WaitForSeconds(0.5f);
@@ -275,7 +275,7 @@ public class IntroHandler : MonoBehaviour
         {
             yield return fax.ShowFax(introFaxData.text.Translation(), introFaxData.secondaryText.Translation(), introFaxData.speaker.paperType);
             yield return InputHandler.WaitUntilSkipKey();
-            introFaxData = introFaxData.choices.Count > 0 ? introFaxData.choices.First().eventData as EventData : null;
+            introFaxData = introFaxData.choices.Count > 0 ? introFaxData.choices.First().eventData : null;
             // true is passed only for the last fax.
             yield return fax.RemoveFax(introFaxData == null);
             yield return new WaitForSeconds(1f);
