@@ -167,11 +167,11 @@ public class IntroHandler : MonoBehaviour
 
         // Scroller and moon share the 18 s duration and curve so they move together. The logo
         // appears 14.6 s in.
-        var speed = 18f;
+        var duration = 18f;
         scroller.TweenLocalPosition(
             new Vector3(0f, -180f, 0f),
             new Vector3(0f, -1260f, 0f),
-            speed,
+            duration,
             0f,
             relativePosition: true,
             curve: scrollerCurve,
@@ -180,7 +180,7 @@ public class IntroHandler : MonoBehaviour
         moon.TweenLocalPosition(
             new Vector3(-1f, -100f, 0f),
             new Vector3(-1f, 31f, 0f),
-            speed,
+            duration,
             0f,
             relativePosition: true,
             curve: scrollerCurve,
@@ -253,15 +253,15 @@ public class IntroHandler : MonoBehaviour
 
         MusicHandler.Instance.PlayTrack(MusicHandler.Instance.intro);
 
-        // Follows each letter's first choice until one has no choices or leads to something that
-        // isn't an EventData. The field ends up null.
+        // Follows each letter's first choice until one has no choices or leads to no event. The
+        // field ends up null.
         while (introLetterData != null)
         {
             yield return new WaitForSeconds(1f);
             
             yield return storyIntroObject.GetComponent<FaxHandler>().StartCoroutine(DoLetterFlowWithFade(introLetterHandler));
 
-            introLetterData = introLetterData.choices.Count > 0 ? introLetterData.choices.First().eventData as EventData : null;
+            introLetterData = introLetterData.choices.Count > 0 ? introLetterData.choices.First().eventData : null;
         }
 
         yield return new WaitForSeconds(0.5f);
@@ -275,7 +275,7 @@ public class IntroHandler : MonoBehaviour
         {
             yield return fax.ShowFax(introFaxData.text.Translation(), introFaxData.secondaryText.Translation(), introFaxData.speaker.paperType);
             yield return InputHandler.WaitUntilSkipKey();
-            introFaxData = introFaxData.choices.Count > 0 ? introFaxData.choices.First().eventData as EventData : null;
+            introFaxData = introFaxData.choices.Count > 0 ? introFaxData.choices.First().eventData : null;
             // true is passed only for the last fax.
             yield return fax.RemoveFax(introFaxData == null);
             yield return new WaitForSeconds(1f);
