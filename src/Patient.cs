@@ -112,7 +112,7 @@ public class Patient : MonoBehaviour
         {
             if (data.canSpeak)
             {
-                Speak(StringExtensions.Translation(Texts.Original.treatmentStartedSpeeches.RandomElement()), Face.Expression.Worried, Priority.Low, 3f);
+                Speak(Texts.Original.treatmentStartedSpeeches.RandomElement().Translation(), Face.Expression.Worried, Priority.Low, 3f);
             }
         }
     }
@@ -134,7 +134,7 @@ public class Patient : MonoBehaviour
             {
                 if (data.canSpeak)
                 {
-                    string randomSpeech = StringExtensions.Translation(Texts.Original.allmostOverdosedSpeeches.RandomElement());
+                    string randomSpeech = Texts.Original.allmostOverdosedSpeeches.RandomElement().Translation();
                     Speak(randomSpeech, Face.Expression.Denial, Priority.Low, 3f);
                 }
             }
@@ -218,12 +218,12 @@ public class Patient : MonoBehaviour
                 // fails shows a tip, but 6 correct and 2 fails does not (6 > 5 and 2 > 1).
                 if (currentDevice != null && (currentDevice.NumberOfCorrectUses() <= 2 || currentDevice.NumberOfFails() <= 2) && (currentDevice.NumberOfCorrectUses() <= 5 || currentDevice.NumberOfFails() <= 1) && currentDevice.data.helpTips != null && currentDevice.data.helpTips.Count > 0)
                 {
-                    voiceOver = StringExtensions.Translation(currentDevice.data.helpTips.RandomElement());
+                    voiceOver = currentDevice.data.helpTips.RandomElement().Translation();
                     speechLifeTime = 5f;
                 }
                 else
                 {
-                    voiceOver = StringExtensions.Translation(Texts.Original.treatmentFailSpeeches.RandomElement());
+                    voiceOver = Texts.Original.treatmentFailSpeeches.RandomElement().Translation();
                 }
 
                 // Pleading chance is (6 - health) / 10: health 3 gives 30%, health 1 gives 50%,
@@ -231,7 +231,7 @@ public class Patient : MonoBehaviour
                 if (stats.healthPoints <= 3 && UnityEngine.Random.value < (6 - stats.healthPoints) / 10f)
                 {
                     speechLifeTime *= 2f;
-                    voiceOver += "\n" + StringExtensions.Translation(Texts.Original.treatmentFailPleadingSpeeches.RandomElement());
+                    voiceOver += "\n" + Texts.Original.treatmentFailPleadingSpeeches.RandomElement().Translation();
                 }
 
                 if (stats.healthPoints > 0 && data.canSpeak)

@@ -78,12 +78,12 @@ public class PersonalityA_SymbolSearch : Device
     {
 		// The mounts turn towards the aim's local x and y, used as angles in degrees. The
 		// deltaTime * 20 factor smooths the turn rather than snapping it.
-		TransformExtensions.SetLocalEulerZAngle(leftMount, Mathf.LerpAngle(leftMount.eulerAngles.z, aim.localPosition.x, Time.deltaTime * 20));
-		TransformExtensions.SetLocalEulerZAngle(rightMount, Mathf.LerpAngle(rightMount.eulerAngles.z, aim.localPosition.y, Time.deltaTime * 20));
+		leftMount.SetLocalEulerZAngle(Mathf.LerpAngle(leftMount.eulerAngles.z, aim.localPosition.x, Time.deltaTime * 20));
+		rightMount.SetLocalEulerZAngle(Mathf.LerpAngle(rightMount.eulerAngles.z, aim.localPosition.y, Time.deltaTime * 20));
 
 		// The x offsets are reapplied every frame, so the mounts stay pinned at -10 and 10.
-		TransformExtensions.SetLocalXPossition(leftMount, -10);
-		TransformExtensions.SetLocalXPossition(rightMount, 10);
+		leftMount.SetLocalXPossition(-10);
+		rightMount.SetLocalXPossition(10);
 
         if (Input.GetMouseButtonUp(0))
         {
