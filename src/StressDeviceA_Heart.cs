@@ -99,20 +99,20 @@ public class StressDeviceA_Heart : Device
     IEnumerator DoRunning()
     {
         // Stress is 6 - healthPoints, the same scale the Stress consequence uses.
-        int v = 6 - GameDataManager.Instance.currentPatient.healthPoints;
+        int stress = 6 - GameDataManager.Instance.currentPatient.healthPoints;
 
         blinkDuration = 0.15f;
         if (NumberOfCorrectUses() < 5 || GameDataManager.Instance.GetCurrentDay() <= 3)
         {
             // The gentler curve applies under 5 correct uses or until day 3. At stress 0 the step
             // is about 0.108 s; at stress 6 it is about 0.075 s.
-            blinkDuration = blinkDuration / Mathf.Pow(v + 4, 0.4f);
+            blinkDuration = blinkDuration / Mathf.Pow(stress + 4, 0.4f);
             blinkDuration *= 1.25f;
         }
         else
         {
             // The harder curve: about 0.106 s at stress 0 and about 0.053 s at stress 6.
-            blinkDuration = blinkDuration / Mathf.Sqrt(v + 2);
+            blinkDuration = blinkDuration / Mathf.Sqrt(stress + 2);
         }
 
         // blinkDuration is fixed for the whole run. It is recomputed only when Run starts again.

@@ -153,9 +153,9 @@ public class SymptomPoint : MonoBehaviour
 
         if (currentPatient.specialSymptomTypesInfo.hasIcecubes && UnityEngine.Random.value < 0.3f)
         {
-            var point = MainUIHandler.Instance.symptomPointsBar.visiblePoints.Count(p => p.isIceCube);
+            var countIceCubes = MainUIHandler.Instance.symptomPointsBar.visiblePoints.Count(p => p.isIceCube);
             // At most three ice cubes may be visible; past the cap the electric roll still runs.
-            if (point < 3)
+            if (countIceCubes < 3)
             {
                 StartCoroutine(HandleIceCubeStatus());
                 return;
@@ -164,9 +164,9 @@ public class SymptomPoint : MonoBehaviour
 
         if (currentPatient.specialSymptomTypesInfo.hasElectriggers && UnityEngine.Random.value < 0.2f)
         {
-            var point = MainUIHandler.Instance.symptomPointsBar.visiblePoints.Count(p => p.isElectric);
+            var countElectric = MainUIHandler.Instance.symptomPointsBar.visiblePoints.Count(p => p.isElectric);
             // Only one electric point may be visible at a time.
-            if (point < 1)
+            if (countElectric < 1)
             {
                 this.isElectric = true;
             }
