@@ -103,7 +103,7 @@ public class SymptomPointsBar : MonoBehaviour
                 }
             }
         }
-        this.amountText.text = string.Concat(this.totalPointsLeft);
+        this.amountText.text = this.totalPointsLeft.ToString();
     }
     public bool isCurrentlyRunningMovementRoutine { get; private set; }
 
@@ -191,7 +191,7 @@ public class SymptomPointsBar : MonoBehaviour
     {
         // Counts the points removed in this call to stagger them: delays of 0.2, 0.4, 0.6 s and so
         // on, and only the first plays the destroyed sound.
-        var overDestroyed = 0;
+        var numberDestroyed = 0;
         for (int i = 0; i < this.visiblePoints.Count; i++)
         {
             if (this.visiblePoints[i].selected)
@@ -210,19 +210,19 @@ public class SymptomPointsBar : MonoBehaviour
                 AudioHandler.Instance.symptomPointDestroyingSound.Play();
                 // The coroutine runs up to its first yield at once, so the point is marked for
                 // demolition and highlighting is off before the point leaves the list.
-                StartCoroutine(this.DoDestroyFlow(this.visiblePoints[i], 0.2f + (overDestroyed * 0.2f), overDestroyed == 0));
+                StartCoroutine(this.DoDestroyFlow(this.visiblePoints[i], 0.2f + (numberDestroyed * 0.2f), numberDestroyed == 0));
                 // visiblePoints[i] matches the patient's symptom at index i, so both lose the same
                 // index; --i keeps the loop from skipping the point that moves into slot i.
                 visiblePoints.RemoveAt(i);
                 GameDataManager.Instance.currentPatient.RemoveSymptoms(i, 1);
                 this.totalPointsLeft--;
                 this.removedAnyPoints = true;
-                ++overDestroyed;
+                ++numberDestroyed;
                 --i;
             }
         }
 
-        if (overDestroyed > 0)
+        if (numberDestroyed > 0)
         {
             StartCoroutine(ChangeTriggerPoints());
         }
@@ -290,16 +290,16 @@ public class SymptomPointsBar : MonoBehaviour
         point.isSetForDemolition = true;
 
 
-        var indexOf = this.visiblePoints.IndexOf(point);
+        var index = this.visiblePoints.IndexOf(point);
         // There are some cases where the point is not in the list anymore (or never was), so we need to make sure that doesn't mess things up
-        if (indexOf < 0)
+        if (index < 0)
         {
             yield break;
         }
 
-        this.visiblePoints.RemoveAt(indexOf);
+        this.visiblePoints.RemoveAt(index);
         // Uses the same index as visiblePoints, keeping both lists aligned.
-        GameDataManager.Instance.currentPatient.RemoveSymptoms(indexOf, 1);
+        GameDataManager.Instance.currentPatient.RemoveSymptoms(index, 1);
         this.totalPointsLeft--;
         this.removedAnyPoints = true;
         point.Explode();
@@ -360,10 +360,10 @@ public class SymptomPointsBar : MonoBehaviour
     {
         var currentPatient = GameDataManager.Instance.currentPatient;
 
-        var prefab = GameObject.Instantiate(this.symptomPointPrfab, this.pointsContainer);
+        var pointObject = GameObject.Instantiate(this.symptomPointPrfab, this.pointsContainer);
         // Spawns in slot 4, the rightmost of five; HandlePointsMovement slides it left into its
         // slot.
-        prefab.transform.localPosition = new Vector2(this.stepDist * 4, 0);
+        pointObject.transform.localPosition = new Vector2(this.stepDist * 4, 0);
 
         // If there is no symptom distribution yet, roll one
         if (currentPatient.currentSymptomParts == null)
@@ -375,8 +375,8 @@ public class SymptomPointsBar : MonoBehaviour
 
         // The point's index in visiblePoints picks its symptom, keeping visiblePoints[i] aligned
         // with currentSymptomParts[i].
-        prefab.GetComponent<SymptomPoint>().SetUp(currentPatient.currentSymptomParts[this.visiblePoints.Count]);
-        this.visiblePoints.Add(prefab.GetComponent<SymptomPoint>());
+        pointObject.GetComponent<SymptomPoint>().SetUp(currentPatient.currentSymptomParts[this.visiblePoints.Count]);
+        this.visiblePoints.Add(pointObject.GetComponent<SymptomPoint>());
 
         AudioHandler.Instance.symptomPointMoveSound.Play();
     }
