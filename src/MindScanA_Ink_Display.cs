@@ -41,8 +41,7 @@ public class MindScanA_Ink_Display : MonoBehaviour {
 
     private Sprite RandomImageSprite() {
         // The upper bound is exclusive, and imageSprites must not be empty.
-        int ran = Random.Range(0, imageSprites.Length);
-        return imageSprites[ran];
+        return imageSprites[Random.Range(0, imageSprites.Length)];
     }
 
     public void TurnOnPicture() {

@@ -322,7 +322,7 @@ public class ResultScreen : MonoBehaviour
 		string patientName = Patient.Get().stats.data.patientName.Translation();
 		string textToDisplay = "";
 		System.Action onOK = MainUIHandler.Instance.LeaveTreatment;
-		bool amusing = false;
+		bool centered = false;
 
 		if(!patientAlive)
 		{
@@ -352,8 +352,8 @@ public class ResultScreen : MonoBehaviour
 			int treatmentReward = GameDataManager.Instance.state.treatmentReward;
 			textToDisplay = "\n"+ Texts.Original.treatmentComplete.Translation() + "\n\n" +
 				Texts.Original.plus_X_Resource.Translation(treatmentReward).ReplaceParameter("[U]", LocalizedFontHandler.IsHighRessLanguage ?  "₭" : "$");
-			amusing = true;
-			onOK += () => GameDataManager.Instance.AddMoney((int)treatmentReward);
+			centered = true;
+			onOK += () => GameDataManager.Instance.AddMoney(treatmentReward);
 		}
 		else if(Patient.Get().OverDosed)
 		{
@@ -374,7 +374,7 @@ public class ResultScreen : MonoBehaviour
 				Texts.Original.moreTreatmentRequired.Translation();
 		}
 
-		if(amusing)
+		if(centered)
 		{
 			yield return DisplayMessage(textToDisplay, TextAnchor.MiddleCenter);
 		}

@@ -20,7 +20,7 @@ public class TurnUpTheHeatDevice : MonoBehaviour
     {
 
 
-        float knobValue = (float)knob.knobValue / (float)knob.steps;
+        float knobValue = (float)knob.knobValue / knob.steps;
 
         float correctRotation = knob.transform.eulerAngles.z;
 
