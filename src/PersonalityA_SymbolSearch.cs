@@ -213,7 +213,7 @@ public class PersonalityA_SymbolSearch : Device
         }
         else
         {
-            this.Invoke<YieldInstruction>(() =>
+            this.Invoke(() =>
             {
                 return MainUIHandler.Instance.bottomRightTV.WriteOutOneLetterAtATime(Texts.Original.noPersonalityFound.Translation());
             }, 1f);
