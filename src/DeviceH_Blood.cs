@@ -30,12 +30,11 @@ public class DeviceH_Blood : Device
 			b.transform.SetLocalXPossition(80f);
 		});
 		this.taskBloodImage.transform.SetLocalXPossition(80f);
-		Image image = this.foot;
-		ColorData colorData = Patient.Get()?.data.skinColor;
+		ColorData skinColor = Patient.Get()?.data.skinColor;
 		// The foot falls back to white when there is no patient or no skin colour.
-		image.color = ((colorData != null) ? ((Color)colorData) : Color.white);
+		this.foot.color = ((skinColor != null) ? ((Color)skinColor) : Color.white);
 		// The foot slides in and the tube fills before the first task is generated.
-		yield return this.foot.TweenLocalPosition(new Vector3(264f, -140f, 0f), new Vector3(31f, -6f, 0f), 0.75f, 0.4f, true, this.footIn, global::TweenExtension.PlaybackMode.Forward, null, null, null, false);
+		yield return this.foot.TweenLocalPosition(new Vector3(264f, -140f, 0f), new Vector3(31f, -6f, 0f), 0.75f, 0.4f, true, this.footIn);
 		yield return this.bloodTube.Tween(delegate(float p)
 		{
 			this.bloodTube.fillAmount = p;
@@ -56,28 +55,28 @@ public class DeviceH_Blood : Device
 		this.bloodAudio.Play(1f, 1f);
 		yield return new WaitForSeconds(0.1f);
 		this.GenerateTask();
-		this.taskCurve.SetFloat("_Curve1", (float)this.correctValue1);
-		this.taskCurve.SetFloat("_Curve2", (float)this.correctValue2);
+		this.taskCurve.SetFloat("_Curve1", this.correctValue1);
+		this.taskCurve.SetFloat("_Curve2", this.correctValue2);
 		// Amplitude starts at zero and is tweened to 1 together with the task blood, so the target
 		// curve grows in.
 		this.taskCurve.SetFloat("_Amplitude", 0f);
 		foreach (Image image in this.bloodDrops)
 		{
 			// The integer Range excludes 5, so drop scales are 1–4.
-			int num = UnityEngine.Random.Range(1, 5);
-			image.rectTransform.localScale = new Vector3((float)num, (float)num, 1f);
-			image.TweenLocalPosition(new Vector3(80f, 0f, 0f), new Vector3((float)(UnityEngine.Random.Range(20, 50) * (MathUtils.CoinFlip() ? 1 : -1)), (float)UnityEngine.Random.Range(10, -15), 0f), 2f, 0f, true, this.bloodIn, global::TweenExtension.PlaybackMode.Forward, null, null, null, false);
+			int dropScale = UnityEngine.Random.Range(1, 5);
+			image.rectTransform.localScale = new Vector3(dropScale, dropScale, 1f);
+			image.TweenLocalPosition(new Vector3(80f, 0f, 0f), new Vector3(UnityEngine.Random.Range(20, 50) * (MathUtils.CoinFlip() ? 1 : -1), UnityEngine.Random.Range(10, -15), 0f), 2f, 0f, true, this.bloodIn);
 		}
-		this.taskBloodImage.TweenLocalPosition(new Vector3(80f, 0f, 0f), Vector3.zero, 1.65f, 0f, true, this.bloodIn, global::TweenExtension.PlaybackMode.Forward, null, null, null, false);
+		this.taskBloodImage.TweenLocalPosition(new Vector3(80f, 0f, 0f), Vector3.zero, 1.65f, 0f, true, this.bloodIn);
 		this.Tween(delegate(float p)
 		{
 			this.taskCurve.SetFloat("_Amplitude", p);
-		}, 1.65f, 1f, AnimationCurve.EaseInOut(0f, 0f, 1f, 1f), global::TweenExtension.PlaybackMode.Forward, null, null, null);
+		}, 1.65f, 1f, AnimationCurve.EaseInOut(0f, 0f, 1f, 1f));
 		this.Tween(delegate(float p)
 		{
 			// Distortion eases from 41 down to 1 as p goes from 0 to 1.
 			this.taskCurve.SetFloat("_DistortionAmount", 40f * (1f - p) + 1f);
-		}, 2.35f, 0f, this.bloodIn, global::TweenExtension.PlaybackMode.Forward, null, null, null);
+		}, 2.35f, 0f, this.bloodIn);
 		yield return null;
 	}
 
@@ -88,33 +87,33 @@ public class DeviceH_Blood : Device
 	/// </summary>
 	private void GenerateTask()
 	{
-		int num = this.NumberOfCorrectUses();
-		if (num == 0)
+		int correctUses = this.NumberOfCorrectUses();
+		if (correctUses == 0)
 		{
 			// Starting at index 2 skips the first two curve-1 values, so the array needs more than
 			// two entries.
 			this.correctValue1 = this.validValuesForCurve1[UnityEngine.Random.Range(2, this.validValuesForCurve1.Length)];
 			this.correctValue2 = 0;
 		}
-		else if (num == 1)
+		else if (correctUses == 1)
 		{
 			this.correctValue1 = 0;
 			this.correctValue2 = 0;
 		}
-		else if (num == 2)
+		else if (correctUses == 2)
 		{
 			this.correctValue1 = 0;
 			this.correctValue2 = 8;
 		}
-		else if (num == 3)
+		else if (correctUses == 3)
 		{
 			// Indexes 1 up to Length−3 skip the first entry and the last two, so the array needs
 			// at least four entries.
-			int num2 = this.validValuesForCurve2[UnityEngine.Random.Range(1, this.validValuesForCurve2.Length - 2)];
+			int curve2Value = this.validValuesForCurve2[UnityEngine.Random.Range(1, this.validValuesForCurve2.Length - 2)];
 			this.correctValue1 = 2;
-			this.correctValue2 = num2;
+			this.correctValue2 = curve2Value;
 		}
-		else if (num == 4)
+		else if (correctUses == 4)
 		{
 			if (MathUtils.CoinFlip())
 			{
@@ -129,55 +128,54 @@ public class DeviceH_Blood : Device
 		}
 		else
 		{
-			int num3 = this.NumberOfUses();
+			int uses = this.NumberOfUses();
 			// The easy pool is used on even use counts up to 8, right after a fail, or when uses
 			// exceed 1.5× successes. For example, 20 uses and 12 successes gives 20 > 18, so the
 			// pool is easy.
-			if ((num3 % 2 == 0 && num3 <= 8) || this.lastUseWasFail || (float)num3 > (float)num * 1.5f)
+			if ((uses % 2 == 0 && uses <= 8) || this.lastUseWasFail || uses > correctUses * 1.5f)
 			{
-				List<ValueTuple<int, int>> easyTasks = new List<ValueTuple<int, int>>();
-				global::ListExtensions.Map<int>(this.validValuesForCurve1, delegate(int v1)
+				List<(int, int)> easyTasks = new List<(int, int)>();
+				this.validValuesForCurve1.Map(delegate(int curve1Value)
 				{
-					easyTasks.Add(new ValueTuple<int, int>(v1, 0));
+					easyTasks.Add((curve1Value, 0));
 				});
-				easyTasks.Add(new ValueTuple<int, int>(0, 8));
-				easyTasks.Add(new ValueTuple<int, int>(2, 6));
-				easyTasks.Add(new ValueTuple<int, int>(2, 8));
-				easyTasks.Add(new ValueTuple<int, int>(5, 10));
-				easyTasks.Add(new ValueTuple<int, int>(4, 8));
-				easyTasks.Add(new ValueTuple<int, int>(3, 6));
-				ValueTuple<int, int> valueTuple = easyTasks.RandomElement<ValueTuple<int, int>>();
-				this.correctValue1 = valueTuple.Item1;
-				this.correctValue2 = valueTuple.Item2;
+				easyTasks.Add((0, 8));
+				easyTasks.Add((2, 6));
+				easyTasks.Add((2, 8));
+				easyTasks.Add((5, 10));
+				easyTasks.Add((4, 8));
+				easyTasks.Add((3, 6));
+				(int, int) easyTask = easyTasks.RandomElement();
+				this.correctValue1 = easyTask.Item1;
+				this.correctValue2 = easyTask.Item2;
 			}
 			else
 			{
 				// These pairs are never picked at random. Late in the game only two are excluded,
 				// which lets (5,8) and (3,10) appear.
-				List<ValueTuple<int, int>> list = new List<ValueTuple<int, int>>
+				List<(int, int)> excludedPairs = new List<(int, int)>
 				{
-					new ValueTuple<int, int>(5, 6),
-					new ValueTuple<int, int>(5, 8),
-					new ValueTuple<int, int>(4, 6),
-					new ValueTuple<int, int>(3, 10)
+					(5, 6),
+					(5, 8),
+					(4, 6),
+					(3, 10)
 				};
-				List<ValueTuple<int, int>> list2 = list;
-				if ((float)GameDataManager.Instance.GetCurrentDay() > 15f || ((float)GameDataManager.Instance.GetCurrentMoney() > 25f && (float)this.NumberOfCorrectUses() > 15f))
+				if (GameDataManager.Instance.GetCurrentDay() > 15 || (GameDataManager.Instance.GetCurrentMoney() > 25 && this.NumberOfCorrectUses() > 15))
 				{
-					list2 = new List<ValueTuple<int, int>>
+					excludedPairs = new List<(int, int)>
 					{
-						new ValueTuple<int, int>(5, 6),
-						new ValueTuple<int, int>(4, 6)
+						(5, 6),
+						(4, 6)
 					};
 				}
 				// Retries until the pair is not excluded. This ends only if the arrays allow at
 				// least one other pair.
 				do
 				{
-					this.correctValue1 = this.validValuesForCurve1.RandomElement<int>();
-					this.correctValue2 = this.validValuesForCurve2.RandomElement<int>();
+					this.correctValue1 = this.validValuesForCurve1.RandomElement();
+					this.correctValue2 = this.validValuesForCurve2.RandomElement();
 				}
-				while (list2.Contains(new ValueTuple<int, int>(this.correctValue1, this.correctValue2)));
+				while (excludedPairs.Contains((this.correctValue1, this.correctValue2)));
 			}
 		}
 		Debug.Log("correctValue1: " + this.correctValue1);
@@ -199,12 +197,12 @@ public class DeviceH_Blood : Device
 	private void Update()
 	{
 		// The slider ranges must stay within 0..Length−1 of each array, or this indexing throws.
-		int num = this.validValuesForCurve1[Mathf.RoundToInt(this.slider1.value)];
-		int num2 = this.validValuesForCurve2[Mathf.RoundToInt(this.slider2.value)];
-		this.curve1.SetFloat("_Curve1", (float)num);
-		this.curve2.SetFloat("_Curve2", (float)num2);
-		this.curveCombined.SetFloat("_Curve1", (float)num);
-		this.curveCombined.SetFloat("_Curve2", (float)num2);
+		int curve1Value = this.validValuesForCurve1[Mathf.RoundToInt(this.slider1.value)];
+		int curve2Value = this.validValuesForCurve2[Mathf.RoundToInt(this.slider2.value)];
+		this.curve1.SetFloat("_Curve1", curve1Value);
+		this.curve2.SetFloat("_Curve2", curve2Value);
+		this.curveCombined.SetFloat("_Curve1", curve1Value);
+		this.curveCombined.SetFloat("_Curve2", curve2Value);
 	}
 
 	public void Submit()
@@ -223,12 +221,12 @@ public class DeviceH_Blood : Device
 		this.bloodAudio.Play(1f, 1f);
 		foreach (Image image in this.bloodDrops)
 		{
-			image.TweenLocalPosition(image.transform.localPosition, new Vector3(image.transform.localPosition.x * 1.5f + 140f, image.transform.localPosition.y, 0f), 1f, 0f, true, AnimationCurve.EaseInOut(0f, 0f, 1f, 1f), global::TweenExtension.PlaybackMode.Forward, null, null, null, false);
+			image.TweenLocalPosition(image.transform.localPosition, new Vector3(image.transform.localPosition.x * 1.5f + 140f, image.transform.localPosition.y, 0f), 1f, 0f, true, AnimationCurve.EaseInOut(0f, 0f, 1f, 1f));
 		}
-		this.taskBloodImage.TweenLocalPosition(this.taskBloodImage.transform.localPosition, new Vector3(this.taskBloodImage.transform.localPosition.x + 140f, 0f, 0f), 1f, 0f, true, AnimationCurve.EaseInOut(0f, 0f, 1f, 1f), global::TweenExtension.PlaybackMode.Forward, null, null, null, false);
+		this.taskBloodImage.TweenLocalPosition(this.taskBloodImage.transform.localPosition, new Vector3(this.taskBloodImage.transform.localPosition.x + 140f, 0f, 0f), 1f, 0f, true, AnimationCurve.EaseInOut(0f, 0f, 1f, 1f));
 		yield return new WaitForSeconds(0.5f);
-		bool flag = this.validValuesForCurve1[Mathf.RoundToInt(this.slider1.value)] == this.correctValue1 && this.validValuesForCurve2[Mathf.RoundToInt(this.slider2.value)] == this.correctValue2;
-		if (flag)
+		bool answerCorrect = this.validValuesForCurve1[Mathf.RoundToInt(this.slider1.value)] == this.correctValue1 && this.validValuesForCurve2[Mathf.RoundToInt(this.slider2.value)] == this.correctValue2;
+		if (answerCorrect)
 		{
 			AudioHandler.Instance.completed.Play(1f, 1f);
 			yield return new WaitForSeconds(0.5f);
@@ -242,7 +240,7 @@ public class DeviceH_Blood : Device
 			yield return new WaitForSeconds(1f);
 		}
 		// GenerateTask reads this to offer an easy task after a fail.
-		this.lastUseWasFail = !flag;
+		this.lastUseWasFail = !answerCorrect;
 		this.NextTask();
 		yield break;
 	}
@@ -257,8 +255,7 @@ public class DeviceH_Blood : Device
 		this.bloodFlowOutTube.Stop();
 		// The exit tween starts from wherever the foot currently is.
 		this.foot.StopAllCoroutines();
-		Vector3 vector = this.foot.transform.localPosition;
-		this.foot.TweenLocalPosition(vector, new Vector3(264f, -140f, 0f), 0.25f, 0f, true, AnimationCurve.EaseInOut(0f, 0f, 1f, 1f), global::TweenExtension.PlaybackMode.Forward, null, null, null, false);
+		this.foot.TweenLocalPosition(this.foot.transform.localPosition, new Vector3(264f, -140f, 0f), 0.25f, 0f, true, AnimationCurve.EaseInOut(0f, 0f, 1f, 1f));
 		// Captured so the drain scales from the current fill. For example, 0.6 is at 0.3 halfway
 		// through.
 		float currentBloodTubeFill = this.bloodTube.fillAmount;
