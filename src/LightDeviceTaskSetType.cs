@@ -12,7 +12,7 @@ public class LightDeviceTaskSetType : LightDeviceTaskWithSingleText
 		while (true)
 		{
 
-			this.target = new ValueTuple<bool, bool, bool>(MathUtils.CoinFlip(), MathUtils.CoinFlip(), MathUtils.CoinFlip());
+			this.target = (MathUtils.CoinFlip(), MathUtils.CoinFlip(), MathUtils.CoinFlip());
 			if (this.target != this.startValue)
 			{
 				if (this.target.Item1 || this.target.Item2 || this.target.Item3)
@@ -24,17 +24,17 @@ public class LightDeviceTaskSetType : LightDeviceTaskWithSingleText
 		Debug.Log("target: " + this.target);
 		// Marks which lights must flip. For example, start (on, off, off) and target (off, on,
 		// off) give (true, true, false).
-		this.typesToBechanged = new ValueTuple<bool, bool, bool>(
+		this.typesToBechanged = (
 			this.target.Item1 != this.startValue.Item1,
 			this.target.Item2 != this.startValue.Item2,
 			this.target.Item3 != this.startValue.Item3);
 	}
 
-	public void OnControlsChanged(ValueTuple<bool, bool, bool> changed)
+	public void OnControlsChanged((bool, bool, bool) changed)
 	{
-		bool item = changed.Item1;
-		bool item2 = changed.Item2;
-		bool item3 = changed.Item3;
+		bool firstChanged = changed.Item1;
+		bool secondChanged = changed.Item2;
+		bool thirdChanged = changed.Item3;
 		// The match is checked first, so a toggle that completes the target never counts as a
 		// fail.
 		if (this.CurrentLightType() == this.target)
@@ -44,7 +44,7 @@ public class LightDeviceTaskSetType : LightDeviceTaskWithSingleText
 		}
 		// Toggling a light that was never meant to change fails the device. Toggling a required
 		// light back and forth does not.
-		if ((item && !this.typesToBechanged.Item1) || (item2 && !this.typesToBechanged.Item2) || (item3 && !this.typesToBechanged.Item3))
+		if ((firstChanged && !this.typesToBechanged.Item1) || (secondChanged && !this.typesToBechanged.Item2) || (thirdChanged && !this.typesToBechanged.Item3))
 		{
 			this.device.HandleFail();
 		}
@@ -92,14 +92,14 @@ public class LightDeviceTaskSetType : LightDeviceTaskWithSingleText
 		return '˫';
 	}
 
-	private ValueTuple<bool, bool, bool> CurrentLightType()
+	private (bool, bool, bool) CurrentLightType()
 	{
-		return new ValueTuple<bool, bool, bool>(this.device.typeButtons[0].IsOn, this.device.typeButtons[1].IsOn, this.device.typeButtons[2].IsOn);
+		return (this.device.typeButtons[0].IsOn, this.device.typeButtons[1].IsOn, this.device.typeButtons[2].IsOn);
 	}
 
-	private ValueTuple<bool, bool, bool> target;
+	private (bool, bool, bool) target;
 
-	private ValueTuple<bool, bool, bool> startValue;
+	private (bool, bool, bool) startValue;
 
-	private ValueTuple<bool, bool, bool> typesToBechanged;
+	private (bool, bool, bool) typesToBechanged;
 }
