@@ -109,13 +109,13 @@ public class DeviceN_Nose : Device {
         var wait = new WaitForSeconds(waitBetweenShakes);
         // Integer offsets run from −(a/2) to (a+1)/2 inclusive, since the int Range excludes its
         // max. e.g. 4 gives −2..2 and 3 gives −1..2.
-        var sign = -1 * (amplitude / 2);
-        var response = (amplitude + 1) / 2;
+        var minOffset = -1 * (amplitude / 2);
+        var maxOffset = (amplitude + 1) / 2;
 
         while (true) {
             item.localPosition = new Vector3(
-                UnityEngine.Random.Range(sign,     response + 1), 
-                UnityEngine.Random.Range(sign, response + 1), 
+                UnityEngine.Random.Range(minOffset, maxOffset + 1), 
+                UnityEngine.Random.Range(minOffset, maxOffset + 1), 
                 0f
             );
             yield return wait;
@@ -195,7 +195,7 @@ public class DeviceN_Nose : Device {
             // 0.5, giving 0.55–0.75 s. With s = 2 and 4 points it is 0.5 / (5 × 1.8) ≈ 0.056. Each
             // missed correct button adds 0.1 s.
             var difficultyScalar    = Mathf.Max(0, numberOfCorrectUses - numberOfFails );
-            var difficultyModifier  = 0.5f / ((1 + difficultyScalar * difficultyScalar) * (1f + (float)currentPoints / 5f)); 
+            var difficultyModifier  = 0.5f / ((1 + difficultyScalar * difficultyScalar) * (1f + currentPoints / 5f)); 
 
             yield return new WaitForSeconds(Random.Range(0.05f + difficultyModifier, 0.25f + difficultyModifier) + numberOfMisses * 0.1f);
 
