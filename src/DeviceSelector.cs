@@ -101,14 +101,13 @@ public class DeviceSelector : MonoBehaviour
                 DeviceCard card;
                 // A device whose quantity holds a value is a consumable and gets the consumable
                 // prefab.
-                if ((bool)(OptionalValue<int>)dataInfo.quantity)
+                if ((bool)dataInfo.quantity)
                     card = Instantiate(consumableCardPrefab, transform).GetComponent<DeviceCard>();
                 else
                     card = Instantiate(deviceCardPrefab, transform).GetComponent<DeviceCard>();
 
 
-                var pos = SlotPosition(dataInfo.slot, false);
-                card.transform.localPosition = pos;
+                card.transform.localPosition = SlotPosition(dataInfo.slot, false);
                 card.SetUp(dataInfo.data);
                 if (deviceToHighlight == dataInfo.data)
                 {
@@ -241,7 +240,7 @@ public class DeviceSelector : MonoBehaviour
         {
             currentDevice.OnDeviceRemoved();
             var deviceInfo = GameDataManager.Instance.GetDevice(currentDevice.data);
-            var quantity = (OptionalValue<int>)deviceInfo.quantity;
+            var quantity = deviceInfo.quantity;
             if ((bool)quantity)
             {
                 // A consumable with none left is unequipped and locked again instead of having its
@@ -275,7 +274,7 @@ public class DeviceSelector : MonoBehaviour
                     MainUIHandler.Instance.symptomPointsBar.HandleWarning(1f);
                 }
                 
-                bool isConsumable = (bool)(OptionalValue<int>)GameDataManager.Instance.GetDevice(data).quantity;
+                bool isConsumable = (bool)GameDataManager.Instance.GetDevice(data).quantity;
 
                 // For consumables the shutter stays closed.
                 if(!isConsumable)
@@ -347,18 +346,18 @@ public class DeviceSelector : MonoBehaviour
 
     public void Update()
 {
-    var mouseOverMain = shouldMainButtonWork();
-    mainButton.interactable = mouseOverMain;
+    var mainButtonWorks = shouldMainButtonWork();
+    mainButton.interactable = mainButtonWorks;
         mainButton.Update();
-        mainButton.enabled = mouseOverMain;
+        mainButton.enabled = mainButtonWorks;
         foreach (var card in cards)
         {
             // Cards are usable only while the main button is not. A running cooldown overlay
             // blocks a card only during treatment.
-            card.button.interactable = !mouseOverMain &&  (!card.coolDownOverlayAnimation.enabled || !isInTreatment);
+            card.button.interactable = !mainButtonWorks &&  (!card.coolDownOverlayAnimation.enabled || !isInTreatment);
             card.button.enabled =  card.button.interactable;
             
-            if (!mouseOverMain)
+            if (!mainButtonWorks)
             {
                 card.button.Update();
             }
