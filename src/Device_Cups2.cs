@@ -91,8 +91,8 @@ public class Device_Cups2 : Device
 
         foreach (var knob in cupKnobs)
         {
-            float currentWiresLocation = knob.cup.transform.localPosition.y;
-            this.Tween(p => knob.cup.transform.SetLocalYPossition(Mathf.Lerp(currentWiresLocation, 200, p)), 0.5f);
+            float currentCupLocation = knob.cup.transform.localPosition.y;
+            this.Tween(p => knob.cup.transform.SetLocalYPossition(Mathf.Lerp(currentCupLocation, 200, p)), 0.5f);
         }
     }
 
