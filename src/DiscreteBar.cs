@@ -20,7 +20,7 @@ public class DiscreteBar : MonoBehaviour
         {
             // Point i lights once the value reaches (i+1)/count. With 4 images, a value of 0.5
             // lights the first two.
-            if(matchThisBar.value >= ((float)(i+1) / (float)pointsImages.Count))
+            if(matchThisBar.value >= ((float)(i+1) / pointsImages.Count))
             {
                 pointsImages[i].sprite = pointSprite;
             }

@@ -48,7 +48,7 @@ public class InkTestScoreModule : MonoBehaviour {
             return;
         }
         currentPoints += correct ? 1 : -1;
-        currentPoints = Mathf.Clamp(currentPoints, 0, 3);
+        currentPoints = Mathf.Clamp(currentPoints, 0, POINTS_TO_WIN);
 
         StartCoroutine(DoRecordResult(correct, visualsDelay));
     }
