@@ -1842,10 +1842,10 @@ public class MainUIHandler : MonoBehaviour
                         bottomRightTV.Clear();
                         yield return bottomRightButtonPanel.ShowNothing();
                         yield return mapShutter.Close();
-                        string SPName =
+                        string patientName =
                             GameDataManager.Instance.currentPatient.data.patientName.Translation();
-                        string data = Texts.Original.x_GotStressedAndIsNoLongerAvailable.Translation(SPName);
-                        yield return bottomRightTV.WriteOutOneLetterAtATime(data, Priority.Low);
+                        string message = Texts.Original.x_GotStressedAndIsNoLongerAvailable.Translation(patientName);
+                        yield return bottomRightTV.WriteOutOneLetterAtATime(message, Priority.Low);
                         SetInputRegions(false, false, true);
                         yield return WaitForButtonClicked(Texts.OK);
                         SetInputRegions(false, false, false);
