@@ -194,7 +194,7 @@ public class MainUIHandler : MonoBehaviour
         
         this.cursor.SetNativeSize();
         int scale = Mathf.RoundToInt(renderCanvasScaler.scaleFactor);
-        Vector3 topLeftOffset = new Vector3((Screen.width / 2 - scale * 320), (float) (Screen.height / 2 - scale * 180));
+        Vector3 topLeftOffset = new Vector3((Screen.width / 2 - scale * 320), (Screen.height / 2 - scale * 180));
         Vector2 cursorPos =
             Camera.main.ScreenToWorldPoint((Input.mousePosition - topLeftOffset) * 1f / scale);
 

@@ -65,7 +65,7 @@ public class SettingsScreen : MonoBehaviour
     public void OnAudioSliderChanged()
     {
         var vol = SliderStepToVolume((int)audioSlider.value);
-        AudioHandler.Instance.soundFXMixer.audioMixer.SetFloat("AudioVolume", (float)vol);
+        AudioHandler.Instance.soundFXMixer.audioMixer.SetFloat("AudioVolume", vol);
         if (isActiveAndEnabled)
         {
             testAudio.Play();
@@ -79,7 +79,7 @@ public class SettingsScreen : MonoBehaviour
     public void OnMusicSliderChanged()
     {
         var vol = SliderStepToVolume((int)musicSlider.value);
-        MusicHandler.Instance.mixer.audioMixer.SetFloat("MusicVolume", (float)vol);
+        MusicHandler.Instance.mixer.audioMixer.SetFloat("MusicVolume", vol);
     }
 
     public static int SliderStepToVolume(int sliderStep)

@@ -119,7 +119,7 @@ public class TextUtils
 			charCount++;
 			
 			// Uses the current length, which changes as markers are replaced or removed.
-			if(onProgress != null) onProgress((float)charCount/(float)message.Length);
+			if(onProgress != null) onProgress((float)charCount/message.Length);
 			
 			if (OnLetterWritten != null) OnLetterWritten(charCount);
 			

@@ -56,7 +56,7 @@ public class UIFlipSwitch : UIToggle
                 float turningSpeedY = lastMousePosition.y - mousePosition.y;
                 // The pointer must move this frame in the direction given by the sign of
                 // flipDistanceY, reversed while on.
-                bool movingInTheRightDirectionY = turningSpeedY != 0 && Mathf.Sign(turningSpeedY) == Mathf.Sign((float)flipDistanceY) * (on ? -1 : 1);
+                bool movingInTheRightDirectionY = turningSpeedY != 0 && Mathf.Sign(turningSpeedY) == Mathf.Sign(flipDistanceY) * (on ? -1 : 1);
                 flippedY = deltaMouseY > Mathf.Abs(flipDistanceY) && movingInTheRightDirectionY;
             }
 
@@ -67,7 +67,7 @@ public class UIFlipSwitch : UIToggle
                 startMousePosition = new Vector2(xPoint, startMousePosition.y);
                 float deltaMouseX = Mathf.Abs(mousePosition.x - startMousePosition.x);
                 float turningSpeedX = mousePosition.x - lastMousePosition.x;
-                bool movingInTheRightDirectionX = turningSpeedX != 0 && Mathf.Sign(turningSpeedX) == Mathf.Sign((float)flipDistanceX) * (on ? -1 : 1);
+                bool movingInTheRightDirectionX = turningSpeedX != 0 && Mathf.Sign(turningSpeedX) == Mathf.Sign(flipDistanceX) * (on ? -1 : 1);
                 flippedX = deltaMouseX > Mathf.Abs(flipDistanceX) && movingInTheRightDirectionX;
             }
 
