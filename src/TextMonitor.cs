@@ -209,7 +209,7 @@ public class TextMonitor : MonoBehaviour
 
     public void HideToolTip(string tip, float delay)
     {
-        TweenExtension.Invoke(this, () => DoHideToolTip(tip), delay);
+        this.Invoke(() => DoHideToolTip(tip), delay);
     }
 
     private void DoHideToolTip(string tip = null)

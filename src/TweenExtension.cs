@@ -323,7 +323,7 @@ public static class TweenExtension
     }
 
     public static YieldInstruction Monitor<T>(this MonoBehaviour mono, System.Func<T> measure, System.Action<T, T> onComplete) {
-        return mono.StartCoroutine(DoMonitoring<T>(measure, onComplete));
+        return mono.StartCoroutine(DoMonitoring(measure, onComplete));
     }
 
     /// <summary>
