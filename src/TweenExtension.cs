@@ -310,15 +310,15 @@ public static class TweenExtension
         return mono.StartCoroutine(mono.MakeCoroutineSequence(e1, e2, e3, e4, e5));
     }
     
-    public static YieldInstruction StartCoroutine(this MonoBehaviour mono, YieldInstruction enumerator, System.Action OnComplete) {
-        return mono.StartCoroutine(RunCoroutineAndCallOnComplete(enumerator, OnComplete));
+    public static YieldInstruction StartCoroutine(this MonoBehaviour mono, YieldInstruction instruction, System.Action OnComplete) {
+        return mono.StartCoroutine(RunCoroutineAndCallOnComplete(instruction, OnComplete));
     }
 
     /// <summary>
     /// Yielding on a null instruction only waits one frame before OnComplete.
     /// </summary>
-    public static IEnumerator RunCoroutineAndCallOnComplete(YieldInstruction enumerator, System.Action OnComplete) {
-        yield return enumerator;
+    public static IEnumerator RunCoroutineAndCallOnComplete(YieldInstruction instruction, System.Action OnComplete) {
+        yield return instruction;
         OnComplete?.Invoke();
     }
 
