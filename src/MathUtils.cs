@@ -4,8 +4,8 @@ using UnityEngine;
 public static class MathUtils {
     public static T RandomEnumValue<T>()
     {
-        var v = Enum.GetValues(typeof(T));
-        return (T)v.GetValue(UnityEngine.Random.Range(0, v.Length));
+        var values = Enum.GetValues(typeof(T));
+        return (T)values.GetValue(UnityEngine.Random.Range(0, values.Length));
     }
 
     /// <summary>
