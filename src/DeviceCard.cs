@@ -329,8 +329,8 @@ public class DeviceCard : MonoBehaviour
     {
         DeviceInfo info = GetInfo();
 
-        // Holds the candidate slots: all six when swapping, otherwise only the
-        // free ones. With no candidates nothing changes.
+        // Holds the candidate slots: all six when swapping, otherwise only the free ones. With no
+        // candidates nothing changes.
         List<int> candidateSlots = new List<int>();
 
         for (int i = 0; i < 6; i++)

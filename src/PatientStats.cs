@@ -149,8 +149,8 @@ public class PatientStats : SavableStats, IComparable
             // The number of patients declared insane drives the progress-based choices below.
             var insaneCount = GameDataManager.Instance.PatientStats.Count(p => p.declaredInsane);
             var forceKnownPartsWhenPossible = true;
-            // Three symptoms when maintenance can be paid and insaneCount % 4 is not 2, or when money is
-            // above 30. Otherwise two.
+            // Three symptoms when maintenance can be paid and insaneCount % 4 is not 2, or when
+            // money is above 30. Otherwise two.
             var maximumPossibleSymptoms = ((insaneCount % 4 != 2 && GameDataManager.Instance.CanPayMaintenance()) || GameDataManager.Instance.GetCurrentMoney() > 30) ? 3 : 2;
             var forceKnownParts = maximumPossibleSymptoms;
 
@@ -183,8 +183,8 @@ public class PatientStats : SavableStats, IComparable
             {
                 Debug.Log("Force known symptoms: " + forceKnownParts);
 
-                // Shuffled when insaneCount % 10 is 0, 3, 6 or 9. Otherwise sorted so the least-used
-                // devices come first.
+                // Shuffled when insaneCount % 10 is 0, 3, 6 or 9. Otherwise sorted so the
+                // least-used devices come first.
                 if(insaneCount % 10 % 3 != 0)
                 {
                     deviceListCopy.Sort((x, y) => x.NumberOfUses.CompareTo(y.NumberOfUses));
@@ -266,8 +266,8 @@ public class PatientStats : SavableStats, IComparable
                     return;
                 }
 
-                // Example: insaneCount 10 passes the first check (10 % 3 ≠ 0) but fails insaneCount % 5 ≠ 0,
-                // so only the money-based type below can apply.
+                // Example: insaneCount 10 passes the first check (10 % 3 ≠ 0) but fails
+                // insaneCount % 5 ≠ 0, so only the money-based type below can apply.
                 if (insaneCount % 3 != 0 || GameDataManager.Instance.GetCurrentDay() > 30)
                 {
                     if (insaneCount % 5 != 0)
