@@ -202,16 +202,17 @@ public class PatientStats : SavableStats, IComparable
                     deviceListCopy.ShuffleInPlace();
                 }
                 
-                // The limit is checked before a part is added, so forceKnownParts at 0 forces none.
+                // A part is added before the limit is checked, so even with forceKnownParts at 0
+                // one device's part is forced if any device exists.
                 foreach (var device in deviceListCopy)
                 {
+                    parts.Add(GameDataManager.Instance.allSymptomParts.list.IndexOf(device.data.worksWith[0]));
+                    Debug.Log("Added prioritized symptom point: " + device.data.worksWith[0] + " removable by device " + device.data.title);
+
                     if (parts.Count >= forceKnownParts)
                     {
                         break;
                     }
-
-                    parts.Add(GameDataManager.Instance.allSymptomParts.list.IndexOf(device.data.worksWith[0]));
-                    Debug.Log("Added prioritized symptom point: " + device.data.worksWith[0] + " removable by device " + device.data.title);
                 }
             }
 

@@ -52,6 +52,19 @@ public class DevicesATests
         Assert.Equal(5, anna.healthPoints);
     }
 
+    [Fact]
+    public void FirstDeviceBuiltHasItsPartOnEachNewPatient()
+    {
+        Game.ToMapOfDayOne();
+        var mouth = Data.DeviceInfo.First(d => d.data.name == nameof(DeviceB_Mouth));
+        mouth.unlocked = true;
+        Data.state.money = 100;
+        var fresh = Data.PatientStats.Where(p => p.possibleSymptomPartIndices == null || p.possibleSymptomPartIndices.Count == 0).ToList();
+
+        Assert.NotEmpty(fresh);
+        Assert.All(fresh, p => Assert.Contains(mouth.data.worksWith[0], p.PossibleSymptomParts));
+    }
+
     // Moves the mouse to where the knob points at the step, counted from the knob's rest angle.
     static string Point(UIKnob knob, float zero, int step)
     {
